@@ -1,0 +1,11 @@
+namespace PritaTo.Client.Common
+{
+    public enum InstallStatus
+    {
+        UpToDate,
+        Error,
+        Checking,
+        Downloading,
+        Installing
+    }
+}

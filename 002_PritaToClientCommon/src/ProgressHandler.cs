@@ -1,0 +1,4 @@
+namespace PritaTo.Client.Common
+{
+    public delegate void ProgressHandler(long progress);
+}

@@ -1,0 +1,6 @@
+using System;
+
+namespace PritaTo.Client.Common
+{
+    public delegate void SignInStatusChangedEventHandler(object sender, EventArgs e);
+}

@@ -1,0 +1,7 @@
+namespace PritaTo.Client.Common
+{
+    public enum UserExceptionEnum
+    {
+        InvalidEmailAddress = 101
+    }
+}
