@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using PritaTo.Client.Common;
-using PritaTo.Client.Common.Win32;
+using static PritaTo.Client.Common.Win32;
 
 namespace PritaTo.OutlookAddin
 {

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Microsoft.Win32.SafeHandles;
 using PritaTo.Client.Common;
-using PritaTo.Client.Common.Win32;
+using static PritaTo.Client.Common.Win32;
 
 namespace PritaTo.OutlookAddin
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Forms;
-using PritaTo.Client.Common.Win32;
+using PritaTo.Client.Common;
 using System.Runtime.InteropServices;
 
 namespace PritaTo.OutlookAddin

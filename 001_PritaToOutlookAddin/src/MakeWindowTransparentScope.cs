@@ -1,5 +1,6 @@
 using System;
-using PritaTo.Client.Common.Win32;
+using PritaTo.Client.Common;
+using static PritaTo.Client.Common.Win32;
 
 namespace PritaTo.OutlookAddin
 {

@@ -177,7 +177,7 @@ namespace PritaTo.Client.Common
                 {
                     string message = (string)_errorsToReportSynched.Dequeue();
 
-                    using (var client = new PritaToClientWrapper(new Uri(PritaToSettings.CurrentUser.WebServiceUrl), null, false))
+                    using (var client = new PritaToClientWrapper(new Uri(PritaToSettings.CurrentUser.WebServiceUrl), (String)null, false))
                     {
                         client.Users.ReportError(
                             new MessageContracts.ReportErrorRequest

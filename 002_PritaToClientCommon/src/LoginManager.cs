@@ -120,7 +120,7 @@ namespace PritaTo.Client.Common
         /// Stores the inputs read by the wait form's worker and the forms, so they must be set
         /// before DoSignInInternal runs.
         /// </summary>
-        public Boolean DoSignIn(String username, Boolean mustBeUsername, String pickupId)
+        public Boolean DoSignIn(String username, Boolean mustBeUsername = false, String pickupId = null)
         {
             this._username = username;
             this._pickupId = pickupId;

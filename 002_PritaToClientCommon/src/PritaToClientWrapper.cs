@@ -16,6 +16,14 @@ namespace PritaTo.Client.Common
     {
         public static String ClientUserAgent { get; set; }
 
+        /// <summary>
+        /// Talks to the signed-in account's server with its stored session.
+        /// </summary>
+        public PritaToClientWrapper(Boolean updateSession = true)
+            : this(Account.Current.ServerUrl, Account.Current.Session, updateSession)
+        {
+        }
+
         public PritaToClientWrapper(Uri serverUrl, String username, Boolean updateSession = true)
             : base(serverUrl, username, ClientUserAgent)
         {

@@ -14,6 +14,7 @@ namespace PritaTo.Client.Common
     using System.Diagnostics;
     using System.Net.Security;
     using System.Windows.Forms;
+    using Message = PritaTo.Client.Common.DataContracts.Message;
     using PritaTo.Client.Common.Client;
     using PritaTo.Client.Common.DataContracts;
     using PritaTo.Client.Common.Enums;
@@ -308,7 +309,7 @@ namespace PritaTo.Client.Common
                     // running total, so they use up part of the embedded budget.
                     runningTotal += attachment.Size;
 
-                    if (attachment.TransferMethod == AttachmentTransferMethod.Default)
+                    if (attachment.TransferMethod == AttachmentTransferMethod.Auto)
                     {
                         if (runningTotal >= threshold)
                         {

@@ -384,7 +384,7 @@ public class SecureMessageSerializer : IDisposable
     /// Encodes header.  Should be called after Encode() encodes the body.  Header is encoded first in stream,
     /// must seek back to start of stream after this method is called in order to write out rest of data.
     /// </summary>
-    public void EncodeHeader(Stream outputStream, string? pickupID)
+    public void EncodeHeader(Stream outputStream, string? pickupID = null)
     {
         if (_bodyHash == null)
         {
@@ -416,7 +416,7 @@ public class SecureMessageSerializer : IDisposable
             headerBag.SetElementString((int)ElementID.eServerURL, _clientContext.ServerUrl.ToString());
         }
 
-        Version assemblyVer = Assembly.GetExecutingAssembly().GetName().Version;
+        System.Version assemblyVer = Assembly.GetExecutingAssembly().GetName().Version;
         headerBag.SetElementShort((int)ElementID.eClientMajorVersion, (short)assemblyVer.Major);
         headerBag.SetElementShort((int)ElementID.eClientMinorVersion, (short)assemblyVer.Minor);
         headerBag.SetElementInt((int)ElementID.eClientBuild, (int)assemblyVer.Build);

@@ -76,7 +76,7 @@ namespace PritaTo.Client.Common
                     {
                         // The stored session is DPAPI-encrypted UTF-16 data-contract text.
                         // "FingerprintBiometrics" is replaced with "NotSet" before parsing.
-                        Account acc = StringFormatters.DeserializeDataContract<Account>(Encoding.Unicode.GetString(sessionBytes).Replace("FingerprintBiometrics", "NotSet"));
+                        Account acc = StringFormatters.DeserializeDataContract<Account>(Encoding.Unicode.GetString(sessionBytes).Replace("FingerprintBiometrics", "NotSet"), false);
                         string newSession = JsonConvert.SerializeObject(acc, JsonWebServiceHelper.SerializerSettings);
                         // Re-encrypted for the current user in the same UTF-16 form, so readers of
                         // the session need no other change.

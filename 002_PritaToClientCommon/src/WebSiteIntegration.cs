@@ -30,7 +30,7 @@ namespace PritaTo.Client.Common
             ShowPage(owner, WebAction.ResetPassword, "Reset Password", email, serviceUri);
         }
 
-        public static void ShowEditProfile(IWin32Window owner)
+        public static void ShowEditProfile(IWin32Window owner = null)
         {
             PerformTransferSession(owner, WebAction.EditProfile, null, "My Account");
         }
@@ -109,7 +109,7 @@ namespace PritaTo.Client.Common
         {
             if (!Account.Current.IsSignedIn)
             {
-                LoginForm loginForm = new LoginForm(null);
+                LoginForm loginForm = new LoginForm(new LoginManager(owner, owner as ISynchronizeInvoke));
                 loginForm.ShowDialog(owner);
             }
         }
@@ -123,7 +123,7 @@ namespace PritaTo.Client.Common
             arguments.Form.Message = "You are being redirected to the '" + arguments.PageName + "' page...";
             // The client is built against the caller's service address, since no signed-in account
             // supplies one at this point.
-            using (var client = new PritaToClientWrapper(arguments.ServiceUri, null, true))
+            using (var client = new PritaToClientWrapper(arguments.ServiceUri, (String)null, true))
             {
                 dynamic response = client.Users.ResolveWebUrl(new MessageContracts.ResolveWebUrlRequest
                 {

@@ -12,6 +12,7 @@ using System.Windows.Forms;
 using PritaTo.Client.Common;
 using PritaTo.Client.Common.Faults;
 using System.Runtime.InteropServices;
+using Message = PritaTo.Client.Common.DataContracts.Message;
 
 // To generate a new GUID use the Visual Studio tool guidgen.exe with option -s for the registry script
 // e.g. from the Visual Studio command prompt: guidgen -s -f:ReachOut.reg
@@ -156,7 +157,7 @@ namespace PritaTo.Client.API
                 case (int)RecipientType.Cc: return RecipientType.Cc;
                 case (int)RecipientType.Bcc: return RecipientType.Bcc;
                 case (int)RecipientType.To: return RecipientType.To;
-                default: return RecipientType.Unknown;
+                default: return RecipientType.NotSet;
             }
         }
 

@@ -75,7 +75,7 @@ namespace PritaTo.Windows.Client
                     continue;
                 }
 
-                if (processFile == filename)
+                if (processFile == filename && process.Id != currentProcessId)
                 {
                     process.Kill();
                 }

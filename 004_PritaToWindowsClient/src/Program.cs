@@ -63,7 +63,11 @@ namespace PritaTo.Windows.Client
                             // before touching the shared user-data folder.
                             using (WebView2FolderGate.Enter())
                             {
-                                ShowNewCompose();
+                                // "mailto:" "<recipient>" arrives as two arguments.
+                                if (arguments.Count > 2)
+                                    MailToHandler.Compose(firstArg + String.Join("%20", arguments.Skip(2)));
+                                else
+                                    ShowNewCompose();
                             }
                         }
                         break;

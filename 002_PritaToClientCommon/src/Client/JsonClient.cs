@@ -185,6 +185,14 @@ namespace PritaTo.Client.Common.Client {
 		/// A null authInfo is allowed; the Use* methods and IsPrivateComputer create one when
 		/// needed.
 		/// </summary>
+		public PritaToClient(Uri serverBaseUrl, string username, string clientName)
+			: this(serverBaseUrl, new AuthInfo { Username = username }, clientName) {
+		}
+
+		public PritaToClient(Uri serverBaseUrl, Session session, string clientName)
+			: this(serverBaseUrl, new AuthInfo { Session = session }, clientName) {
+		}
+
 		public PritaToClient(Uri serverBaseUrl, AuthInfo authInfo, string clientName) {
 			_serverBaseUrl = serverBaseUrl;
 			//guarantee ending slash
@@ -441,19 +449,19 @@ namespace PritaTo.Client.Common.Client {
 		/// A new proxy is built on each access; it reads the credentials and API version when each
 		/// call is made.
 		/// </summary>
-		public virtual object Messages {
+		public virtual dynamic Messages {
 			get {
 				var client = new DynamicServiceClient(_serverBaseUrl, _userAgent, "Messages", this);
 				return client;
 			}
 		}
-		public virtual object Users {
+		public virtual dynamic Users {
 			get {
 				var client = new DynamicServiceClient(_serverBaseUrl, _userAgent, "Users", this);
 				return client;
 			}
 		}
-		public virtual object AddressBook
+		public virtual dynamic AddressBook
 		{
 			get {
 				var client = new DynamicServiceClient(_serverBaseUrl, _userAgent, "AddressBook", this);
@@ -461,7 +469,7 @@ namespace PritaTo.Client.Common.Client {
 			}
 		}
 
-		public virtual object Parties
+		public virtual dynamic Parties
 		{
 			get {
 				var client = new DynamicServiceClient(_serverBaseUrl, _userAgent, "Parties", this);
@@ -469,21 +477,21 @@ namespace PritaTo.Client.Common.Client {
 			}
 
 		}
-		public virtual object Downloads {
+		public virtual dynamic Downloads {
 			get {
 				var client = new DynamicServiceClient(_serverBaseUrl, _userAgent, "Downloads", this);
 				return client;
 			}
 		}
 
-		public virtual object Reports {
+		public virtual dynamic Reports {
 			get {
 				var client = new DynamicServiceClient(_serverBaseUrl, _userAgent, "Reports", this);
 				return client;
 			}
 		}
 
-		public virtual object MessagePolicies {
+		public virtual dynamic MessagePolicies {
 			get
 			{
 				var client = new DynamicServiceClient(_serverBaseUrl, _userAgent, "MessagePolicies", this);
@@ -491,7 +499,7 @@ namespace PritaTo.Client.Common.Client {
 			}
 		}
 
-		public virtual object IdentityProviders
+		public virtual dynamic IdentityProviders
 		{
 			get
 			{

@@ -1,6 +1,7 @@
 using PritaTo.Client.Common.DataContracts;
 using System.Collections.Generic;
 using System.ServiceModel;
+using Newtonsoft.Json;
 
 namespace PritaTo.Client.Common.MessageContracts
 {
@@ -9,28 +10,29 @@ namespace PritaTo.Client.Common.MessageContracts
     /// </summary>
     public class BaseRequest
     {
-        [MessageHeader()]
+        [MessageHeader(), JsonProperty]
         public AuthInfo AuthInfo { get; set; }
 
-        [MessageHeader()]
+        [MessageHeader(), JsonProperty]
         public Version Version { get; set; }
 
-        [MessageHeader()]
+        [MessageHeader(), JsonProperty]
         public ClientInfo ClientInfo { get; set; }
     }
 
     public class BaseResponse
     {
-        [MessageHeader()]
+        [MessageHeader(), JsonProperty]
         public List<Alert> Alerts { get; set; }
 
-        [MessageHeader()]
+        [MessageHeader(), JsonProperty]
         public Session NewSession { get; set; }
 
         /// <summary>
         /// This has no MessageHeader attribute, unlike Alerts and NewSession, so it is not a
         /// header.
         /// </summary>
+        [JsonProperty]
         public string ApiVersion { get; set; }
     }
 }

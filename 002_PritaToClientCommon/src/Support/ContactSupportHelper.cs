@@ -6,10 +6,7 @@ using PritaTo.Client.Common.DataContracts;
 using PritaTo.Client.Common.Enums;
 using PritaTo.Client.Common.Faults;
 using PritaTo.Client.Common.MessageContracts;
-using PritaTo.Client.Common.Extensibility;
-using PritaTo.Client.Common.Serialization;
 using PritaTo.Client.Common.UI;
-using PritaTo.Client.Common.WebForm;
 
 namespace PritaTo.Client.Common.Support
 {

@@ -1,0 +1,23 @@
+using System;
+
+namespace PritaTo.Client.Common
+{
+    /// <summary>
+    /// Marks a data contract member or service contract that is kept only for older clients.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Interface, AllowMultiple = false, Inherited = false)]
+    public sealed class DeprecatedAttribute : Attribute
+    {
+        private string _reason;
+
+        public DeprecatedAttribute(string reason)
+        {
+            _reason = reason;
+        }
+
+        public string Reason
+        {
+            get { return _reason; }
+        }
+    }
+}

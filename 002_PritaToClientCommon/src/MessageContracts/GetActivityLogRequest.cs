@@ -1,0 +1,8 @@
+using System.ServiceModel;
+
+namespace PritaTo.Client.Common.MessageContracts
+{
+    public class GetActivityLogRequest : BaseRequest
+    {
+    }
+}

@@ -1,6 +1,0 @@
-using System;
-
-namespace PritaTo.Client.Common
-{
-    public delegate void SignInStatusChangedEventHandler(object sender, EventArgs e);
-}

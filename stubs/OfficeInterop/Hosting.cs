@@ -1,0 +1,52 @@
+// Stand-in for the add-in host libraries Extensibility (IDTExtensibility2), stdole (IUnknown,
+// IPictureDisp) and Microsoft.Vbe.Interop.Forms (a form region's UserForm), as far as the add-in
+// uses them.
+using System;
+
+namespace Extensibility
+{
+    public enum ext_ConnectMode
+    {
+        ext_cm_AfterStartup = 0,
+        ext_cm_Startup = 1,
+    }
+
+    public enum ext_DisconnectMode
+    {
+        ext_dm_HostShutdown = 0,
+        ext_dm_UserClosed = 1,
+    }
+
+    public interface IDTExtensibility2
+    {
+        void OnConnection(object Application, ext_ConnectMode ConnectMode, object AddInInst, ref Array custom);
+        void OnDisconnection(ext_DisconnectMode RemoveMode, ref Array custom);
+        void OnAddInsUpdate(ref Array custom);
+        void OnStartupComplete(ref Array custom);
+        void OnBeginShutdown(ref Array custom);
+    }
+}
+
+namespace stdole
+{
+    public interface IUnknown
+    {
+    }
+
+    public interface IPictureDisp
+    {
+    }
+}
+
+namespace Microsoft.Vbe.Interop.Forms
+{
+    public interface UserForm
+    {
+        Controls Controls { get; }
+    }
+
+    public interface Controls
+    {
+        dynamic Item(object varg);
+    }
+}

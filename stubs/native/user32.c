@@ -1,0 +1,86 @@
+/* Stands in for Windows' user32.dll on Linux: the window functions the Win32 class imports.
+   There are no native windows here, so lookups find nothing; window longs and parents set
+   through these functions are kept in a small table and read back. */
+#include <stdint.h>
+#include <stdlib.h>
+#include <pthread.h>
+
+typedef uint16_t WCHAR;
+
+typedef struct { void *hwnd; int index; intptr_t value; } Entry;
+
+static Entry *entries;
+static int count, capacity;
+static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
+
+/* Index 1 is never a GWL_* index (they are 0 or negative), so it holds the parent. */
+#define PARENT_INDEX 1
+
+static intptr_t get_value(void *hwnd, int index)
+{
+    intptr_t value = 0;
+    pthread_mutex_lock(&lock);
+    for (int i = 0; i < count; i++)
+        if (entries[i].hwnd == hwnd && entries[i].index == index)
+            value = entries[i].value;
+    pthread_mutex_unlock(&lock);
+    return value;
+}
+
+static intptr_t set_value(void *hwnd, int index, intptr_t value)
+{
+    pthread_mutex_lock(&lock);
+    for (int i = 0; i < count; i++)
+    {
+        if (entries[i].hwnd == hwnd && entries[i].index == index)
+        {
+            intptr_t old = entries[i].value;
+            entries[i].value = value;
+            pthread_mutex_unlock(&lock);
+            return old;
+        }
+    }
+    if (count == capacity)
+    {
+        capacity = capacity ? capacity * 2 : 16;
+        entries = realloc(entries, capacity * sizeof(Entry));
+    }
+    entries[count++] = (Entry){ hwnd, index, value };
+    pthread_mutex_unlock(&lock);
+    return 0;
+}
+
+void *GetForegroundWindow(void) { return 0; }
+
+void *FindWindowW(const WCHAR *className, const WCHAR *windowName) { return 0; }
+
+int GetWindowTextLengthW(void *hwnd) { return 0; }
+
+int GetWindowTextW(void *hwnd, WCHAR *text, int maxCount)
+{
+    if (maxCount > 0)
+        text[0] = 0;
+    return 0;
+}
+
+void *GetParent(void *hwnd) { return (void *)get_value(hwnd, PARENT_INDEX); }
+
+void *SetParent(void *child, void *newParent) { return (void *)set_value(child, PARENT_INDEX, (intptr_t)newParent); }
+
+int ShowWindow(void *hwnd, int cmdShow) { return 0; }
+
+intptr_t SendMessageW(void *hwnd, uint32_t msg, intptr_t wParam, intptr_t lParam) { return 0; }
+
+int RedrawWindow(void *hwnd, const void *rcUpdate, void *rgnUpdate, uint32_t flags) { return 1; }
+
+int32_t GetWindowLongW(void *hwnd, int index) { return (int32_t)get_value(hwnd, index); }
+
+int32_t SetWindowLongW(void *hwnd, int index, int32_t value) { return (int32_t)set_value(hwnd, index, value); }
+
+intptr_t GetWindowLongPtrW(void *hwnd, int index) { return get_value(hwnd, index); }
+
+intptr_t SetWindowLongPtrW(void *hwnd, int index, intptr_t value) { return set_value(hwnd, index, value); }
+
+int SetLayeredWindowAttributes(void *hwnd, uint32_t crKey, uint8_t alpha, uint32_t flags) { return 1; }
+
+int DestroyIcon(void *icon) { return 1; }
