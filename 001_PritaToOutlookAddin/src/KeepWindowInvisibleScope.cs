@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using PritaTo.Client.Common;
+using static PritaTo.Client.Common.Win32;
 using System.Runtime.InteropServices;
 
 namespace PritaTo.OutlookAddin

@@ -9,7 +9,6 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Attachment = Microsoft.Office.Interop.Outlook.Attachment;
-using MapiNet = PritaTo.Client.Common.MapiNet;
 using StreamHelper = PritaTo.Client.Common.StreamHelper;
 
 namespace PritaTo.OutlookAddin
@@ -287,7 +286,7 @@ namespace PritaTo.OutlookAddin
             return false;
         }
 
-        public static void SetIsOriginatedInOutlookIfNotSet(_MailItem mailItem, bool value)
+        public static void SetIsOriginatedInOutlookIfNotSet(this _MailItem mailItem, bool value)
         {
             ComposeMessageSettings settings = ComposeMessageSettings.GetForItem(mailItem);
             // Only the first value is kept. Later calls do not overwrite a value that is already

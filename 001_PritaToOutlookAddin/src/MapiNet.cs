@@ -579,6 +579,14 @@ namespace PritaTo.OutlookAddin
             PT_CLSID = 0x0048, /* OLE GUID */
             PT_BINARY = 0x0102, /* Uninterpreted (counted byte array) */
         }
+
+        /// <summary>
+        /// Values of PR_ATTACH_METHOD.
+        /// </summary>
+        public enum AttachMethod
+        {
+            afByWebReference = 7,
+        }
         #endregion
     }
 }

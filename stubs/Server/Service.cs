@@ -205,7 +205,7 @@ namespace PritaTo.Server
             }
             var token = NewId(32);
             _transfers[token] = session;
-            var url = WebUrl(r.Action, "t", token).ToString() + (string.IsNullOrEmpty(r.PickupID) ? "" : "&id=" + Uri.EscapeDataString(r.PickupID));
+            var url = WebUrl(r.Action, "t", token).OriginalString + (string.IsNullOrEmpty(r.PickupID) ? "" : "&id=" + Uri.EscapeDataString(r.PickupID));
             return new TransferSessionResponse { Token = token, WebUrl = new Uri(url) };
         }
 
@@ -373,7 +373,7 @@ namespace PritaTo.Server
             {
                 RecipientType = rc?.Recipient.RecipientType ?? RecipientType.Sender,
                 EmailAddress = rc?.Recipient.EmailAddress ?? item.Sender,
-                DisplayName = rc?.Recipient.DisplayName ?? _users[item.Sender].DisplayName
+                DisplayName = rc != null ? rc.Recipient.DisplayName : _users[item.Sender].DisplayName
             };
             var pickupId = rc?.PickupID ?? r.PickupID;
             var response = new GetMessageResponse { Recipient = recipient, Message = View(item, pickupId, rc, false), Permissions = MessagePermissions.UnauthenticatedUser };

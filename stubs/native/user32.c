@@ -84,3 +84,5 @@ intptr_t SetWindowLongPtrW(void *hwnd, int index, intptr_t value) { return set_v
 int SetLayeredWindowAttributes(void *hwnd, uint32_t crKey, uint8_t alpha, uint32_t flags) { return 1; }
 
 int DestroyIcon(void *icon) { return 1; }
+
+int SetForegroundWindow(void *hwnd) { return 1; }

@@ -82,8 +82,8 @@ namespace PritaTo.OutlookAddin.UI
 		private void UpdateColors(bool hover)
 		{
 			ThemeWindow themeWindow = ReadingPaneLayout ? ThemeWindow.ReadingPane : ThemeWindow.Inspector;
-			this.BackColor = Theme.Current.GetColor(hover ? ThemeElement.MessageBarHighlight : ThemeElement.MessageBar, themeWindow);
-			this.lblMessage.ForeColor = Theme.Current.GetColor(hover ? ThemeElement.MessageBarTextHighlight : ThemeElement.MessageBarText, themeWindow);
+			this.BackColor = Theme.Current.GetColor(hover ? ThemeElement.MessageBarHighlight : ThemeElement.MessageBarBackground, themeWindow);
+			this.lblMessage.ForeColor = Theme.Current.GetColor(hover ? ThemeElement.MessageBarHighlighText : ThemeElement.MessageBarText, themeWindow);
 			// The border uses the same colour as the background, so it blends in.
 			this._borderColor = this.BackColor;
 		}
