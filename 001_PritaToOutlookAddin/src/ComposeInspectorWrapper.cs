@@ -34,6 +34,49 @@ namespace PritaTo.OutlookAddin
             ApplicationWrapper.Current.RefreshMessagePoliciesAsync();
         }
 
+        protected ComposeInspectorWrapper(Outlook._Inspector inspector, Outlook._MailItem mailItem)
+            : this()
+        {
+            _inspector = inspector;
+            _mailItem = mailItem;
+            _mailItemWrapper = new ComposeMailItemWrapper(mailItem);
+
+            ((Outlook.InspectorEvents_10_Event)inspector).Activate += Inspector_Activate;
+            ((Outlook.InspectorEvents_10_Event)inspector).Close += Inspector_Close;
+            _mailItemWrapper.SendComplete += MailItemWrapper_SendComplete;
+            _mailItemWrapper.SettingsChanged += MailItemWrapper_SettingsChanged;
+        }
+
+        /// <summary>
+        /// Returns the wrapper of the inspector's mail item, creating and tracking one when there is
+        /// none. While PreventNewInspectorWrapping is in effect no wrapper is created, so null may
+        /// be returned; so it is for an inspector showing no mail item.
+        /// </summary>
+        public static ComposeInspectorWrapper FindOrCreate(Outlook._Inspector inspector)
+        {
+            var mailItem = inspector.CurrentItem as Outlook._MailItem;
+            if (mailItem == null)
+                return null;
+
+            var wrapper = Find(mailItem);
+            if (wrapper == null && _dontWrapNewInspectorsCount == 0)
+            {
+                wrapper = new ComposeInspectorWrapper(inspector, mailItem);
+                wrapper.TrackWrapper();
+            }
+            return wrapper;
+        }
+
+        public override void Dispose()
+        {
+            ((Outlook.InspectorEvents_10_Event)_inspector).Activate -= Inspector_Activate;
+            ((Outlook.InspectorEvents_10_Event)_inspector).Close -= Inspector_Close;
+            _mailItemWrapper.SendComplete -= MailItemWrapper_SendComplete;
+            _mailItemWrapper.SettingsChanged -= MailItemWrapper_SettingsChanged;
+            _mailItemWrapper.Dispose();
+            base.Dispose();
+        }
+
         public static void InvokeOnNewMessage(ActionOnNewMessageDelegate messageAction)
         {
             _invokeOnNewMessage = messageAction;

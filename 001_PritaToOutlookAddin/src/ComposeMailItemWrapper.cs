@@ -15,6 +15,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 using Exception = System.Exception;
+using Recipient = Microsoft.Office.Interop.Outlook.Recipient;
 
 namespace PritaTo.OutlookAddin
 {

@@ -6,10 +6,10 @@ using Microsoft.Office.Core;
 using Microsoft.Office.Interop.Outlook;
 
 using Exception = System.Exception;
+using Account = Microsoft.Office.Interop.Outlook.Account;
 using Settings = PritaTo.Client.Common.PritaToSettings;
 using PritaTo.Client.Common;
 using PritaTo.Client.Common.UI;
-using Res = PritaTo.Client.Common.Resources.Strings;
 
 
 namespace PritaTo.OutlookAddin

@@ -6,8 +6,6 @@ using PritaTo.Client.Common;
 using PritaTo.Client.Common.Client;
 using PritaTo.Client.Common.DataContracts;
 using PritaTo.Client.Common.Enums;
-using PritaTo.OutlookAddin.Forms;
-using PritaTo.Client.Common.DataContracts.ErrorManagement;
 using FileInfo=System.IO.FileInfo;
 
 namespace PritaTo.OutlookAddin

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using PritaTo.Client.Common;
 using static PritaTo.Client.Common.Win32;
+using Message = System.Windows.Forms.Message;
 using System.Runtime.InteropServices;
 
 namespace PritaTo.OutlookAddin

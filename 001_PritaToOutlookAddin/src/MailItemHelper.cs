@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Attachment = Microsoft.Office.Interop.Outlook.Attachment;
+using Recipient = Microsoft.Office.Interop.Outlook.Recipient;
 using StreamHelper = PritaTo.Client.Common.StreamHelper;
 
 namespace PritaTo.OutlookAddin

@@ -1,6 +1,5 @@
 using System;
 using PritaTo.Client.Common;
-using PritaTo.Client.Common.Outlook;
 using Microsoft.Office.Interop.Outlook;
 
 namespace PritaTo.OutlookAddin
@@ -13,6 +12,12 @@ namespace PritaTo.OutlookAddin
     {
         private Microsoft.Office.Interop.Outlook.FormRegion _nativeRegion;
         private IntPtr _bodyAreaHWND;
+
+        public NativeFormRegion(Microsoft.Office.Interop.Outlook.FormRegion nativeRegion)
+        {
+            _nativeRegion = nativeRegion;
+            ((FormRegionEvents_Event)_nativeRegion).Close += _nativeRegion_CloseEvent;
+        }
 
         private void _nativeRegion_CloseEvent()
         {
@@ -59,6 +64,7 @@ namespace PritaTo.OutlookAddin
             }
             if (_nativeRegion != null)
             {
+                ((FormRegionEvents_Event)_nativeRegion).Close -= _nativeRegion_CloseEvent;
                 _nativeRegion = null;
             }
         }

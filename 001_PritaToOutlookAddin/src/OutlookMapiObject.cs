@@ -139,7 +139,7 @@ namespace PritaTo.OutlookAddin
 			return ret.ToArray();
 		}
 
-		public object GetProperty(string SchemaName)
+		public dynamic GetProperty(string SchemaName)
 		{
 			uint propTag = GetPropTag(SchemaName);
 			object val;

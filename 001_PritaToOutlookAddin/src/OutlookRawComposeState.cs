@@ -11,6 +11,8 @@ using PritaTo.Client.Common.Client;
 using PritaTo.Client.Common.DataContracts;
 using PritaTo.Client.Common.Enums;
 using PritaTo.OutlookAddin.Models;
+using Recipient = PritaTo.Client.Common.DataContracts.Recipient;
+using Attachment = PritaTo.Client.Common.DataContracts.Attachment;
 
 namespace PritaTo.OutlookAddin
 {

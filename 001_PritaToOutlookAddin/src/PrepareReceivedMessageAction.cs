@@ -6,7 +6,6 @@ namespace PritaTo.OutlookAddin {
     using Outlook = Microsoft.Office.Interop.Outlook;
     using Microsoft.Office.Interop.Outlook;
     using PritaTo.Client.Common;
-    using PritaTo.Client.Common.Crypto;
     using PritaTo.Client.Common.DataContracts;
     using PritaTo.Client.Common.Enums;
 

@@ -270,7 +270,7 @@ namespace PritaTo.OutlookAddin
 														// A cancel from the progress dialog surfaces as
 														// OperationCanceledException, which stops all
 														// further attachments.
-														readFormRegion.ViewMessageControl.SaveAttachment(tempFilePath, i, progressDlg, silent: true);
+														readFormRegion.ViewMessageControl.SaveAttachment(tempFilePath, i, progressDlg, reportActvity: false);
 
 														// Add the new temp file to be cleaned up when the ReadFormRegion/ReadMailItemEventWrapper dispose
 														_tempFiles.AddFile(tempFilePath);

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using PritaTo.Client.Common;
 using PritaTo.Client.Common.DataContracts;
 using PritaTo.OutlookAddin.UI;
-using PritaTo.Client.Common.Resources;
 using PritaTo.Client.Common.Enums;
 using System.ComponentModel;
 using PritaTo.OutlookAddin.Properties;
@@ -18,6 +17,7 @@ using PritaTo.Client.Common.Faults;
 using Newtonsoft.Json;
 using Microsoft.Web.WebView2.Core;
 using System.Threading.Tasks;
+using Message = PritaTo.Client.Common.DataContracts.Message;
 
 namespace PritaTo.OutlookAddin
 {
@@ -1134,7 +1134,7 @@ namespace PritaTo.OutlookAddin
 					// ExecuteScriptAsync returns the result as a JSON string literal, so it is
 					// deserialized to get the raw markup.
 					var outerHtml = JsonConvert.DeserializeObject<string>(task.Result);
-					return HtmlAgility.ScrubHTML(outerHtml);
+					return HtmlAgility.ScrubHTML(outerHtml, false);
 				}
 			}
 			catch (Exception ex)
@@ -1171,7 +1171,7 @@ namespace PritaTo.OutlookAddin
 			{
 				string html;
 				if (isHtml)
-					html = HtmlAgility.ScrubHTML(body, resolveInlineImageUrl: this.ResolveInlineImageUrl, arg: attachments);
+					html = HtmlAgility.ScrubHTML(body, false, this.ResolveInlineImageUrl, attachments);
 				else
 				{
 					//default CSS to be the same as Outlook's

@@ -3,10 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using PritaTo.AddInCommon;
 using PritaTo.Client.Common;
-using PritaTo.Utility;
-using PritaTo.TransportLayer;
 using Microsoft.Office.Core;
 
 namespace PritaTo.OutlookAddin

@@ -42,8 +42,9 @@ namespace PritaTo.Client.Common
                 Trace.WriteLine(ex.ToString());
             }
 
-            // A disposed form cannot own a message box, so the box is shown unowned instead.
-            if (owner != null && owner is Form && ((Form)owner).IsDisposed)
+            // A disposed form, or a window without a handle (no foreground window), cannot own a
+            // message box, so the box is shown unowned instead.
+            if (owner != null && (owner is Form && ((Form)owner).IsDisposed || owner.Handle == IntPtr.Zero))
             {
                 owner = null;
             }

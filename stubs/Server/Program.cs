@@ -31,9 +31,7 @@ namespace PritaTo.Server
             {
                 var property = base.CreateProperty(member, memberSerialization);
                 if (member.DeclaringType == typeof(PropertyDefinitionBase) && member.Name.EndsWith("Base"))
-                {
                     property.Ignored = true;
-                }
                 return property;
             }
         }
@@ -136,9 +134,7 @@ namespace PritaTo.Server
             {
                 var fault = ex as ServiceFault ?? new ServiceFault(500, "Internal", ex.Message);
                 if (!(ex is ServiceFault))
-                {
                     Console.WriteLine(ex);
-                }
                 response.StatusCode = fault.Status;
                 if (api)
                 {
@@ -280,9 +276,7 @@ namespace PritaTo.Server
                     case "ComposeDraft":
                         RequireSender(item, user);
                         if (post && item.IsDraft)
-                        {
                             Send(item);
-                        }
                         return item.IsDraft
                             ? Page("Draft", Describe(item) + "<form method=\"post\" action=\"" + Html(self) + "\"><button type=\"submit\">Send</button></form>")
                             : Page("Message sent", Describe(item) + "<ul>" + string.Concat(item.Rcpts.Select(x => "<li>" + Html(x.Recipient.EmailAddress)

@@ -119,9 +119,7 @@ namespace PritaTo.Server
         {
             var requestType = typeof(BaseRequest).Assembly.GetType(typeof(BaseRequest).Namespace + "." + method + "Request", false);
             if (requestType == null || !typeof(BaseRequest).IsAssignableFrom(requestType))
-            {
                 throw new ServiceFault(404, "NotFound", "Unknown method " + contract + "/" + method + ".");
-            }
 
             BaseRequest request;
             try
@@ -165,8 +163,6 @@ namespace PritaTo.Server
             }
         }
 
-        #region Users
-
         GetIdentityProviderResponse GetIdentityProvider(GetIdentityProviderRequest r)
         {
             UserEntry u;
@@ -200,9 +196,7 @@ namespace PritaTo.Server
         {
             var session = FindSession(r.AuthInfo);
             if (session == null)
-            {
                 throw ServiceFault.NotAuthorized(NotAuthorizedReason.NotEnoughFactors, "Please sign in.");
-            }
             var token = NewId(32);
             _transfers[token] = session;
             var url = WebUrl(r.Action, "t", token).OriginalString + (string.IsNullOrEmpty(r.PickupID) ? "" : "&id=" + Uri.EscapeDataString(r.PickupID));
@@ -219,9 +213,7 @@ namespace PritaTo.Server
         {
             var session = FindSession(r.AuthInfo);
             if (session == null)
-            {
                 throw ServiceFault.NotAuthorized(NotAuthorizedReason.NotEnoughFactors, "Please sign in.");
-            }
             var user = _users[session.Username];
             return new GetRegistrationResponse
             {
@@ -235,26 +227,18 @@ namespace PritaTo.Server
         {
             Item item;
             if (r.MessageID == null || !_items.TryGetValue(r.MessageID, out item))
-            {
                 throw ServiceFault.Invalid("MessageID", "No message has this ID.", ValidationReason.NoMatch);
-            }
             var rc = item.Rcpts.Where(x => x.Method == RecipientAuthMethod.Phone)
                 .OrderByDescending(x => r.PhoneNumber != null && x.Recipient.PhoneNumber.ToString() == r.PhoneNumber.ToString())
                 .FirstOrDefault();
             if (rc == null)
-            {
                 throw ServiceFault.Invalid("MessageID", "No recipient of this message verifies by phone.", ValidationReason.NoMatch);
-            }
             var reference = NewId(24);
             var code = (BitConverter.ToUInt32(RandomBytes(4), 0) % 1000000).ToString("D6");
             _phoneCodes[reference] = Tuple.Create(rc, code);
             Console.WriteLine("Verification code for {0} ({1}): {2}", rc.Recipient.PhoneNumber, rc.Recipient.EmailAddress, code);
             return new VerifyPhoneBeginResponse { VerificationReference = reference, ResolvedPhoneNumber = rc.Recipient.PhoneNumber };
         }
-
-        #endregion
-
-        #region Messages
 
         PutStorageObjectResponse PutStorageObject(PutStorageObjectRequest r)
         {
@@ -281,14 +265,10 @@ namespace PritaTo.Server
             var id = r.StorageObjectID;
             StorageObject storage;
             if (id == null || !_storage.TryGetValue(id, out storage))
-            {
                 throw ServiceFault.Invalid("StorageObjectID", "No such storage object.", ValidationReason.NoMatch);
-            }
             bool opened = _items.Values.Any(i => i.Message.Attachments != null && i.Message.Attachments.Any(a => a.StorageObjectID == id) && i.Rcpts.Any(x => x.Opened));
             if (!opened && (user == null || user.Email != storage.Owner))
-            {
                 throw ServiceFault.NotAuthorized(NotAuthorizedReason.NotPermitted, "You may not read this storage object.");
-            }
             var response = new GetStorageObjectResponse { DownloadUrls = new List<string>() };
             for (int n = 0; n < storage.Segments.Count; n++)
             {
@@ -339,11 +319,11 @@ namespace PritaTo.Server
             var response = new SendMessageResponse { Message = View(item, item.SenderPickupID, null, true), Notifications = new List<Notification>() };
             foreach (var rc in item.Rcpts)
             {
-                var n = Notify(item, rc.PickupID, item.Message.Subject);
+                var n = Notify(item, rc.PickupID, item.Message.Subject, _users[item.Sender].DisplayName + " sent you a secure message.");
                 n.To.Add(new EmailAddress(rc.Recipient.EmailAddress, rc.Recipient.DisplayName));
                 response.Notifications.Add(n);
             }
-            var sent = Notify(item, item.SenderPickupID, "Sent: " + item.Message.Subject);
+            var sent = Notify(item, item.SenderPickupID, "Sent: " + item.Message.Subject, "You sent this secure message.");
             foreach (var rc in item.Rcpts)
             {
                 var list = rc.Recipient.RecipientType == RecipientType.Cc ? sent.Cc : rc.Recipient.RecipientType == RecipientType.Bcc ? sent.Bcc : sent.To;
@@ -364,9 +344,7 @@ namespace PritaTo.Server
             {
                 rc = user == null ? null : item.Rcpts.FirstOrDefault(x => Same(x.Recipient.EmailAddress, user.Email));
                 if (rc == null)
-                {
                     throw ServiceFault.NotAuthorized(NotAuthorizedReason.NotPermitted, "You are not a recipient of this message.");
-                }
             }
 
             var recipient = new Recipient
@@ -420,17 +398,11 @@ namespace PritaTo.Server
             };
         }
 
-        #endregion
-
-        #region Helpers
-
         Session FindSession(AuthInfo auth)
         {
             Session s;
             if (auth?.Session?.Ticket != null && _sessions.TryGetValue(Convert.ToBase64String(auth.Session.Ticket), out s) && s.ExpiresOn > DateTime.UtcNow)
-            {
                 return s;
-            }
             return null;
         }
 
@@ -441,9 +413,7 @@ namespace PritaTo.Server
         {
             var s = FindSession(r.AuthInfo);
             if (s != null)
-            {
                 return _users[s.Username];
-            }
             UserEntry u;
             if (r.AuthInfo?.Username != null && r.AuthInfo.Password != null && _users.TryGetValue(r.AuthInfo.Username, out u)
                 && u.Password != null && u.Password == r.AuthInfo.Password.Password)
@@ -457,9 +427,7 @@ namespace PritaTo.Server
         {
             var u = Caller(r);
             if (u == null)
-            {
                 throw ServiceFault.NotAuthorized(NotAuthorizedReason.NotEnoughFactors, "Please sign in.");
-            }
             return u;
         }
 
@@ -493,9 +461,7 @@ namespace PritaTo.Server
         {
             var user = RequireCaller(r);
             if (message == null)
-            {
                 throw ServiceFault.Invalid("Message", "A message is required.", ValidationReason.MissingValue);
-            }
             var item = new Item { ID = NewId(20), Sender = user.Email, Message = message };
             message.ID = item.ID;
             message.From = ToUser(user);
@@ -540,7 +506,7 @@ namespace PritaTo.Server
             item.Log.Add(item.Sent.Value.ToString("u") + " sent by " + item.Sender + " to " + string.Join(", ", recipients.Select(x => x.EmailAddress)));
         }
 
-        Notification Notify(Item item, string pickupId, string subject)
+        Notification Notify(Item item, string pickupId, string subject, string text)
         {
             var from = _users[item.Sender];
             var url = _base + "/web/ViewMessage?id=" + pickupId;
@@ -550,7 +516,7 @@ namespace PritaTo.Server
                 Subject = subject,
                 PickupID = pickupId,
                 NotificationType = NotificationType.ProtectedMessage,
-                BodyHtml = "<p>" + Html(from.DisplayName) + " sent you a secure message.</p><p><a href=\"" + url + "\">Open the message</a></p>"
+                BodyHtml = "<p>" + Html(text) + "</p><p><a href=\"" + url + "\">Open the message</a></p>"
             };
         }
 
@@ -565,9 +531,7 @@ namespace PritaTo.Server
                 return found.Item1;
             }
             if (id != null && _items.TryGetValue(id, out item))
-            {
                 return item;
-            }
             throw ServiceFault.Invalid("PickupID", "No message has this pickup ID.", ValidationReason.NoMatch);
         }
 
@@ -707,6 +671,5 @@ namespace PritaTo.Server
             return System.Net.WebUtility.HtmlEncode(s ?? "");
         }
 
-        #endregion
     }
 }

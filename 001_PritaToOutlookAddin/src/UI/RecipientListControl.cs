@@ -232,8 +232,7 @@ namespace PritaTo.OutlookAddin.UI
                     return "Attempted view";
                 case RecipientStatus.Expired:
                     return "Expired";
-                // Pending and any unlisted status show no text.
-                case RecipientStatus.Pending:
+                // Any unlisted status shows no text.
                 default:
                     return "";
             }

@@ -1,10 +1,6 @@
 using PritaTo.Client.Common;
 using PritaTo.Client.Common.DataContracts;
-using PritaTo.Client.Common.ExtensionMethods;
 using PritaTo.Client.Common.UI;
-using PritaTo.OutlookAddin.Configuration;
-using PritaTo.OutlookAddin.ExtensionMethods;
-using PritaTo.OutlookAddin.ObjectModel;
 using PritaTo.OutlookAddin.Properties;
 using System;
 using System.Collections.Generic;

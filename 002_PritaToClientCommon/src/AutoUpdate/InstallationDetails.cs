@@ -87,7 +87,7 @@ namespace PritaTo.Client.Common.AutoUpdate
                 _noAutoUpdate = (string)keyInstallation.GetValue("NoAutoUpdate", "") == "y";
             }
 
-            var keyOutlookVersion = Registry.ClassesRoot.OpenSubKey(@"\Outlook.Application\CurVer", false);
+            var keyOutlookVersion = Registry.ClassesRoot.OpenSubKey(@"Outlook.Application\CurVer", false);
             if (keyOutlookVersion != null)
             {
                 var outlookProgId = (string)keyOutlookVersion.GetValue(string.Empty);

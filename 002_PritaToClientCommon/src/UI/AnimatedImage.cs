@@ -23,6 +23,12 @@ namespace PritaTo.Client.Common.UI
             _context = SynchronizationContext.Current ?? new WindowsFormsSynchronizationContext();
         }
 
+        public AutoSizeMode AutoSizeMode
+        {
+            get { return GetAutoSizeMode(); }
+            set { SetAutoSizeMode(value); }
+        }
+
         public Image Image
         {
             get { return _image; }

@@ -1,0 +1,63 @@
+/* Stands in for Windows' shell opening a URL in the user's browser (Process.Start(url)).
+   Mono 6.8 on Linux never reaches xdg-open for a URL: it first looks for the URL as a program
+   under the current directory, then gives up. Loaded with LD_PRELOAD, this library makes that
+   first look succeed for "<dir>/http(s)://..." and runs `xdg-open <url>` (stubs/bin/xdg-open, the
+   browser stand-in, when it is first on PATH) instead of the program. A text file (the log the
+   client opens) is handed to xdg-open the same way. */
+#define _GNU_SOURCE
+#include <dlfcn.h>
+#include <string.h>
+#include <sys/stat.h>
+#include <unistd.h>
+
+static const char *url_in(const char *path)
+{
+    const char *p;
+    size_t n;
+    if (path == NULL || path[0] != '/')
+        return NULL;
+    n = strlen(path);
+    if (n > 4 && strcmp(path + n - 4, ".txt") == 0)
+        return path;
+    if ((p = strstr(path, "/http://")) == NULL && (p = strstr(path, "/https://")) == NULL)
+        return NULL;
+    return p + 1;
+}
+
+int access(const char *path, int mode)
+{
+    static int (*real)(const char *, int);
+    if (url_in(path))
+        return 0;
+    if (!real)
+        real = (int (*)(const char *, int))dlsym(RTLD_NEXT, "access");
+    return real(path, mode);
+}
+
+int stat(const char *path, struct stat *buf)
+{
+    static int (*real)(const char *, struct stat *);
+    if (url_in(path) && url_in(path) != path)
+    {
+        memset(buf, 0, sizeof *buf);
+        buf->st_mode = S_IFREG | 0755;
+        return 0;
+    }
+    if (!real)
+        real = (int (*)(const char *, struct stat *))dlsym(RTLD_NEXT, "stat");
+    return real(path, buf);
+}
+
+int execve(const char *path, char *const argv[], char *const envp[])
+{
+    static int (*real)(const char *, char *const[], char *const[]);
+    const char *url = url_in(path);
+    if (url)
+    {
+        char *const open_argv[] = { "xdg-open", (char *)url, NULL };
+        return execvpe("xdg-open", open_argv, envp);
+    }
+    if (!real)
+        real = (int (*)(const char *, char *const[], char *const[]))dlsym(RTLD_NEXT, "execve");
+    return real(path, argv, envp);
+}
