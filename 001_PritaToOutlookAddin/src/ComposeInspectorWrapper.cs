@@ -49,8 +49,8 @@ namespace PritaTo.OutlookAddin
 
         /// <summary>
         /// Returns the wrapper of the inspector's mail item, creating and tracking one when there is
-        /// none. While PreventNewInspectorWrapping is in effect no wrapper is created, so null may
-        /// be returned; so it is for an inspector showing no mail item.
+        /// none. Returns null for an inspector showing no mail item and, while
+        /// PreventNewInspectorWrapping is in effect, for one not wrapped yet.
         /// </summary>
         public static ComposeInspectorWrapper FindOrCreate(Outlook._Inspector inspector)
         {

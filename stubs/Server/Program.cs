@@ -274,6 +274,8 @@ namespace PritaTo.Server
                 switch (action)
                 {
                     case "ComposeDraft":
+                        if (item == null && user != null)
+                            return Page("New message", "<p>From " + Html(user.Email) + "</p>");
                         RequireSender(item, user);
                         if (post && item.IsDraft)
                             Send(item);

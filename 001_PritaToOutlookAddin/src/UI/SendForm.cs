@@ -54,8 +54,8 @@ namespace PritaTo.OutlookAddin.UI
             this.MinimumSize = new Size(400, 300);
 
             Panel pnlTop = new Panel();
+            pnlTop.Size = new Size(540, 78);
             pnlTop.Dock = DockStyle.Top;
-            pnlTop.Height = 78;
 
             this.lblPolicy = new Label();
             this.lblPolicy.UseMnemonic = false;
@@ -90,8 +90,8 @@ namespace PritaTo.OutlookAddin.UI
             this.pnlRecipients.Enabled = false;
 
             Panel pnlBottom = new Panel();
+            pnlBottom.Size = new Size(540, 64);
             pnlBottom.Dock = DockStyle.Bottom;
-            pnlBottom.Height = 64;
 
             this.lblStatus = new Label();
             this.lblStatus.AutoEllipsis = true;
