@@ -2,8 +2,8 @@
    Mono 6.8 on Linux never reaches xdg-open for a URL: it first looks for the URL as a program
    under the current directory, then gives up. Loaded with LD_PRELOAD, this library makes that
    first look succeed for "<dir>/http(s)://..." and runs `xdg-open <url>` (stubs/bin/xdg-open, the
-   browser stand-in, when it is first on PATH) instead of the program. A text file (the log the
-   client opens) is handed to xdg-open the same way. */
+   browser stand-in, when it is first on PATH) instead of the program. A mailto: link and a text
+   file (the log the client opens) are handed to xdg-open the same way. */
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <string.h>
@@ -19,7 +19,7 @@ static const char *url_in(const char *path)
     n = strlen(path);
     if (n > 4 && strcmp(path + n - 4, ".txt") == 0)
         return path;
-    if ((p = strstr(path, "/http://")) == NULL && (p = strstr(path, "/https://")) == NULL)
+    if ((p = strstr(path, "/http://")) == NULL && (p = strstr(path, "/https://")) == NULL && (p = strstr(path, "/mailto:")) == NULL)
         return NULL;
     return p + 1;
 }

@@ -23,10 +23,10 @@ namespace PritaTo.Client.Common.Support
         {
             try
             {
-                var hkcuKey = Registry.CurrentUser.OpenSubKey(@"Software\Clients\Mail", true);
-                // A missing key or a missing default value throws here and is caught below, so
-                // nothing further is written.
-                var hkcuVal = hkcuKey.GetValue(null).ToString();
+                // A profile that has never had a mail client set gets the key created, and a
+                // missing default value reads as empty.
+                var hkcuKey = Registry.CurrentUser.CreateSubKey(@"Software\Clients\Mail");
+                var hkcuVal = Convert.ToString(hkcuKey.GetValue(null));
                 Trace.WriteLine("HKey Current User Default Mail Client Registry Entry = " + hkcuVal);
 
                 hkcuKey.SetValue(null, "PritaTo");
