@@ -75,10 +75,7 @@ namespace PritaTo.Tests.Support
         public string[] RunWindowsClient(params string[] args)
         {
             var browserLog = Path.GetTempFileName();
-            var start = new ProcessStartInfo("mono", Quote(Path.Combine(Root, "004_PritaToWindowsClient/bin/Debug/net48/PritaTo.exe")) + " " + string.Join(" ", Array.ConvertAll(args, Quote)))
-            {
-                UseShellExecute = false
-            };
+            var start = WindowsClientStart(args);
             start.EnvironmentVariables["PATH"] = Path.Combine(Root, "stubs/bin") + ":" + Environment.GetEnvironmentVariable("PATH");
             start.EnvironmentVariables["LD_PRELOAD"] = Path.Combine(Root, "stubs/native/bin/libopenurl.so");
             start.EnvironmentVariables["PRITATO_BROWSER_LOG"] = browserLog;
@@ -89,6 +86,15 @@ namespace PritaTo.Tests.Support
             var opened = File.ReadAllLines(browserLog);
             File.Delete(browserLog);
             return opened;
+        }
+
+        /// <summary>
+        /// PritaTo.exe started through the launcher beside it, so the process carries its name.
+        /// </summary>
+        public static ProcessStartInfo WindowsClientStart(params string[] args)
+        {
+            var bin = Path.Combine(Root, "004_PritaToWindowsClient/bin/Debug/net48/");
+            return new ProcessStartInfo(bin + "PritaTo", Quote(bin + "PritaTo.exe") + " " + string.Join(" ", Array.ConvertAll(args, Quote))) { UseShellExecute = false };
         }
 
         public void Dispose()

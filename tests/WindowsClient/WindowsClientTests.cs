@@ -81,6 +81,18 @@ namespace PritaTo.Tests.WindowsClient
         }
 
         [Fact]
+        public void ExitAllEndsEveryRunningCopy()
+        {
+            var tray = Process.Start(StandInServer.WindowsClientStart());
+            Thread.Sleep(5000);
+            Assert.False(tray.HasExited);
+
+            _server.RunWindowsClient("-exitAll");
+
+            Assert.True(tray.WaitForExit(10000));
+        }
+
+        [Fact]
         public void DraftMessageSavesWhatItsComCallerGave()
         {
             var file = Path.GetTempFileName();
