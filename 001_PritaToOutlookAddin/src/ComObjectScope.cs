@@ -26,7 +26,8 @@ namespace PritaTo.OutlookAddin
         {
             if (_obj != null)
             {
-                Marshal.FinalReleaseComObject(_obj);
+                if (Marshal.IsComObject(_obj))
+                    Marshal.FinalReleaseComObject(_obj);
                 _obj = null;
             }
         }
@@ -42,7 +43,7 @@ namespace PritaTo.OutlookAddin
                 throw new ObjectDisposedException(GetType().ToString());
             }
 
-            if (_obj != null)
+            if (_obj != null && Marshal.IsComObject(_obj))
             {
                 Marshal.ReleaseComObject(_obj);
             }

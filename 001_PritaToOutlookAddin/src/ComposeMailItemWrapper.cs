@@ -89,9 +89,8 @@ namespace PritaTo.OutlookAddin
 				MessagePolicyModel messagePolicy = forItem.MessagePolicy;
 				forItem.MessagePolicy = value;
 				ComposeMessageSettings.SetForItem(MailItem, forItem);
-				// Compares the old policy's icon ID with the new policy's ID, so SettingsChanged
-				// may fire even when the policy is unchanged.
-				if (messagePolicy.IconID != forItem.MessagePolicy.ID)
+				// SettingsChanged fires only when another policy is chosen.
+				if (messagePolicy.ID != forItem.MessagePolicy.ID)
 				{
 					SettingsChanged(this);
 				}

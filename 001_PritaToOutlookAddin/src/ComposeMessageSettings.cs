@@ -135,9 +135,9 @@ namespace PritaTo.OutlookAddin
                 else
                 {
 
-                    // A stored expiry is only honoured when the policy's receipt option is
+                    // A stored expiry is only honoured when the policy's expiry option is
                     // visible.
-                    if (!MessagePolicy.ReceiptNotificationVisible)
+                    if (!MessagePolicy.ExpirationVisible)
                     {
                         return MessagePolicy.ExpirationDefault;
                     }

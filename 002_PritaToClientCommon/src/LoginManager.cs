@@ -52,17 +52,17 @@ namespace PritaTo.Client.Common
         }
 
         /// <summary>
-        /// Returns true when there is no owner window and false when there is one.
+        /// Returns true when there is an owner window and false when there is none.
         /// </summary>
         public Boolean HasOwner()
         {
             if (_owner == null)
             {
-                return true;
+                return false;
             }
             else
             {
-                return false;
+                return true;
             }
         }
 

@@ -2,6 +2,7 @@
 // IPictureDisp) and Microsoft.Vbe.Interop.Forms (a form region's UserForm), as far as the add-in
 // uses them.
 using System;
+using System.Runtime.InteropServices;
 
 namespace Extensibility
 {
@@ -29,6 +30,12 @@ namespace Extensibility
 
 namespace stdole
 {
+    /// <summary>
+    /// Declared with its COM identity, so a managed object passed to native code as IUnknown
+    /// gets a COM wrapper answering QueryInterface (as MAPIOBJECTs reach MapiNet).
+    /// </summary>
+    [Guid("00000000-0000-0000-C000-000000000046")]
+    [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
     public interface IUnknown
     {
     }

@@ -374,6 +374,7 @@ namespace Microsoft.Office.Interop.Outlook
     {
         dynamic Item { get; }
         dynamic Form { get; }
+        OlFormRegionMode FormRegionMode { get; }
     }
 
     public delegate void FormRegionEvents_CloseEventHandler();

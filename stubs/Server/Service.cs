@@ -47,6 +47,7 @@ namespace PritaTo.Server
     class UserEntry
     {
         public string Email, Password, IdentityProvider, DisplayName;
+        public bool PasswordExpired;
     }
 
     class Rcpt
@@ -104,7 +105,8 @@ namespace PritaTo.Server
                 _users[f[0]] = new UserEntry
                 {
                     Email = f[0],
-                    Password = f[1] == "-" ? null : f[1],
+                    Password = f[1] == "-" ? null : f[1].StartsWith("expired:") ? f[1].Substring(8) : f[1],
+                    PasswordExpired = f[1].StartsWith("expired:"),
                     IdentityProvider = f.Length > 2 && f[2] != "-" ? f[2] : null,
                     DisplayName = f.Length > 3 ? f[3] : f[0]
                 };
@@ -188,6 +190,8 @@ namespace PritaTo.Server
                 response.NewSession = session;
             }
             response.User = ToUser(_users[session.Username]);
+            if (r.ReturnExpiredAuthenticationMethods && _users[session.Username].PasswordExpired)
+                response.ExpiredAuthenticationMethods.Add(AuthenticationMethod.Password);
             response.AuthenticationLevel = session.AuthenticationMethods.Length;
             return response;
         }

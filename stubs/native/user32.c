@@ -1,6 +1,7 @@
-/* Stands in for Windows' user32.dll on Linux: the window functions the Win32 class imports.
-   There are no native windows here, so lookups find nothing; window longs and parents set
-   through these functions are kept in a small table and read back. */
+/* Stands in for Windows' user32.dll on Linux: the window functions the Win32 class and the
+   Outlook add-in import. There are no native windows here, so lookups by class or title find
+   nothing; window longs, parents and hidden states set through these functions are kept in a
+   small table and read back. */
 #include <stdint.h>
 #include <stdlib.h>
 #include <pthread.h>
@@ -13,8 +14,10 @@ static Entry *entries;
 static int count, capacity;
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 
-/* Index 1 is never a GWL_* index (they are 0 or negative), so it holds the parent. */
+/* Indexes 1 and 2 are never GWL_* indexes (they are 0 or negative): they hold the parent and
+   whether ShowWindow hid the window. */
 #define PARENT_INDEX 1
+#define HIDDEN_INDEX 2
 
 static intptr_t get_value(void *hwnd, int index)
 {
@@ -67,7 +70,44 @@ void *GetParent(void *hwnd) { return (void *)get_value(hwnd, PARENT_INDEX); }
 
 void *SetParent(void *child, void *newParent) { return (void *)set_value(child, PARENT_INDEX, (intptr_t)newParent); }
 
-int ShowWindow(void *hwnd, int cmdShow) { return 0; }
+/* Returns whether the window was visible before, as Windows does. */
+int ShowWindow(void *hwnd, int cmdShow) { return !set_value(hwnd, HIDDEN_INDEX, cmdShow == 0); }
+
+int IsWindowVisible(void *hwnd) { return !get_value(hwnd, HIDDEN_INDEX); }
+
+/* The next window after childAfter (or the first) whose parent, set through SetParent, is
+   parent; class and title are not kept, so only null ones match. */
+void *FindWindowExW(void *parent, void *childAfter, const WCHAR *className, const WCHAR *windowName)
+{
+    void *found = 0;
+    int passed = childAfter == 0;
+    if (className || windowName)
+        return 0;
+    pthread_mutex_lock(&lock);
+    for (int i = 0; i < count && !found; i++)
+    {
+        if (entries[i].index != PARENT_INDEX || (void *)entries[i].value != parent)
+            continue;
+        if (passed)
+            found = entries[i].hwnd;
+        else if (entries[i].hwnd == childAfter)
+            passed = 1;
+    }
+    pthread_mutex_unlock(&lock);
+    return found;
+}
+
+/* No geometry is kept: window rectangles are unknown, points stay as they are and moves are
+   accepted. */
+int GetWindowRect(void *hwnd, int32_t *rect)
+{
+    rect[0] = rect[1] = rect[2] = rect[3] = 0;
+    return 0;
+}
+
+int ScreenToClient(void *hwnd, int32_t *point) { return 1; }
+
+int SetWindowPos(void *hwnd, void *insertAfter, int x, int y, int cx, int cy, uint32_t flags) { return 1; }
 
 intptr_t SendMessageW(void *hwnd, uint32_t msg, intptr_t wParam, intptr_t lParam) { return 0; }
 

@@ -50,6 +50,15 @@ namespace PritaTo.Tests.Support
 
         public int Port { get; private set; }
 
+        /// <summary>
+        /// The lines the server logs.
+        /// </summary>
+        public event DataReceivedEventHandler OutputReceived
+        {
+            add { _server.OutputDataReceived += value; }
+            remove { _server.OutputDataReceived -= value; }
+        }
+
         public string Url
         {
             get { return "http://127.0.0.1:" + Port; }

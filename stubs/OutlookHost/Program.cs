@@ -1,0 +1,440 @@
+// Stand-in for Outlook itself, for machines without it: writes what Outlook's installation
+// leaves in the registry for add-ins, loads the add-in PritaTo.OutlookAddin.Connect as Outlook
+// does (OnConnection, GetCustomUI and the ribbons' onLoad, OnStartupComplete, form regions,
+// ribbon callbacks by name, OnBeginShutdown, OnDisconnection) into the in-memory Outlook of
+// Outlook.cs, and plays the user's actions given on the command line, printing each with the
+// state it leaves. Modal dialogs the add-in opens are printed and cancelled.
+// Usage: OutlookHost.exe [-account ADDRESS] ACTION...
+//   compose TO[,TO...] SUBJECT BODY [FILE...]   write a message in a new inspector
+//   click CONTROLID [ITEM]                      a ribbon control of the window in front
+//   send                                        send the message in front
+//   deliver FROM SUBJECT [NAME:VALUE...]        a message with these headers arrives in the Inbox
+//   select N | open N                           the Nth Inbox message in the reading pane | an inspector
+//   wait MILLISECONDS | quit
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using Extensibility;
+using Microsoft.Office.Core;
+using Microsoft.Office.Interop.Outlook;
+using Microsoft.Win32;
+using Exception = System.Exception;
+
+namespace PritaTo.Stubs.OutlookHost
+{
+    static class Program
+    {
+        const string ProgId = "PritaTo.OutlookAddin.Connect";
+        const string RegionName = "PTInspectorReadRegion";
+        static readonly string[] Verbs = { "compose", "click", "send", "deliver", "select", "open", "wait", "quit" };
+        static readonly string[] RibbonIds = { "Microsoft.Outlook.Explorer", "Microsoft.Outlook.Mail.Compose", "Microsoft.Outlook.Mail.Read", "Microsoft.Outlook.Post.Compose" };
+        static readonly Dictionary<string, XDocument> Ribbons = new Dictionary<string, XDocument>();
+        static object _addin;
+        static OutlookExplorer _explorer;
+        static OutlookFormRegion _readingPaneRegion;
+        static int _invalidations;
+
+        public static OutlookApplication Outlook;
+
+        [STAThread]
+        static int Main(string[] argv)
+        {
+            var args = new Queue<string>(argv);
+            string address = "alice@example.org";
+            if (args.Count > 1 && args.Peek() == "-account")
+            {
+                args.Dequeue();
+                address = args.Dequeue();
+            }
+
+            WriteInstallation();
+            Outlook = new OutlookApplication(address);
+            _explorer = new OutlookExplorer(Store.Folder(OlDefaultFolders.olFolderInbox));
+            CloseDialogs();
+            Start(address);
+
+            while (args.Count > 0)
+            {
+                string verb = args.Dequeue();
+                try
+                {
+                    switch (verb)
+                    {
+                        case "compose": Compose(args.Dequeue(), args.Dequeue(), args.Dequeue(), Rest(args)); break;
+                        case "click": Click(args.Dequeue(), args.Count > 0 && !Verbs.Contains(args.Peek()) ? args.Dequeue() : null); break;
+                        case "send": Send(); break;
+                        case "deliver": Deliver(args.Dequeue(), args.Dequeue(), Rest(args)); break;
+                        case "select": Select(int.Parse(args.Dequeue())); break;
+                        case "open": Open(int.Parse(args.Dequeue())); break;
+                        case "wait": Pump(int.Parse(args.Dequeue())); break;
+                        case "quit": args.Clear(); break;
+                        default: Log(verb, "unknown action"); break;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Log(verb, "failed: " + ex);
+                }
+            }
+            Quit();
+            Environment.Exit(0);
+            return 0;
+        }
+
+        static OutlookStore Store => ((OutlookNameSpace)Outlook.Session).DefaultStore;
+
+        static List<string> Rest(Queue<string> args)
+        {
+            var rest = new List<string>();
+            while (args.Count > 0 && !Verbs.Contains(args.Peek()))
+                rest.Add(args.Dequeue());
+            return rest;
+        }
+
+        /// <summary>
+        /// The Office theme, the version Outlook registers itself under and its secure temp
+        /// folder, as an Outlook 2016 installation leaves them; a theme the user chose stays.
+        /// </summary>
+        static void WriteInstallation()
+        {
+            using (var key = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Office\16.0\Common"))
+                if (key.GetValue("UI Theme") == null)
+                    key.SetValue("UI Theme", 0, RegistryValueKind.DWord);
+            using (var key = Registry.ClassesRoot.CreateSubKey(@"Outlook.Application\CurVer"))
+                key.SetValue("", "Outlook.Application.16");
+            string secureTemp = Path.Combine(Path.GetTempPath(), "Content.Outlook", "PRITATO1");
+            Directory.CreateDirectory(secureTemp);
+            using (var key = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Office\16.0\Outlook\Security"))
+                key.SetValue("OutlookSecureTempFolder", secureTemp + Path.DirectorySeparatorChar);
+        }
+
+        /// <summary>
+        /// Outlook's startup with the add-in: the class registered under the ProgId is created
+        /// and connected, the main window opens, the ribbons are loaded, startup completes.
+        /// </summary>
+        static void Start(string address)
+        {
+            var assembly = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PritaTo.OutlookAddin.dll"));
+            _addin = Activator.CreateInstance(assembly.GetExportedTypes().First(t => (Attribute.GetCustomAttribute(t, typeof(ProgIdAttribute)) as ProgIdAttribute)?.Value == ProgId));
+            var addIn = new OutlookCOMAddIn { Description = ProgId, ProgId = ProgId, Connect = true };
+            ((OutlookCOMAddIns)Outlook.COMAddIns).Items.Add(addIn);
+
+            Array custom = new object[0];
+            ((IDTExtensibility2)_addin).OnConnection(Outlook, ext_ConnectMode.ext_cm_Startup, addIn, ref custom);
+            Outlook.ExplorerList.Open(_explorer);
+            foreach (var ribbonId in RibbonIds)
+                LoadRibbon(ribbonId);
+            ((IDTExtensibility2)_addin).OnStartupComplete(ref custom);
+            _explorer.RaiseActivate();
+            Pump(2000);
+            Log("start", "Outlook " + Outlook.Version + ", profile " + address + "; " + ProgId + " connected; add-in sinks: " + Outlook.Sinks + ", explorer " + _explorer.Sinks);
+            Log("start", RibbonState(_explorer));
+        }
+
+        /// <summary>
+        /// Checks that every callback the ribbon XML names is a method of the add-in, then calls
+        /// its onLoad.
+        /// </summary>
+        static void LoadRibbon(string ribbonId)
+        {
+            var doc = XDocument.Parse(((IRibbonExtensibility)_addin).GetCustomUI(ribbonId));
+            Ribbons[ribbonId] = doc;
+            var callbacks = doc.Descendants().SelectMany(e => e.Attributes())
+                .Where(a => a.Name.LocalName.StartsWith("get") || a.Name.LocalName.StartsWith("on") || a.Name.LocalName == "loadImage")
+                .Select(a => a.Value).Distinct().ToList();
+            var missing = callbacks.Where(c => _addin.GetType().GetMethod(c) == null).ToList();
+            Log("ribbon", ribbonId + ": " + doc.Descendants().Count(e => e.Attribute("id") != null) + " controls, " + callbacks.Count + " callbacks, " + (missing.Count == 0 ? "all found" : "missing: " + string.Join(", ", missing)));
+            var onLoad = (string)doc.Root.Attribute("onLoad");
+            if (onLoad != null)
+                Call(onLoad, new RibbonUI());
+        }
+
+        static string RibbonIdOf(object window)
+        {
+            var inspector = window as OutlookInspector;
+            if (inspector == null)
+                return "Microsoft.Outlook.Explorer";
+            return ((OutlookMailItem)inspector.CurrentItem).Sent ? "Microsoft.Outlook.Mail.Read" : "Microsoft.Outlook.Mail.Compose";
+        }
+
+        /// <summary>
+        /// What the window's ribbon shows of the controls the add-in decides on.
+        /// </summary>
+        static string RibbonState(object window)
+        {
+            var ribbonId = RibbonIdOf(window);
+            var states = new List<string>();
+            foreach (var e in Ribbons[ribbonId].Descendants().Where(x => x.Attribute("id") != null))
+            {
+                var control = new RibbonControl((string)e.Attribute("id"), window);
+                var shown = new List<string>();
+                foreach (var name in new[] { "getLabel", "getPressed", "getEnabled", "getVisible", "getSelectedItemIndex" })
+                {
+                    var callback = (string)e.Attribute(name);
+                    if (callback != null)
+                        shown.Add(name.Substring(3).ToLowerInvariant() + "=" + Call(callback, control));
+                }
+                if (shown.Count > 0)
+                    states.Add(control.Id + "[" + string.Join(" ", shown) + "]");
+            }
+            return ribbonId + " (" + _invalidations + " invalidations): " + string.Join(" ", states);
+        }
+
+        static object Call(string callback, params object[] args)
+        {
+            try
+            {
+                return _addin.GetType().GetMethod(callback).Invoke(_addin, args);
+            }
+            catch (TargetInvocationException ex)
+            {
+                Log("callback", callback + " failed: " + ex.InnerException.Message);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Clicks a control of the ribbon of the window in front, as its type is clicked: a check
+        /// box or toggle button flips, a drop-down picks ITEM (an index or a label), a command
+        /// Outlook owns (idMso) runs unless the add-in cancels it.
+        /// </summary>
+        static void Click(string id, string item)
+        {
+            object window = Outlook.ActiveWindow();
+            var ribbonId = RibbonIdOf(window);
+            var e = Ribbons[ribbonId].Descendants().FirstOrDefault(x => (string)x.Attribute("id") == id || x.Name.LocalName == "command" && (string)x.Attribute("idMso") == id);
+            if (e == null)
+            {
+                Log("click", ribbonId + " has no control " + id);
+                return;
+            }
+            var control = new RibbonControl(id, window);
+            var onAction = (string)e.Attribute("onAction");
+            string result = "";
+            switch (e.Name.LocalName)
+            {
+                case "checkBox":
+                case "toggleButton":
+                    bool pressed = e.Attribute("getPressed") != null && (bool)Call((string)e.Attribute("getPressed"), control);
+                    Call(onAction, control, !pressed);
+                    break;
+                case "dropDown":
+                    int count = (int)Call((string)e.Attribute("getItemCount"), control);
+                    int index;
+                    if (!int.TryParse(item, out index))
+                        index = Enumerable.Range(0, count).FirstOrDefault(i => (string)Call((string)e.Attribute("getItemLabel"), control, i) == item);
+                    Call(onAction, control, id + index, index);
+                    break;
+                case "command":
+                    var args = new object[] { control, false };
+                    _addin.GetType().GetMethod(onAction).Invoke(_addin, args);
+                    result = (bool)args[1] ? "; taken over by the add-in" : "; Outlook's own command runs";
+                    break;
+                default:
+                    Call(onAction, control);
+                    break;
+            }
+            Pump(800);
+            Log("click", id + result + "; " + RibbonState(Outlook.ActiveWindow()));
+        }
+
+        static void Compose(string to, string subject, string body, List<string> files)
+        {
+            var item = (OutlookMailItem)Outlook.CreateItem(OlItemType.olMailItem);
+            item.Display();
+            foreach (var address in to.Split(',', ';'))
+                item.Recipients.Add(address.Trim());
+            item.Subject = subject;
+            item.Body = body;
+            foreach (var file in files)
+                item.Attachments.Add(Path.GetFullPath(file));
+            Pump(800);
+            var inspector = (OutlookInspector)item.GetInspector;
+            Log("compose", "inspector " + Outlook.Inspectors.Count + " \"" + subject + "\" to " + to + ", " + item.Attachments.Count + " attachment(s), class " + item.MessageClass + "; add-in sinks: inspector " + inspector.Sinks + ", item " + item.Sinks);
+            Log("compose", RibbonState(inspector));
+        }
+
+        /// <summary>
+        /// The Send button: Outlook raises ItemSend; a message the add-in lets go leaves through
+        /// the Outbox for Sent Items and its inspector closes.
+        /// </summary>
+        static void Send()
+        {
+            var inspector = Outlook.ActiveWindow() as OutlookInspector;
+            if (inspector == null)
+            {
+                Log("send", "no message is open");
+                return;
+            }
+            var item = (OutlookMailItem)inspector.CurrentItem;
+            if (!Outlook.RaiseItemSend(item))
+            {
+                Pump(800);
+                Log("send", "\"" + item.Subject + "\" kept back by the add-in; " + Folders());
+                return;
+            }
+            item.MoveTo(Store.Folder(OlDefaultFolders.olFolderOutbox));
+            item.Close(OlInspectorClose.olDiscard);
+            item.Sent = true;
+            item.SentOn = DateTime.Now;
+            item.SenderEmailAddress = item.SenderName = Outlook.Session.Accounts[1].SmtpAddress;
+            item.MoveTo(Store.Folder(OlDefaultFolders.olFolderSentMail));
+            Pump(800);
+            Log("send", "\"" + item.Subject + "\" sent; " + Folders());
+        }
+
+        /// <summary>
+        /// A message arrives in the Inbox with transport headers From, To, Subject and the given
+        /// ones; the store notifies new mail.
+        /// </summary>
+        static void Deliver(string from, string subject, List<string> headers)
+        {
+            var inbox = Store.Folder(OlDefaultFolders.olFolderInbox);
+            var to = Outlook.Session.Accounts[1].SmtpAddress;
+            var item = new OutlookMailItem(Outlook, null) { Subject = subject, Sent = true, SentOn = DateTime.Now, SenderName = from, SenderEmailAddress = from };
+            item.Recipients.Add(to);
+            item.MoveTo(inbox);
+            var text = "From: " + from + "\r\nTo: " + to + "\r\nSubject: " + subject + "\r\n" +
+                string.Concat(headers.Select(h => h.Substring(0, h.IndexOf(':')).Trim() + ": " + h.Substring(h.IndexOf(':') + 1).Trim() + "\r\n"));
+            Mapi.SetProperty((MapiObject)item.MAPIOBJECT, Mapi.PR_TRANSPORT_MESSAGE_HEADERS_W, text);
+            int notified = Mapi.NotifyNewMail((MapiObject)Store.MAPIOBJECT, item.EntryID, inbox.EntryID);
+            Pump(800);
+            Log("deliver", "Inbox " + inbox.Contents.Count + " \"" + subject + "\" from " + from + " (" + notified + " store sink(s) notified): class " + item.MessageClass);
+        }
+
+        static OutlookMailItem InboxItem(int n)
+        {
+            return (OutlookMailItem)Store.Folder(OlDefaultFolders.olFolderInbox).Contents[n - 1];
+        }
+
+        /// <summary>
+        /// Selects a message in the explorer, which shows it in the reading pane.
+        /// </summary>
+        static void Select(int n)
+        {
+            var item = InboxItem(n);
+            _readingPaneRegion?.RaiseClose();
+            _explorer.Select(item);
+            _readingPaneRegion = ShowFormRegion(item, null);
+            Pump(800);
+            Log("select", "Inbox " + n + " \"" + item.Subject + "\": class " + item.MessageClass + "; reading pane: " + (_readingPaneRegion != null ? "form region " + RegionName : "the message") + "; add-in sinks: item " + item.Sinks);
+            Log("select", RibbonState(_explorer));
+        }
+
+        static void Open(int n)
+        {
+            var item = InboxItem(n);
+            item.Display();
+            Pump(800);
+            var inspector = (OutlookInspector)item.GetInspector;
+            Log("open", "inspector " + Outlook.Inspectors.Count + " \"" + item.Subject + "\": class " + item.MessageClass + "; page " + inspector.CurrentFormPage + (inspector.Region != null ? " (form region shown)" : "") + "; add-in sinks: inspector " + inspector.Sinks + ", item " + item.Sinks);
+            Log("open", RibbonState(inspector));
+        }
+
+        /// <summary>
+        /// Shows the add-in's form region for an item in an inspector, or in the reading pane
+        /// when there is none, if the add-in has storage for it.
+        /// </summary>
+        public static OutlookFormRegion ShowFormRegion(OutlookMailItem item, OutlookInspector inspector)
+        {
+            var mode = inspector == null ? OlFormRegionMode.olFormRegionPreview : item.Sent ? OlFormRegionMode.olFormRegionRead : OlFormRegionMode.olFormRegionCompose;
+            var startup = (FormRegionStartup)_addin;
+            if (startup.GetFormRegionStorage(RegionName, item, 1033, mode, OlFormRegionSize.olFormRegionTypeSeparate) == null)
+                return null;
+            var region = new OutlookFormRegion(item, mode);
+            startup.BeforeFormRegionShow(region);
+            return region;
+        }
+
+        /// <summary>
+        /// Outlook's exit: windows close, Quit, then the add-in is shut down and disconnected.
+        /// </summary>
+        static void Quit()
+        {
+            foreach (OutlookInspector inspector in Outlook.InspectorList.Items.ToList())
+                ((OutlookMailItem)inspector.CurrentItem).Close(OlInspectorClose.olDiscard);
+            _readingPaneRegion?.RaiseClose();
+            Outlook.RaiseQuit();
+            _explorer.RaiseClose();
+            Outlook.ExplorerList.Items.Remove(_explorer);
+            Array custom = new object[0];
+            ((IDTExtensibility2)_addin).OnBeginShutdown(ref custom);
+            ((IDTExtensibility2)_addin).OnDisconnection(ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
+            Pump(300);
+            Log("quit", ProgId + " disconnected; add-in sinks left: " + Outlook.Sinks + ", explorer " + _explorer.Sinks + "; " + Folders() + "; store maximum message size: " + (Mapi.GetProperty((MapiObject)Store.MAPIOBJECT, Mapi.PR_MAX_SUBMIT_MESSAGE_SIZE) ?? "not set"));
+        }
+
+        static string Folders()
+        {
+            return string.Join("; ", Store.Folders.Select(f => f.Describe()));
+        }
+
+        /// <summary>
+        /// Lets Outlook's window messages and timers run, as between the user's actions.
+        /// </summary>
+        static void Pump(int milliseconds)
+        {
+            var until = DateTime.UtcNow.AddMilliseconds(milliseconds);
+            while (DateTime.UtcNow < until)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>
+        /// Prints and cancels each modal dialog shown, so the actions run unattended.
+        /// </summary>
+        static void CloseDialogs()
+        {
+            var timer = new System.Windows.Forms.Timer { Interval = 500 };
+            timer.Tick += delegate
+            {
+                foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
+                {
+                    var text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form);
+                    Log("dialog", form.GetType().Name + " \"" + form.Text + "\"" + (text != null ? ": " + text : "") + " (cancelled)");
+                    form.DialogResult = DialogResult.Cancel;
+                }
+            };
+            timer.Start();
+        }
+
+        static void Log(string action, string text)
+        {
+            Console.WriteLine(action + ": " + text);
+        }
+
+        class RibbonUI : IRibbonUI
+        {
+            public void Invalidate()
+            {
+                _invalidations++;
+            }
+
+            public void InvalidateControl(string ControlID)
+            {
+                _invalidations++;
+            }
+        }
+
+        class RibbonControl : IRibbonControl
+        {
+            public RibbonControl(string id, object context)
+            {
+                Id = id;
+                Context = context;
+            }
+
+            public string Id { get; }
+            public dynamic Context { get; }
+            public string Tag => "";
+        }
+    }
+}
