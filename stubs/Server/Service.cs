@@ -47,7 +47,7 @@ namespace PritaTo.Server
     class UserEntry
     {
         public string Email, Password, IdentityProvider, DisplayName;
-        public bool PasswordExpired;
+        public bool PasswordExpired, TrialEnded;
     }
 
     class Rcpt
@@ -105,8 +105,9 @@ namespace PritaTo.Server
                 _users[f[0]] = new UserEntry
                 {
                     Email = f[0],
-                    Password = f[1] == "-" ? null : f[1].StartsWith("expired:") ? f[1].Substring(8) : f[1],
+                    Password = f[1] == "-" ? null : f[1].Substring(f[1].IndexOf(':') + 1),
                     PasswordExpired = f[1].StartsWith("expired:"),
+                    TrialEnded = f[1].StartsWith("trial-ended:"),
                     IdentityProvider = f.Length > 2 && f[2] != "-" ? f[2] : null,
                     DisplayName = f.Length > 3 ? f[3] : f[0]
                 };
@@ -464,6 +465,8 @@ namespace PritaTo.Server
         Item NewItem(BaseRequest r, Message message)
         {
             var user = RequireCaller(r);
+            if (user.TrialEnded)
+                throw new ServiceFault(402, "License", "Your trial has ended.", new LicenseFault { ReasonCode = InvalidLicenseReason.TrialExpired, ReasonMessage = "Your trial has ended." });
             if (message == null)
                 throw ServiceFault.Invalid("Message", "A message is required.", ValidationReason.MissingValue);
             var item = new Item { ID = NewId(20), Sender = user.Email, Message = message };
