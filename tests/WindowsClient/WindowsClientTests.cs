@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using Microsoft.Win32;
 using PritaTo.Client.API;
 using PritaTo.Client.Common;
 using PritaTo.Client.Common.Enums;
@@ -90,6 +91,19 @@ namespace PritaTo.Tests.WindowsClient
             _server.RunWindowsClient("-exitAll");
 
             Assert.True(tray.WaitForExit(10000));
+        }
+
+        [Fact]
+        public void FirstRunMakesTheClientTheDefaultMailApp()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(@"Software\Clients\Mail", false);
+            PritaToSettings.CurrentUser.SetAsDefaultOnFirstRun = true;
+            PritaToState.CurrentUser.IsWinClientFirstRun = true;
+
+            _server.RunWindowsClient("-exitAll");
+
+            Assert.True(PritaToSettings.CurrentUser.IsSetAsDefaultMapiProvider);
+            Assert.False(PritaToState.CurrentUser.IsWinClientFirstRun);
         }
 
         [Fact]
