@@ -33,6 +33,21 @@ namespace PritaTo.Tests.Options
             }
         }
 
+        [Fact]
+        public void TestMessagesReachTheDefaultMailHandler()
+        {
+            var opened = BrowserLog.Capture(() =>
+            {
+                SendTestMessageHelper.TestMapi(false);
+                SendTestMessageHelper.TestMailTo("bob@example.org");
+            }, 2);
+
+            Assert.Equal(2, opened.Length);
+            Assert.All(opened, url => Assert.Contains("subject=PritaTo%20test%20message", url));
+            Assert.StartsWith("mailto:?subject=", opened[0]);
+            Assert.StartsWith("mailto:bob@example.org?subject=", opened[1]);
+        }
+
         /// <summary>
         /// Edits a row the way the property grid does: found by its shown name, typed as text.
         /// </summary>
