@@ -86,7 +86,7 @@ namespace PritaTo.OutlookAddin
             if (!disposing)
                 return;
 
-            if (_customControl != null)
+            if (_customControl != null && !_customControl.Disposing)
                 _customControl.Dispose();
 
             if (_subclassedWindow != null)

@@ -130,11 +130,11 @@ namespace PritaTo.OutlookAddin
 			// HKEY_CURRENT_USER\Software\Microsoft\Office\16.0\Common\.
 			if (majorVersion >= 15)
 			{
-				selectedTheme = (int)Registry.GetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Office\" + majorVersion.ToString() + ".0" + @"\Common\", "UI Theme", 0);
+				selectedTheme = (int)(Registry.GetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Office\" + majorVersion.ToString() + ".0" + @"\Common\", "UI Theme", 0) ?? 0);
 			}
 			else
 			{
-				selectedTheme = (int)Registry.GetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Office\" + majorVersion.ToString() + ".0" + @"\Common\", "Theme", 0);
+				selectedTheme = (int)(Registry.GetValue(@"HKEY_CURRENT_USER\Software\Microsoft\Office\" + majorVersion.ToString() + ".0" + @"\Common\", "Theme", 0) ?? 0);
 			}
 
 			// Zero is treated as "no theme stored". Registry.GetValue returns the default 0 when

@@ -111,7 +111,7 @@ namespace PritaTo.OutlookAddin {
         /// disposed only when it is not already disposing.
         /// </summary>
         public override void Dispose() {
-            if (_mailItem != null) {
+            if (_mailItem != null && _viewMessageControl != null) {
                 ReadMailItemEventWrapper.UnbindEvents(_mailItem);
                 _mailItem = null;
             }
@@ -192,7 +192,7 @@ namespace PritaTo.OutlookAddin {
                     Subject = _mailItem.Subject,
                     SenderName = _mailItem.SenderName,
                     SenderEmail = _mailItem.SenderEmailAddress,
-                    SentOn = _mailItem.SentOn
+                    SentOn = _mailItem.SentOn.ToUniversalTime()
                 };
             }
             catch (System.Exception ex) {

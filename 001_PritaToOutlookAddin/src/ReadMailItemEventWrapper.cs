@@ -98,7 +98,7 @@ namespace PritaTo.OutlookAddin
 		{
 			// The region must match this wrapper's tracker key and be in the Open pane; any other
 			// pane takes the plain-mail branch below.
-			ReadFormRegion readFormRegion = WrapperBase<ReadFormRegion>.Wrappers.FirstOrDefault(r => r.TrackerKey == this._trackerKey && r.ViewMessageControl.CurrentPane == ViewMessagePane.Open);
+			ReadFormRegion readFormRegion = WrapperBase<ReadFormRegion>.Wrappers.FirstOrDefault(r => r.TrackerKey == this._trackerKey && r.ViewMessageControl?.CurrentPane == ViewMessagePane.Open);
 			// Outlook's default reply stays allowed on the protected path; only the plain-mail
 			// branch can set this to true.
 			cancelDefault = false;
@@ -331,10 +331,8 @@ namespace PritaTo.OutlookAddin
 									break;
 
 								default:
-									// Only the three reply and forward actions reach here; the
-									// exception's message and parameter name are passed in swapped
-									// order.
-									throw new ArgumentException("action", "Invalid reply/forward action.");
+									// Only the three reply and forward actions reach here.
+									throw new ArgumentException("Invalid reply/forward action.", "action");
 							}
 
 							// Quoting runs before the progress dialog is shown, so the body is set

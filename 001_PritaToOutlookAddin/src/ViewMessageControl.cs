@@ -311,7 +311,7 @@ namespace PritaTo.OutlookAddin
 
 						break;
 					default:
-						throw new ArgumentException("pane", "Invalid pane.");
+						throw new ArgumentException("Invalid pane.", "pane");
 				}
 			}
 
@@ -418,6 +418,8 @@ namespace PritaTo.OutlookAddin
 			using (new SuspendDrawing(this))
 			{
 				this.Visible = true;
+				// Loads the control where showing a parentless control does not create it (Mono).
+				this.CreateControl();
 			}
 		}
 

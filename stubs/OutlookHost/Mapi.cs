@@ -4,6 +4,7 @@
 // cannot hand back, are kept on the object. It also raises the store's new-mail notification.
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using PritaTo.Client.Common;
@@ -25,6 +26,8 @@ namespace PritaTo.Stubs.OutlookHost
         public const uint PR_TRANSPORT_MESSAGE_HEADERS_W = 0x007D001F;
         public const uint PR_ATTACH_DATA_BIN = 0x37010102;
         public const uint PR_MAX_SUBMIT_MESSAGE_SIZE = 0x666D0003;
+        public const uint PR_SENDER_NAME_W = 0x0C1A001F;
+        public const uint PR_CLIENT_SUBMIT_TIME = 0x00390040;
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         delegate int GetOnePropDelegate(stdole.IUnknown obj, uint tag, out uint type, out long value, StringBuilder text, int capacity, out int needed);
@@ -44,13 +47,12 @@ namespace PritaTo.Stubs.OutlookHost
         static IntPtr _module;
 
         /// <summary>
-        /// The MapiNet64.dll the add-in loaded (a name without a path gives the loaded module);
-        /// loaded from the program's folder if the add-in has not loaded it yet.
+        /// The MapiNet64.dll the add-in loaded (a copy of its own), which it loads on first use.
         /// </summary>
         static T Export<T>(string name) where T : class
         {
             if (_module == IntPtr.Zero)
-                _module = Win32.LoadLibrary("MapiNet64.dll");
+                _module = (IntPtr)Type.GetType("PritaTo.OutlookAddin.MapiNet, PritaTo.OutlookAddin").GetProperty("hMapiNetDll", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             return Marshal.GetDelegateForFunctionPointer(Win32.GetProcAddress(_module, name), typeof(T)) as T;
         }
 

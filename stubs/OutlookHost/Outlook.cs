@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.Outlook;
 using Application = Microsoft.Office.Interop.Outlook.Application;
@@ -466,15 +467,16 @@ namespace PritaTo.Stubs.OutlookHost
         readonly OutlookApplication _application;
         OutlookFolder _folder;
         OutlookInspector _inspector;
-        string _subject = "", _body = "";
+        string _subject = "", _body = "", _html;
         ItemEvents_10_ReplyEventHandler _reply;
         ItemEvents_10_ReplyAllEventHandler _replyAll;
         ItemEvents_10_ForwardEventHandler _forward;
         ItemEvents_10_CloseEventHandler _close;
         ItemEvents_10_PropertyChangeEventHandler _propertyChange;
 
-        public OutlookMailItem(OutlookApplication application, OutlookFolder folder)
+        public OutlookMailItem(OutlookApplication application, OutlookFolder folder, MapiObject mapiObject = null)
         {
+            MAPIOBJECT = mapiObject ?? new MapiObject();
             _application = application ?? Program.Outlook;
             var session = (OutlookNameSpace)_application.Session;
             _folder = folder;
@@ -484,8 +486,8 @@ namespace PritaTo.Stubs.OutlookHost
         }
 
         public string Subject { get => _subject; set { _subject = value; OnChanged("Subject"); } }
-        public string Body { get => _body; set { _body = value; OnChanged("Body"); } }
-        public string HTMLBody { get => "<html><body>" + System.Net.WebUtility.HtmlEncode(_body) + "</body></html>"; set { _body = value; OnChanged("HTMLBody"); } }
+        public string Body { get => _html == null ? _body : System.Net.WebUtility.HtmlDecode(Regex.Replace(Regex.Replace(_html, "<(head|style)[^>]*>.*?</\\1>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase), "<[^>]*>", "")); set { _body = value; _html = null; OnChanged("Body"); } }
+        public string HTMLBody { get => _html ?? "<html><body>" + System.Net.WebUtility.HtmlEncode(_body) + "</body></html>"; set { _html = value; OnChanged("HTMLBody"); } }
         public OlBodyFormat BodyFormat { get; set; } = OlBodyFormat.olFormatHTML;
         public string MessageClass { get; set; } = "IPM.Note";
         public string EntryID { get; private set; } = "";
@@ -507,7 +509,7 @@ namespace PritaTo.Stubs.OutlookHost
         public Attachments Attachments { get; } = new OutlookAttachments();
         public PropertyAccessor PropertyAccessor { get; }
         public dynamic Parent => _folder ?? Store.GetDefaultFolder(OlDefaultFolders.olFolderDrafts);
-        public dynamic MAPIOBJECT { get; } = new MapiObject();
+        public dynamic MAPIOBJECT { get; }
         public OutlookFolder Folder => _folder;
         public string Sinks => (Ids.Count(_propertyChange) + Ids.Count(_close) + Ids.Count(_reply) + Ids.Count(_replyAll) + Ids.Count(_forward)).ToString();
         Store Store => ((OutlookNameSpace)_application.Session).DefaultStore;
@@ -584,11 +586,16 @@ namespace PritaTo.Stubs.OutlookHost
         public MailItem Forward() => Respond("FW: ", false);
 
         /// <summary>
-        /// A new message answering this one; the add-in may cancel it in the item's event.
+        /// A new message answering this one, quoting it under a header made from its MAPI sender
+        /// properties as Outlook does; the add-in may cancel it in the item's event.
         /// </summary>
         MailItem Respond(string prefix, bool all)
         {
-            var response = new OutlookMailItem(_application, null) { _subject = prefix + Subject, _body = Body };
+            var from = (string)Mapi.GetProperty((MapiObject)MAPIOBJECT, Mapi.PR_SENDER_NAME_W) ?? SenderName;
+            var sent = (DateTime?)Mapi.GetProperty((MapiObject)MAPIOBJECT, Mapi.PR_CLIENT_SUBMIT_TIME) ?? SentOn;
+            var header = string.Join("<br>", new[] { "From: " + from, "Sent: " + sent, "To: " + string.Join("; ", ((OutlookRecipients)Recipients).Items.Select(r => r.Address)), "Subject: " + Subject }.Select(System.Net.WebUtility.HtmlEncode));
+            var original = Regex.Match(HTMLBody, "<body[^>]*>(.*)</body>", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+            var response = new OutlookMailItem(_application, null) { _subject = prefix + Subject, _html = "<html><body><br><hr><p>" + header + "</p>" + (original.Success ? original.Groups[1].Value : HTMLBody) + "</body></html>" };
             if (prefix == "RE: ")
             {
                 response.Recipients.Add(SenderEmailAddress);
@@ -632,10 +639,21 @@ namespace PritaTo.Stubs.OutlookHost
         public string Subject => "";
         public dynamic MAPIOBJECT { get; } = new MapiObject();
 
+        /// <summary>
+        /// Saved as a note (IPM.Note), the item is a mail item from then on, with its properties.
+        /// </summary>
         public void Save()
         {
-            if (string.IsNullOrEmpty(EntryID))
-                EntryID = Ids.New();
+            if (!string.IsNullOrEmpty(EntryID))
+                return;
+            if (MessageClass == "IPM.Note" && _folder != null)
+            {
+                var mail = new OutlookMailItem(null, null, (MapiObject)MAPIOBJECT);
+                mail.MoveTo(_folder);
+                EntryID = mail.EntryID;
+                return;
+            }
+            EntryID = Ids.New();
             _folder?.Put(this);
         }
     }
@@ -770,6 +788,7 @@ namespace PritaTo.Stubs.OutlookHost
             FormRegionMode = mode;
             Win32.SetParent(_bodyArea.Handle, _window.Handle);
             Win32.SetParent(_formHost.Handle, _bodyArea.Handle);
+            SetWindowPos(_bodyArea.Handle, IntPtr.Zero, 0, 0, 800, 600, 0);
         }
 
         public dynamic Item { get; }
@@ -778,6 +797,75 @@ namespace PritaTo.Stubs.OutlookHost
         public Microsoft.Vbe.Interop.Forms.Controls Controls => this;
         public event FormRegionEvents_CloseEventHandler Close;
         public int Sinks => Ids.Count(Close);
+
+        /// <summary>
+        /// What the add-in shows in place of the body area: the text of each visible label, box,
+        /// button and link of the control it placed there (by SetParent), in order.
+        /// </summary>
+        public string Shown()
+        {
+            var texts = Visible(Hosted()).Where(c => (c is Label || c is ButtonBase || c is TextBoxBase) && c.Text.Trim().Length > 0);
+            return string.Join(" | ", texts.Select(c => c.Text.Trim().Replace("\r", "").Replace("\n", " ")));
+        }
+
+        /// <summary>
+        /// Clicks the visible button or link of what the add-in shows whose text is (or starts
+        /// with) text; else right-clicks the visible control whose text starts with target (any,
+        /// when none is given) and picks text from the menu it shows. False when there is none.
+        /// </summary>
+        public bool Click(string text, string target)
+        {
+            var controls = Visible(Hosted()).ToList();
+            var button = controls.FirstOrDefault(c => (c is ButtonBase || c is Label) && c.Text.Trim() == text) ?? controls.FirstOrDefault(c => (c is ButtonBase || c is Label) && c.Text.StartsWith(text));
+            if (button != null && target == null)
+            {
+                typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(button, new object[] { EventArgs.Empty });
+                return true;
+            }
+            foreach (var control in controls.Where(c => c.ContextMenuStrip != null && (target == null || c.Text.StartsWith(target))))
+            {
+                var menu = control.ContextMenuStrip;
+                menu.Show(control, System.Drawing.Point.Empty);
+                var item = menu.Items.OfType<ToolStripMenuItem>().FirstOrDefault(i => i.Available && i.Text == text);
+                menu.Close();
+                if (item != null)
+                {
+                    item.PerformClick();
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The control the add-in placed in the body area, and its visible descendants.
+        /// </summary>
+        Control Hosted()
+        {
+            for (IntPtr h = FindWindowExW(_bodyArea.Handle, IntPtr.Zero, null, null); h != IntPtr.Zero; h = FindWindowExW(_bodyArea.Handle, h, null, null))
+            {
+                var control = Control.FromHandle(h);
+                if (control != null && control != _formHost)
+                    return control;
+            }
+            return null;
+        }
+
+        static IEnumerable<Control> Visible(Control control)
+        {
+            if (control == null || !control.Visible)
+                yield break;
+            yield return control;
+            foreach (Control child in control.Controls)
+                foreach (var c in Visible(child))
+                    yield return c;
+        }
+
+        [DllImport("user32.dll")]
+        static extern bool SetWindowPos(IntPtr hwnd, IntPtr insertAfter, int x, int y, int cx, int cy, uint flags);
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        static extern IntPtr FindWindowExW(IntPtr parent, IntPtr childAfter, string className, string windowName);
 
         dynamic Microsoft.Vbe.Interop.Forms.Controls.Item(object varg)
         {

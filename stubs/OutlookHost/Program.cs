@@ -3,10 +3,15 @@
 // does (OnConnection, GetCustomUI and the ribbons' onLoad, OnStartupComplete, form regions,
 // ribbon callbacks by name, OnBeginShutdown, OnDisconnection) into the in-memory Outlook of
 // Outlook.cs, and plays the user's actions given on the command line, printing each with the
-// state it leaves. Modal dialogs the add-in opens are printed and cancelled.
+// state it leaves. Modal dialogs the add-in opens are printed and cancelled, or answered as
+// queued by "answer".
 // Usage: OutlookHost.exe [-account ADDRESS] ACTION...
+//   answer [CONTROLNAME=VALUE...] BUTTONTEXT    for a later modal dialog holding these controls and
+//                                               button (or link): set their values, click it
 //   compose TO[,TO...] SUBJECT BODY [FILE...]   write a message in a new inspector
-//   click CONTROLID [ITEM]                      a ribbon control of the window in front
+//   click CONTROLID [ITEM]                      a ribbon control of the window in front, Outlook's
+//                                               Reply/ReplyAll/Forward, or a button, link or menu
+//                                               item (of control ITEM) of its form region
 //   send                                        send the message in front
 //   deliver FROM SUBJECT [NAME:VALUE...]        a message with these headers arrives in the Inbox
 //   select N | open N                           the Nth Inbox message in the reading pane | an inspector
@@ -32,13 +37,16 @@ namespace PritaTo.Stubs.OutlookHost
     {
         const string ProgId = "PritaTo.OutlookAddin.Connect";
         const string RegionName = "PTInspectorReadRegion";
-        static readonly string[] Verbs = { "compose", "click", "send", "deliver", "select", "open", "wait", "quit" };
+        static readonly string[] Verbs = { "answer", "compose", "click", "send", "deliver", "select", "open", "wait", "quit" };
         static readonly string[] RibbonIds = { "Microsoft.Outlook.Explorer", "Microsoft.Outlook.Mail.Compose", "Microsoft.Outlook.Mail.Read", "Microsoft.Outlook.Post.Compose" };
         static readonly Dictionary<string, XDocument> Ribbons = new Dictionary<string, XDocument>();
         static object _addin;
         static OutlookExplorer _explorer;
         static OutlookFormRegion _readingPaneRegion;
         static int _invalidations;
+        static readonly List<List<string>> Answers = new List<List<string>>();
+        static readonly Dictionary<Form, DateTime> Dialogs = new Dictionary<Form, DateTime>();
+        static DateTime _answered;
 
         public static OutlookApplication Outlook;
 
@@ -66,13 +74,14 @@ namespace PritaTo.Stubs.OutlookHost
                 {
                     switch (verb)
                     {
+                        case "answer": Answers.Add(Rest(args)); break;
                         case "compose": Compose(args.Dequeue(), args.Dequeue(), args.Dequeue(), Rest(args)); break;
                         case "click": Click(args.Dequeue(), args.Count > 0 && !Verbs.Contains(args.Peek()) ? args.Dequeue() : null); break;
                         case "send": Send(); break;
                         case "deliver": Deliver(args.Dequeue(), args.Dequeue(), Rest(args)); break;
                         case "select": Select(int.Parse(args.Dequeue())); break;
                         case "open": Open(int.Parse(args.Dequeue())); break;
-                        case "wait": Pump(int.Parse(args.Dequeue())); break;
+                        case "wait": Pump(int.Parse(args.Dequeue())); LogShown(verb); break;
                         case "quit": args.Clear(); break;
                         default: Log(verb, "unknown action"); break;
                     }
@@ -135,6 +144,9 @@ namespace PritaTo.Stubs.OutlookHost
             Pump(2000);
             Log("start", "Outlook " + Outlook.Version + ", profile " + address + "; " + ProgId + " connected; add-in sinks: " + Outlook.Sinks + ", explorer " + _explorer.Sinks);
             Log("start", RibbonState(_explorer));
+            var wrapper = _addin.GetType().Assembly.GetType("PritaTo.OutlookAddin.ApplicationWrapper");
+            var outboxes = (IEnumerable<string>)wrapper.GetProperty("OutboxFolderIDs").GetValue(wrapper.GetProperty("Current").GetValue(null));
+            Log("start", "outboxes the add-in found: " + string.Join(", ", outboxes.Select(id => Outlook.Session.GetFolderFromID(id).Name)));
         }
 
         /// <summary>
@@ -211,7 +223,7 @@ namespace PritaTo.Stubs.OutlookHost
             var e = Ribbons[ribbonId].Descendants().FirstOrDefault(x => (string)x.Attribute("id") == id || x.Name.LocalName == "command" && (string)x.Attribute("idMso") == id);
             if (e == null)
             {
-                Log("click", ribbonId + " has no control " + id);
+                ClickOutside(id, item, window);
                 return;
             }
             var control = new RibbonControl(id, window);
@@ -242,6 +254,38 @@ namespace PritaTo.Stubs.OutlookHost
             }
             Pump(800);
             Log("click", id + result + "; " + RibbonState(Outlook.ActiveWindow()));
+        }
+
+        /// <summary>
+        /// A click on what is not the add-in's ribbon: Outlook's own Reply, ReplyAll or Forward of
+        /// the message in front, whose response opens unless the add-in cancels it; else a button,
+        /// link or context-menu item (of the control whose text starts with ITEM) of the window's
+        /// form region.
+        /// </summary>
+        static void ClickOutside(string id, string item, object window)
+        {
+            var region = FrontRegion();
+            if (id == "Reply" || id == "ReplyAll" || id == "Forward")
+            {
+                var message = (OutlookMailItem)(window is OutlookInspector ? ((OutlookInspector)window).CurrentItem : _explorer.SelectionList.Items.FirstOrDefault());
+                var response = (OutlookMailItem)(id == "Reply" ? message.Reply() : id == "ReplyAll" ? message.ReplyAll() : message.Forward());
+                response?.Display();
+                Pump(800);
+                var shown = (OutlookMailItem)((OutlookInspector)Outlook.ActiveWindow()).CurrentItem;
+                Log("click", id + "; inspector " + Outlook.Inspectors.Count + " \"" + shown.Subject + "\" to " + string.Join(",", ((OutlookRecipients)shown.Recipients).Items.Select(r => r.Address))
+                    + ", " + shown.Attachments.Count + " attachment(s): " + shown.HTMLBody.Replace("\r", "").Replace("\n", " "));
+                Log("click", RibbonState(Outlook.ActiveWindow()));
+            }
+            else if (region != null && region.Click(id, item))
+            {
+                Pump(800);
+                Log("click", id + (item != null ? " of " + item : "") + " in the form region");
+                LogShown("click");
+            }
+            else
+            {
+                Log("click", RibbonIdOf(window) + " has no control " + id);
+            }
         }
 
         static void Compose(string to, string subject, string body, List<string> files)
@@ -286,7 +330,7 @@ namespace PritaTo.Stubs.OutlookHost
             item.SenderEmailAddress = item.SenderName = Outlook.Session.Accounts[1].SmtpAddress;
             item.MoveTo(Store.Folder(OlDefaultFolders.olFolderSentMail));
             Pump(800);
-            Log("send", "\"" + item.Subject + "\" sent; " + Folders());
+            Log("send", "\"" + item.Subject + "\" sent to " + string.Join(", ", ((OutlookRecipients)item.Recipients).Items.Select(r => r.Address)) + " with " + item.Attachments.Count + " attachment(s) " + string.Join(", ", ((OutlookAttachments)item.Attachments).Items.Select(a => a.FileName)) + "; " + Folders());
         }
 
         /// <summary>
@@ -325,6 +369,27 @@ namespace PritaTo.Stubs.OutlookHost
             Pump(800);
             Log("select", "Inbox " + n + " \"" + item.Subject + "\": class " + item.MessageClass + "; reading pane: " + (_readingPaneRegion != null ? "form region " + RegionName : "the message") + "; add-in sinks: item " + item.Sinks);
             Log("select", RibbonState(_explorer));
+            LogShown("select");
+        }
+
+        /// <summary>
+        /// What the window in front shows of its message: the add-in's form region when its page
+        /// is the current one, else the message itself.
+        /// </summary>
+        static void LogShown(string action)
+        {
+            var inspector = Outlook.ActiveWindow() as OutlookInspector;
+            var item = (OutlookMailItem)(inspector != null ? inspector.CurrentItem : _explorer.SelectionList.Items.FirstOrDefault());
+            if (FrontRegion() != null)
+                Log(action, "form region shows: " + FrontRegion().Shown());
+            else if (item != null)
+                Log(action, (inspector != null ? "page " + inspector.CurrentFormPage : "reading pane") + " shows: " + item.Body);
+        }
+
+        static OutlookFormRegion FrontRegion()
+        {
+            var inspector = Outlook.ActiveWindow() as OutlookInspector;
+            return inspector == null ? _readingPaneRegion : inspector.CurrentFormPage == RegionName ? inspector.Region : null;
         }
 
         static void Open(int n)
@@ -335,6 +400,7 @@ namespace PritaTo.Stubs.OutlookHost
             var inspector = (OutlookInspector)item.GetInspector;
             Log("open", "inspector " + Outlook.Inspectors.Count + " \"" + item.Subject + "\": class " + item.MessageClass + "; page " + inspector.CurrentFormPage + (inspector.Region != null ? " (form region shown)" : "") + "; add-in sinks: inspector " + inspector.Sinks + ", item " + item.Sinks);
             Log("open", RibbonState(inspector));
+            LogShown("open");
         }
 
         /// <summary>
@@ -389,21 +455,66 @@ namespace PritaTo.Stubs.OutlookHost
         }
 
         /// <summary>
-        /// Prints and cancels each modal dialog shown, so the actions run unattended.
+        /// Answers the front-most modal dialog the first queued answer fits; prints and cancels
+        /// the others, so the actions run unattended. While an answer waits or a dialog was just
+        /// answered, a dialog is given 5 seconds to close itself first (progress, sign-in).
         /// </summary>
         static void CloseDialogs()
         {
             var timer = new System.Windows.Forms.Timer { Interval = 500 };
             timer.Tick += delegate
             {
-                foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).ToList())
+                var forms = System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).Reverse().ToList();
+                var fit = forms.FirstOrDefault(f => Answers.Any(a => AnswerButton(f, a) != null));
+                if (fit != null)
                 {
+                    var answer = Answers.First(a => AnswerButton(fit, a) != null);
+                    Answers.Remove(answer);
+                    _answered = DateTime.UtcNow;
+                    Log("dialog", fit.GetType().Name + " \"" + fit.Text + "\" (answered: " + string.Join(" ", answer) + ")");
+                    fit.BeginInvoke(new Action(() => Answer(fit, answer)));
+                    return;
+                }
+                foreach (var form in forms)
+                {
+                    if (!Dialogs.ContainsKey(form))
+                        Dialogs[form] = DateTime.UtcNow;
+                    if ((Answers.Count > 0 || DateTime.UtcNow < _answered.AddSeconds(5)) && DateTime.UtcNow < Dialogs[form].AddSeconds(5))
+                        continue;
                     var text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form);
                     Log("dialog", form.GetType().Name + " \"" + form.Text + "\"" + (text != null ? ": " + text : "") + " (cancelled)");
                     form.DialogResult = DialogResult.Cancel;
                 }
             };
             timer.Start();
+        }
+
+        /// <summary>
+        /// The button or link of the dialog with the answer's text (the last word), if the dialog
+        /// also holds the controls the answer names.
+        /// </summary>
+        static Control AnswerButton(Form form, List<string> answer)
+        {
+            if (answer.Take(answer.Count - 1).Any(a => form.Controls.Find(a.Substring(0, a.IndexOf('=')), true).Length == 0))
+                return null;
+            return Descendants(form).FirstOrDefault(c => (c is ButtonBase || c is LinkLabel) && c.Text.Replace("&", "") == answer.Last());
+        }
+
+        static void Answer(Form form, List<string> answer)
+        {
+            foreach (var a in answer.Take(answer.Count - 1))
+                form.Controls.Find(a.Substring(0, a.IndexOf('=')), true)[0].Text = a.Substring(a.IndexOf('=') + 1);
+            var button = AnswerButton(form, answer);
+            var link = button as LinkLabel;
+            if (link != null)
+                typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+            else
+                ((IButtonControl)button).PerformClick();
+        }
+
+        static IEnumerable<Control> Descendants(Control control)
+        {
+            return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
         }
 
         static void Log(string action, string text)

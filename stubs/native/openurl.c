@@ -2,10 +2,12 @@
    Mono 6.8 on Linux never reaches xdg-open for a URL: it first looks for the URL as a program
    under the current directory, then gives up. Loaded with LD_PRELOAD, this library makes that
    first look succeed for "<dir>/http(s)://..." and runs `xdg-open <url>` (stubs/bin/xdg-open, the
-   browser stand-in, when it is first on PATH) instead of the program. A mailto: link and a text
-   file (the log the client opens) are handed to xdg-open the same way. */
+   browser stand-in, when it is first on PATH) instead of the program. A mailto: link and a file
+   that is no program (the log or an attachment the client opens) are handed to xdg-open the same
+   way. */
 #define _GNU_SOURCE
 #include <dlfcn.h>
+#include <fcntl.h>
 #include <string.h>
 #include <sys/stat.h>
 #include <unistd.h>
@@ -13,11 +15,10 @@
 static const char *url_in(const char *path)
 {
     const char *p;
-    size_t n;
+    struct stat st;
     if (path == NULL || path[0] != '/')
         return NULL;
-    n = strlen(path);
-    if (n > 4 && strcmp(path + n - 4, ".txt") == 0)
+    if (fstatat(AT_FDCWD, path, &st, 0) == 0 && S_ISREG(st.st_mode) && !(st.st_mode & 0111))
         return path;
     if ((p = strstr(path, "/http://")) == NULL && (p = strstr(path, "/https://")) == NULL && (p = strstr(path, "/mailto:")) == NULL)
         return NULL;

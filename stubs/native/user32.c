@@ -14,10 +14,12 @@ static Entry *entries;
 static int count, capacity;
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 
-/* Indexes 1 and 2 are never GWL_* indexes (they are 0 or negative): they hold the parent and
-   whether ShowWindow hid the window. */
+/* Indexes 1 to 4 are never GWL_* indexes (they are 0 or negative): they hold the parent,
+   whether ShowWindow hid the window, and its position and size set through SetWindowPos. */
 #define PARENT_INDEX 1
 #define HIDDEN_INDEX 2
+#define POS_INDEX 3
+#define SIZE_INDEX 4
 
 static intptr_t get_value(void *hwnd, int index)
 {
@@ -97,17 +99,28 @@ void *FindWindowExW(void *parent, void *childAfter, const WCHAR *className, cons
     return found;
 }
 
-/* No geometry is kept: window rectangles are unknown, points stay as they are and moves are
-   accepted. */
+/* Geometry is what SetWindowPos set (empty until then), taken as screen coordinates of windows
+   placed at the screen's origin, so points stay as they are. */
 int GetWindowRect(void *hwnd, int32_t *rect)
 {
-    rect[0] = rect[1] = rect[2] = rect[3] = 0;
-    return 0;
+    intptr_t pos = get_value(hwnd, POS_INDEX), size = get_value(hwnd, SIZE_INDEX);
+    rect[0] = (int32_t)(pos >> 32);
+    rect[1] = (int32_t)pos;
+    rect[2] = rect[0] + (int32_t)(size >> 32);
+    rect[3] = rect[1] + (int32_t)size;
+    return 1;
 }
 
 int ScreenToClient(void *hwnd, int32_t *point) { return 1; }
 
-int SetWindowPos(void *hwnd, void *insertAfter, int x, int y, int cx, int cy, uint32_t flags) { return 1; }
+int SetWindowPos(void *hwnd, void *insertAfter, int x, int y, int cx, int cy, uint32_t flags)
+{
+    if (!(flags & 0x2)) /* SWP_NOMOVE */
+        set_value(hwnd, POS_INDEX, ((intptr_t)x << 32) | (uint32_t)y);
+    if (!(flags & 0x1)) /* SWP_NOSIZE */
+        set_value(hwnd, SIZE_INDEX, ((intptr_t)cx << 32) | (uint32_t)cy);
+    return 1;
+}
 
 intptr_t SendMessageW(void *hwnd, uint32_t msg, intptr_t wParam, intptr_t lParam) { return 0; }
 

@@ -70,6 +70,7 @@ namespace PritaTo.Client.Common.UI
             lblCode.Text = "&Code:";
 
             this.txtCode = new TextBox();
+            this.txtCode.Name = "txtCode";
             this.txtCode.Location = new Point(70, 124);
             this.txtCode.Size = new Size(150, 20);
             this.txtCode.Enabled = false;

@@ -45,6 +45,7 @@ namespace PritaTo.Client.Common.UI
             lblAnswer.Text = "&Answer:";
 
             this.txtAnswer = new TextBox();
+            this.txtAnswer.Name = "txtAnswer";
             this.txtAnswer.Location = new Point(70, 106);
             this.txtAnswer.Size = new Size(358, 20);
 

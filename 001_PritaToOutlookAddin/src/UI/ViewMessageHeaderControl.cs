@@ -152,7 +152,7 @@ namespace PritaTo.OutlookAddin.UI
 			this.SuspendLayout();
 			if (!_scale.HasValue)
 			{
-				using (var g = this.CreateGraphics())
+				using (var g = Graphics.FromHwnd(IntPtr.Zero))
 				{
 					// Scale is measured once and cached; 96 DPI gives 1.0 and 144 DPI gives 1.5.
 					_scale = new SizeF(g.DpiX / 96.0f, g.DpiY / 96.0f);
