@@ -346,19 +346,20 @@ namespace PritaTo.OutlookAddin
 				DateTime expiryTime = this._mailItem.ExpiryTime;
 				ComposeMessageSettings forItem2 = ComposeMessageSettings.GetForItem(this._mailItem);
 				// Outlook uses a far-future year for "no expiry"; below 3000 the expiry is
-				// converted to a duration from now and clamped into the policy's range, e.g. an
-				// expiry 2 days away with a 7-day minimum becomes 7 days.
+				// converted to a duration from now and clamped into the policy's range before it is
+				// stored, e.g. an expiry 2 days away with a 7-day minimum becomes 7 days.
 				if (expiryTime.Year < 3000)
 				{
-					forItem2.Expiration = expiryTime.Subtract(DateTime.Now);
-					if (forItem2.Expiration < this.MessagePolicy.ExpirationMinimum)
+					TimeSpan expiration = expiryTime.Subtract(DateTime.Now);
+					if (expiration < this.MessagePolicy.ExpirationMinimum)
 					{
-						forItem2.Expiration = this.MessagePolicy.ExpirationMinimum;
+						expiration = this.MessagePolicy.ExpirationMinimum;
 					}
-					if (forItem2.Expiration > this.MessagePolicy.ExpirationMaximum)
+					if (expiration > this.MessagePolicy.ExpirationMaximum)
 					{
-						forItem2.Expiration = this.MessagePolicy.ExpirationMaximum;
+						expiration = this.MessagePolicy.ExpirationMaximum;
 					}
+					forItem2.Expiration = expiration;
 				}
 				else if (this.MessagePolicy.ExpirationOptions.Contains(TimeSpan.Zero))
 				{

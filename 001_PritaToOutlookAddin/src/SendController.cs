@@ -222,13 +222,14 @@ namespace PritaTo.OutlookAddin
                     break;
 
                 }
-                catch (FaultException<ValidationFault>)
+                catch (FaultException<ValidationFault> ex)
                 {
                     // A validation fault does not cancel the send. It switches to the interactive
-                    // send dialog so the user can fix the message there.
+                    // send dialog, showing the fault, so the user can fix the message there.
                     ApplicationWrapper.Current.InvokeOnMainThread(delegate()
                     {
                     this.ShowSendDialog();
+                    this._sendForm.ShowValidationFault(ex);
                     });
                     break;
                 }
@@ -402,8 +403,9 @@ namespace PritaTo.OutlookAddin
             success = loginManager.DoSignIn(username, false, null);
             }); // end ApplicationWrapper.Current.InvokeOnMainThread
 
-            // After the sign-in changes, the cached client wrapper is dropped.
-            this._pt = null;
+            // After the sign-in changes, the cached client wrapper is replaced by one with the new
+            // session, which the storage resolver of the retried send uses.
+            this._pt = new PritaToClientWrapper(true);
 
             return success;
         }

@@ -28,6 +28,7 @@ namespace PritaTo.Stubs.OutlookHost
         public const uint PR_MAX_SUBMIT_MESSAGE_SIZE = 0x666D0003;
         public const uint PR_SENDER_NAME_W = 0x0C1A001F;
         public const uint PR_CLIENT_SUBMIT_TIME = 0x00390040;
+        public const uint PR_SENDER_EMAIL_ADDRESS_W = 0x0C1F001F;
 
         [UnmanagedFunctionPointer(CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         delegate int GetOnePropDelegate(stdole.IUnknown obj, uint tag, out uint type, out long value, StringBuilder text, int capacity, out int needed);
@@ -35,6 +36,8 @@ namespace PritaTo.Stubs.OutlookHost
         delegate int SetStringDelegate(stdole.IUnknown obj, uint tag, string value);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         delegate int SetIntDelegate(stdole.IUnknown obj, uint tag, int value);
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+        delegate int SetSysTimeDelegate(stdole.IUnknown obj, uint tag, long value);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         delegate int SetBinaryDelegate(stdole.IUnknown obj, uint tag, byte[] value, int length);
         [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
@@ -107,6 +110,8 @@ namespace PritaTo.Stubs.OutlookHost
                 Export<SetStringDelegate>("MapiSetOnePropString")(obj, tag, (string)value);
             else if (value is bool)
                 Export<SetIntDelegate>("MapiSetOnePropBool")(obj, tag, (bool)value ? 1 : 0);
+            else if (value is DateTime)
+                Export<SetSysTimeDelegate>("MapiSetOnePropSysTime")(obj, tag, ((DateTime)value).ToFileTime());
             else if (value is byte[])
             {
                 obj.BinaryProperties[tag >> 16] = (byte[])value;

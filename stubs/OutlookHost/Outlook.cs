@@ -158,11 +158,12 @@ namespace PritaTo.Stubs.OutlookHost
         }
 
         /// <summary>
-        /// A .msg file opens as a new unsent message of the default store.
+        /// A .msg file opens as a sent message outside any folder, as the add-in's sent-item
+        /// template is; the add-in fills it and moves it to a folder.
         /// </summary>
         public dynamic OpenSharedItem(string Path)
         {
-            return new OutlookMailItem(_application, null);
+            return new OutlookMailItem(_application, null) { Sent = true };
         }
     }
 
@@ -251,7 +252,16 @@ namespace PritaTo.Stubs.OutlookHost
 
         public string Describe()
         {
-            return Name + ": " + Contents.Count + (Contents.Count == 0 ? "" : " (" + string.Join(", ", Contents.Select(i => "\"" + i.Subject + "\" " + i.MessageClass)) + ")");
+            return Name + ": " + Contents.Count + (Contents.Count == 0 ? "" : " (" + string.Join(", ", Contents.Select(i => "\"" + i.Subject + "\" " + i.MessageClass + PickupID(i))) + ")");
+        }
+
+        /// <summary>
+        /// The pickup ID the add-in keeps on its sent copy of a protected message.
+        /// </summary>
+        static string PickupID(dynamic item)
+        {
+            var id = Mapi.GetProperty((MapiObject)item.MAPIOBJECT, "http://schemas.microsoft.com/mapi/string/{F697D419-984E-4271-8D03-FDC13D1CDE4A}/SentPickupID");
+            return id == null ? "" : " pickup ID " + id;
         }
     }
 
@@ -468,6 +478,8 @@ namespace PritaTo.Stubs.OutlookHost
         OutlookFolder _folder;
         OutlookInspector _inspector;
         string _subject = "", _body = "", _html;
+        DateTime _expiryTime = None;
+        bool _readReceiptRequested;
         ItemEvents_10_ReplyEventHandler _reply;
         ItemEvents_10_ReplyAllEventHandler _replyAll;
         ItemEvents_10_ForwardEventHandler _forward;
@@ -492,14 +504,15 @@ namespace PritaTo.Stubs.OutlookHost
         public string MessageClass { get; set; } = "IPM.Note";
         public string EntryID { get; private set; } = "";
         public bool Sent { get; set; }
-        public DateTime SentOn { get; set; } = None;
-        public string SenderName { get; set; } = "";
-        public string SenderEmailAddress { get; set; } = "";
+        // The sender and the time sent are MAPI properties, which the add-in also writes directly.
+        public DateTime SentOn { get => (DateTime?)Mapi.GetProperty((MapiObject)MAPIOBJECT, Mapi.PR_CLIENT_SUBMIT_TIME) ?? None; set => Mapi.SetProperty((MapiObject)MAPIOBJECT, Mapi.PR_CLIENT_SUBMIT_TIME, value); }
+        public string SenderName { get => (string)Mapi.GetProperty((MapiObject)MAPIOBJECT, Mapi.PR_SENDER_NAME_W) ?? ""; set => Mapi.SetProperty((MapiObject)MAPIOBJECT, Mapi.PR_SENDER_NAME_W, value); }
+        public string SenderEmailAddress { get => (string)Mapi.GetProperty((MapiObject)MAPIOBJECT, Mapi.PR_SENDER_EMAIL_ADDRESS_W) ?? ""; set => Mapi.SetProperty((MapiObject)MAPIOBJECT, Mapi.PR_SENDER_EMAIL_ADDRESS_W, value); }
         public string VotingResponse => "";
         public string VotingOptions => "";
         public DateTime DeferredDeliveryTime => None;
-        public DateTime ExpiryTime => None;
-        public bool ReadReceiptRequested => false;
+        public DateTime ExpiryTime { get => _expiryTime; set { _expiryTime = value; OnChanged("ExpiryTime"); } }
+        public bool ReadReceiptRequested { get => _readReceiptRequested; set { _readReceiptRequested = value; OnChanged("ReadReceiptRequested"); } }
         public bool OriginatorDeliveryReportRequested => false;
         public string SentOnBehalfOfName => "";
         public Account SendUsingAccount { get; set; }

@@ -4,7 +4,7 @@
 // ribbon callbacks by name, OnBeginShutdown, OnDisconnection) into the in-memory Outlook of
 // Outlook.cs, and plays the user's actions given on the command line, printing each with the
 // state it leaves. Modal dialogs the add-in opens are printed and cancelled, or answered as
-// queued by "answer".
+// queued by "answer"; a file dialog opens the files of the last "choose".
 // Usage: OutlookHost.exe [-account ADDRESS] ACTION...
 //   answer [CONTROLNAME=VALUE...] BUTTONTEXT    for a later modal dialog holding these controls and
 //                                               button (or link): set their values, click it
@@ -13,6 +13,8 @@
 //                                               Reply/ReplyAll/Forward, or a button, link or menu
 //                                               item (of control ITEM) of its form region
 //   send                                        send the message in front
+//   choose FILE...                              the files the next file dialog opens
+//   option NAME VALUE                           a message option of the message in front
 //   deliver FROM SUBJECT [NAME:VALUE...]        a message with these headers arrives in the Inbox
 //   select N | open N                           the Nth Inbox message in the reading pane | an inspector
 //   wait MILLISECONDS | quit
@@ -37,13 +39,15 @@ namespace PritaTo.Stubs.OutlookHost
     {
         const string ProgId = "PritaTo.OutlookAddin.Connect";
         const string RegionName = "PTInspectorReadRegion";
-        static readonly string[] Verbs = { "answer", "compose", "click", "send", "deliver", "select", "open", "wait", "quit" };
+        static readonly string[] Verbs = { "answer", "compose", "click", "send", "choose", "option", "deliver", "select", "open", "wait", "quit" };
         static readonly string[] RibbonIds = { "Microsoft.Outlook.Explorer", "Microsoft.Outlook.Mail.Compose", "Microsoft.Outlook.Mail.Read", "Microsoft.Outlook.Post.Compose" };
         static readonly Dictionary<string, XDocument> Ribbons = new Dictionary<string, XDocument>();
         static object _addin;
         static OutlookExplorer _explorer;
         static OutlookFormRegion _readingPaneRegion;
         static int _invalidations;
+        static List<string> _chosenFiles;
+        static readonly Form MainWindow = new Form { Text = "Inbox - Outlook", ShowInTaskbar = false };
         static readonly List<List<string>> Answers = new List<List<string>>();
         static readonly Dictionary<Form, DateTime> Dialogs = new Dictionary<Form, DateTime>();
         static DateTime _answered;
@@ -65,6 +69,10 @@ namespace PritaTo.Stubs.OutlookHost
             Outlook = new OutlookApplication(address);
             _explorer = new OutlookExplorer(Store.Folder(OlDefaultFolders.olFolderInbox));
             CloseDialogs();
+            // Outlook's main window is in front and owns the add-in's dialogs.
+            MainWindow.Show();
+            SetForegroundWindow(MainWindow.Handle);
+            MainWindow.EnabledChanged += AnswerFileDialog;
             Start(address);
 
             while (args.Count > 0)
@@ -78,6 +86,8 @@ namespace PritaTo.Stubs.OutlookHost
                         case "compose": Compose(args.Dequeue(), args.Dequeue(), args.Dequeue(), Rest(args)); break;
                         case "click": Click(args.Dequeue(), args.Count > 0 && !Verbs.Contains(args.Peek()) ? args.Dequeue() : null); break;
                         case "send": Send(); break;
+                        case "option": SetOption(args.Dequeue(), args.Dequeue()); break;
+                        case "choose": _chosenFiles = Rest(args).Select(Path.GetFullPath).ToList(); break;
                         case "deliver": Deliver(args.Dequeue(), args.Dequeue(), Rest(args)); break;
                         case "select": Select(int.Parse(args.Dequeue())); break;
                         case "open": Open(int.Parse(args.Dequeue())); break;
@@ -305,6 +315,19 @@ namespace PritaTo.Stubs.OutlookHost
         }
 
         /// <summary>
+        /// Sets a message option as Outlook's Options dialog does, e.g. ReadReceiptRequested True
+        /// or ExpiryTime 2030-01-31.
+        /// </summary>
+        static void SetOption(string name, string value)
+        {
+            var window = Outlook.ActiveWindow();
+            var property = typeof(OutlookMailItem).GetProperty(name);
+            property.SetValue(window.CurrentItem, Convert.ChangeType(value, property.PropertyType, System.Globalization.CultureInfo.InvariantCulture));
+            Pump(800);
+            Log("option", name + " " + value + "; " + RibbonState(window));
+        }
+
+        /// <summary>
         /// The Send button: Outlook raises ItemSend; a message the add-in lets go leaves through
         /// the Outbox for Sent Items and its inspector closes.
         /// </summary>
@@ -319,8 +342,13 @@ namespace PritaTo.Stubs.OutlookHost
             var item = (OutlookMailItem)inspector.CurrentItem;
             if (!Outlook.RaiseItemSend(item))
             {
-                Pump(800);
-                Log("send", "\"" + item.Subject + "\" kept back by the add-in; " + Folders());
+                // The add-in may send it itself; its wait form is up until it is done.
+                var until = DateTime.UtcNow.AddMinutes(2);
+                do
+                    Pump(800);
+                while (System.Windows.Forms.Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "PleaseWaitForm") && DateTime.UtcNow < until);
+                bool closed = !Outlook.InspectorList.Items.Contains(inspector);
+                Log("send", "\"" + item.Subject + "\" kept back by the add-in" + (closed ? ", its inspector closed" : "") + "; " + Windows() + Folders());
                 return;
             }
             item.MoveTo(Store.Folder(OlDefaultFolders.olFolderOutbox));
@@ -436,6 +464,15 @@ namespace PritaTo.Stubs.OutlookHost
             Log("quit", ProgId + " disconnected; add-in sinks left: " + Outlook.Sinks + ", explorer " + _explorer.Sinks + "; " + Folders() + "; store maximum message size: " + (Mapi.GetProperty((MapiObject)Store.MAPIOBJECT, Mapi.PR_MAX_SUBMIT_MESSAGE_SIZE) ?? "not set"));
         }
 
+        /// <summary>
+        /// The add-in's windows left open, with what their labels say.
+        /// </summary>
+        static string Windows()
+        {
+            return string.Concat(System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f != MainWindow && f.Visible).Select(f => "window " + f.GetType().Name + " \"" + f.Text + "\": "
+                + string.Join(" | ", Descendants(f).OfType<Label>().Where(l => l.Visible && l.Text.Length > 0).Select(l => l.Text.Replace("\n", " "))) + "; "));
+        }
+
         static string Folders()
         {
             return string.Join("; ", Store.Folders.Select(f => f.Describe()));
@@ -516,6 +553,37 @@ namespace PritaTo.Stubs.OutlookHost
         {
             return control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
         }
+
+        /// <summary>
+        /// A modal dialog disables Outlook's window before it shows: a file dialog among the
+        /// windows is then answered with the chosen files as it shows, and hidden, so the dialog
+        /// watch does not cancel it.
+        /// </summary>
+        static void AnswerFileDialog(object sender, EventArgs e)
+        {
+            const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+            var windows = (System.Collections.Hashtable)typeof(Form).Assembly.GetType("System.Windows.Forms.Hwnd").GetField("windows", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var form = MainWindow.Enabled || _chosenFiles == null ? null : windows.Keys.Cast<IntPtr>().Select(Control.FromHandle).OfType<Form>()
+                .FirstOrDefault(f => !f.Visible && f.GetType().GetField("owner", Private)?.GetValue(f) is FileDialog);
+            if (form == null)
+                return;
+            var files = _chosenFiles;
+            _chosenFiles = null;
+            EventHandler answer = null;
+            answer = delegate
+            {
+                form.VisibleChanged -= answer;
+                var dialog = (FileDialog)form.GetType().GetField("owner", Private).GetValue(form);
+                Log("dialog", dialog.GetType().Name + " \"" + dialog.Title + "\": " + string.Join(", ", files) + " chosen");
+                ((ComboBox)typeof(FileDialog).GetField("fileNameComboBox", Private).GetValue(dialog)).Text = string.Join(" ", files.Select(f => "\"" + f + "\""));
+                typeof(FileDialog).GetMethod("OnClickOpenSaveButton", Private).Invoke(dialog, new object[] { null, EventArgs.Empty });
+                form.Visible = false;
+            };
+            form.VisibleChanged += answer;
+        }
+
+        [DllImport("user32.dll")]
+        static extern bool SetForegroundWindow(IntPtr hWnd);
 
         static void Log(string action, string text)
         {

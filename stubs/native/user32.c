@@ -1,7 +1,7 @@
 /* Stands in for Windows' user32.dll on Linux: the window functions the Win32 class and the
    Outlook add-in import. There are no native windows here, so lookups by class or title find
    nothing; window longs, parents and hidden states set through these functions are kept in a
-   small table and read back. */
+   small table and read back, and so is the foreground window SetForegroundWindow names. */
 #include <stdint.h>
 #include <stdlib.h>
 #include <pthread.h>
@@ -55,7 +55,9 @@ static intptr_t set_value(void *hwnd, int index, intptr_t value)
     return 0;
 }
 
-void *GetForegroundWindow(void) { return 0; }
+static void *foreground;
+
+void *GetForegroundWindow(void) { return foreground; }
 
 void *FindWindowW(const WCHAR *className, const WCHAR *windowName) { return 0; }
 
@@ -138,4 +140,8 @@ int SetLayeredWindowAttributes(void *hwnd, uint32_t crKey, uint8_t alpha, uint32
 
 int DestroyIcon(void *icon) { return 1; }
 
-int SetForegroundWindow(void *hwnd) { return 1; }
+int SetForegroundWindow(void *hwnd)
+{
+    foreground = hwnd;
+    return 1;
+}
