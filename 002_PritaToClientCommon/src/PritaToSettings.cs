@@ -227,15 +227,21 @@ namespace PritaTo.Client.Common
 
         private T Get<T>(string name, T defaultValue)
         {
-            return Get(_hive, KeyName, name, Get(RegistryHive.LocalMachine, KeyName, name, defaultValue));
+            // The machine key is read only when the user's key lacks the value.
+            return Read(() => RegistryHelper.GetValueEitherView(_hive, KeyName, name)
+                ?? RegistryHelper.GetValueEitherView(RegistryHive.LocalMachine, KeyName, name), defaultValue);
         }
 
         internal static T Get<T>(RegistryHive hive, string keyName, string name, T defaultValue)
         {
+            return Read(() => RegistryHelper.GetValueEitherView(hive, keyName, name), defaultValue);
+        }
+
+        private static T Read<T>(Func<object> read, T defaultValue)
+        {
             try
             {
-                var value = RegistryHelper.GetValueEitherView(hive, keyName, name);
-                return StringFormatters.ConvertStringTo(Convert.ToString(value, CultureInfo.InvariantCulture), defaultValue);
+                return StringFormatters.ConvertStringTo(Convert.ToString(read(), CultureInfo.InvariantCulture), defaultValue);
             }
             catch (Exception)
             {
