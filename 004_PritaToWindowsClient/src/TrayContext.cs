@@ -210,9 +210,9 @@ namespace PritaTo.Windows.Client
             {
                 Type t = typeof(NotifyIcon);
                 // NotifyIcon shows its menu only on right click by default, so its non-public
-                // ShowContextMenu is called through reflection for left clicks; this breaks if
-                // that private method is renamed.
-                t.GetMethod("ShowContextMenu", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(_notifyIcon, null);
+                // ShowContextMenu is called through reflection for left clicks; a runtime without
+                // that method (Mono) leaves the left click to do nothing.
+                t.GetMethod("ShowContextMenu", BindingFlags.NonPublic | BindingFlags.Instance)?.Invoke(_notifyIcon, null);
             }
         }
     }

@@ -48,12 +48,14 @@ namespace PritaTo.Tests.Support
             {
                 foreach (Form form in Application.OpenForms)
                 {
-                    if (form.Modal)
+                    // A wait form stays open while its worker shows the dialog; the dialog may
+                    // run on the worker's thread.
+                    if (form.Modal && !(form is Client.Common.UI.PleaseWaitForm))
                     {
                         var text = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
                         shown = text != null ? (string)text.GetValue(form) : form.Text;
                         timer.Stop();
-                        form.Close();
+                        form.BeginInvoke((Action)form.Close);
                         return;
                     }
                 }

@@ -82,6 +82,19 @@ namespace PritaTo.Tests.WindowsClient
         }
 
         [Fact]
+        public void MailtoShowsTheLicenceRefusalAndSavesNoDraft()
+        {
+            _server.SignIn("frank@example.org", "frank-secret");
+            var compose = typeof(TrayContext).Assembly.GetType("PritaTo.Windows.Client.MailToHandler").GetMethod("Compose");
+            string shown = null;
+
+            var opened = BrowserLog.Capture(() => shown = Dialogs.CloseNext(() => compose.Invoke(null, new object[] { "mailto:bob@example.org?subject=Hi" })), 0);
+
+            Assert.Equal("Your trial has ended.", shown);
+            Assert.Empty(opened);
+        }
+
+        [Fact]
         public void ExitAllEndsEveryRunningCopy()
         {
             var tray = Process.Start(StandInServer.WindowsClientStart());

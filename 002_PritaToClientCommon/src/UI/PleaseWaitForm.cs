@@ -125,8 +125,8 @@ namespace PritaTo.Client.Common.UI
         public bool ForceActivateParentOnClose { get; set; }
 
         /// <summary>
-        /// Set from the worker, the result is applied on the UI thread, which closes a modal form;
-        /// it is also the result the form closes with when the work ends.
+        /// Set from the worker, the result is the one the form closes with when the work ends, so
+        /// the form stays open while the worker still shows an error.
         /// </summary>
         public new DialogResult DialogResult
         {
@@ -134,11 +134,7 @@ namespace PritaTo.Client.Common.UI
             set
             {
                 _workerResult = value;
-                if (InvokeRequired)
-                {
-                    _context.Post(delegate { ApplyDialogResult(value); }, null);
-                }
-                else
+                if (!InvokeRequired)
                 {
                     base.DialogResult = value;
                 }
