@@ -52,11 +52,11 @@ namespace PritaTo.Stubs.OutlookHost
         public event ApplicationEvents_11_QuitEventHandler Quit;
 
         /// <summary>
-        /// The window in front: the last inspector opened, else the explorer.
+        /// The window in front: the last inspector shown, else the explorer.
         /// </summary>
         public dynamic ActiveWindow()
         {
-            return (object)_inspectors.Items.LastOrDefault() ?? ActiveExplorer();
+            return (object)_inspectors.Items.Cast<OutlookInspector>().LastOrDefault(i => i.Shown) ?? ActiveExplorer();
         }
 
         public Explorer ActiveExplorer()
@@ -545,6 +545,9 @@ namespace PritaTo.Stubs.OutlookHost
 
         public void Display(object Modal = null)
         {
+            var explorer = (OutlookExplorer)_application.ActiveExplorer();
+            if (explorer?.ActiveInlineResponse == this)
+                explorer.CloseInlineResponse();
             var inspector = (OutlookInspector)GetInspector;
             if (!inspector.Shown)
             {
@@ -691,7 +694,7 @@ namespace PritaTo.Stubs.OutlookHost
         public OutlookSelection SelectionList { get; } = new OutlookSelection();
         public MAPIFolder CurrentFolder { get; }
         public Office.CommandBars CommandBars => null;
-        public dynamic ActiveInlineResponse => null;
+        public dynamic ActiveInlineResponse { get; private set; }
         public event ExplorerEvents_10_ActivateEventHandler Activate;
         public event ExplorerEvents_10_DeactivateEventHandler Deactivate;
         public event ExplorerEvents_10_SelectionChangeEventHandler SelectionChange;
@@ -704,6 +707,22 @@ namespace PritaTo.Stubs.OutlookHost
 
         public void RaiseActivate() => Activate?.Invoke();
         public void RaiseClose() => Close?.Invoke();
+
+        /// <summary>
+        /// A response written in the reading pane (Outlook 2013 and later) opens, or closes when it
+        /// is sent or popped out into an inspector.
+        /// </summary>
+        public void ShowInlineResponse(object item)
+        {
+            ActiveInlineResponse = item;
+            InlineResponse?.Invoke(item);
+        }
+
+        public void CloseInlineResponse()
+        {
+            ActiveInlineResponse = null;
+            InlineResponseClose?.Invoke();
+        }
 
         public void Select(object item)
         {
@@ -788,17 +807,20 @@ namespace PritaTo.Stubs.OutlookHost
 
     /// <summary>
     /// A form region: its form holds a "FormHost" control whose parent window is the body area
-    /// the add-in draws in, inside the window showing the item.
+    /// the add-in draws in, inside the window showing the item (the reading pane or an inspector).
     /// </summary>
     public class OutlookFormRegion : FormRegion, Microsoft.Vbe.Interop.Forms.UserForm, Microsoft.Vbe.Interop.Forms.Controls
     {
-        readonly Control _window = new Panel(), _bodyArea = new Panel();
+        readonly Form _window = new Form { ClientSize = new System.Drawing.Size(800, 600), ShowInTaskbar = false };
+        readonly Control _bodyArea = new Panel();
         readonly FormControl _formHost = new FormControl();
 
-        public OutlookFormRegion(object item, OlFormRegionMode mode)
+        public OutlookFormRegion(object item, OlFormRegionMode mode, string caption)
         {
             Item = item;
             FormRegionMode = mode;
+            _window.Text = caption;
+            _window.Tag = this;
             Win32.SetParent(_bodyArea.Handle, _window.Handle);
             Win32.SetParent(_formHost.Handle, _bodyArea.Handle);
             SetWindowPos(_bodyArea.Handle, IntPtr.Zero, 0, 0, 800, 600, 0);
@@ -810,6 +832,18 @@ namespace PritaTo.Stubs.OutlookHost
         public Microsoft.Vbe.Interop.Forms.Controls Controls => this;
         public event FormRegionEvents_CloseEventHandler Close;
         public int Sinks => Ids.Count(Close);
+
+        /// <summary>
+        /// Shows the window with the control the add-in placed in the body area, as Outlook shows
+        /// its reading pane or inspector.
+        /// </summary>
+        public void Show()
+        {
+            var hosted = Hosted();
+            if (hosted != null)
+                _window.Controls.Add(hosted);
+            _window.Show();
+        }
 
         /// <summary>
         /// What the add-in shows in place of the body area: the text of each visible label, box,

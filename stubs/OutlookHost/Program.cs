@@ -6,13 +6,16 @@
 // state it leaves. Modal dialogs the add-in opens are printed and cancelled, or answered as
 // queued by "answer"; a file dialog opens the files of the last "choose".
 // Usage: OutlookHost.exe [-account ADDRESS] ACTION...
-//   answer [CONTROLNAME=VALUE...] BUTTONTEXT    for a later modal dialog holding these controls and
-//                                               button (or link): set their values, click it
+//   answer [CONTROLNAME=VALUE...] BUTTONTEXT    for a later dialog or add-in window holding these
+//                                               controls and button (or link): set their values
+//                                               (True checks a box; ? asks on the console), click it
 //   compose TO[,TO...] SUBJECT BODY [FILE...]   write a message in a new inspector
 //   click CONTROLID [ITEM]                      a ribbon control of the window in front, Outlook's
 //                                               Reply/ReplyAll/Forward, or a button, link or menu
 //                                               item (of control ITEM) of its form region
-//   send                                        send the message in front
+//   inline reply|replyall|forward               a response to the selected message, written in
+//                                               the reading pane
+//   send                                        send the message in front (or the inline response)
 //   choose FILE...                              the files the next file dialog opens
 //   option NAME VALUE                           a message option of the message in front
 //   deliver FROM SUBJECT [NAME:VALUE...]        a message with these headers arrives in the Inbox
@@ -39,7 +42,7 @@ namespace PritaTo.Stubs.OutlookHost
     {
         const string ProgId = "PritaTo.OutlookAddin.Connect";
         const string RegionName = "PTInspectorReadRegion";
-        static readonly string[] Verbs = { "answer", "compose", "click", "send", "choose", "option", "deliver", "select", "open", "wait", "quit" };
+        static readonly string[] Verbs = { "answer", "compose", "click", "inline", "send", "choose", "option", "deliver", "select", "open", "wait", "quit" };
         static readonly string[] RibbonIds = { "Microsoft.Outlook.Explorer", "Microsoft.Outlook.Mail.Compose", "Microsoft.Outlook.Mail.Read", "Microsoft.Outlook.Post.Compose" };
         static readonly Dictionary<string, XDocument> Ribbons = new Dictionary<string, XDocument>();
         static object _addin;
@@ -85,6 +88,7 @@ namespace PritaTo.Stubs.OutlookHost
                         case "answer": Answers.Add(Rest(args)); break;
                         case "compose": Compose(args.Dequeue(), args.Dequeue(), args.Dequeue(), Rest(args)); break;
                         case "click": Click(args.Dequeue(), args.Count > 0 && !Verbs.Contains(args.Peek()) ? args.Dequeue() : null); break;
+                        case "inline": Inline(args.Dequeue()); break;
                         case "send": Send(); break;
                         case "option": SetOption(args.Dequeue(), args.Dequeue()); break;
                         case "choose": _chosenFiles = Rest(args).Select(Path.GetFullPath).ToList(); break;
@@ -298,6 +302,20 @@ namespace PritaTo.Stubs.OutlookHost
             }
         }
 
+        /// <summary>
+        /// Outlook 2013's response in the reading pane: the response to the selected message, unless
+        /// the add-in cancels it, becomes the explorer's inline response.
+        /// </summary>
+        static void Inline(string kind)
+        {
+            var message = (OutlookMailItem)_explorer.SelectionList.Items.FirstOrDefault();
+            var response = (OutlookMailItem)(kind == "reply" ? message.Reply() : kind == "replyall" ? message.ReplyAll() : message.Forward());
+            if (response != null)
+                _explorer.ShowInlineResponse(response);
+            Pump(800);
+            Log("inline", kind + (response == null ? " cancelled" : " \"" + response.Subject + "\" in the reading pane") + "; " + RibbonState(Outlook.ActiveWindow()));
+        }
+
         static void Compose(string to, string subject, string body, List<string> files)
         {
             var item = (OutlookMailItem)Outlook.CreateItem(OlItemType.olMailItem);
@@ -329,17 +347,17 @@ namespace PritaTo.Stubs.OutlookHost
 
         /// <summary>
         /// The Send button: Outlook raises ItemSend; a message the add-in lets go leaves through
-        /// the Outbox for Sent Items and its inspector closes.
+        /// the Outbox for Sent Items and its inspector (or inline response) closes.
         /// </summary>
         static void Send()
         {
             var inspector = Outlook.ActiveWindow() as OutlookInspector;
-            if (inspector == null)
+            var item = (OutlookMailItem)(inspector != null ? inspector.CurrentItem : _explorer.ActiveInlineResponse);
+            if (item == null)
             {
                 Log("send", "no message is open");
                 return;
             }
-            var item = (OutlookMailItem)inspector.CurrentItem;
             if (!Outlook.RaiseItemSend(item))
             {
                 // The add-in may send it itself; its wait form is up until it is done.
@@ -347,12 +365,14 @@ namespace PritaTo.Stubs.OutlookHost
                 do
                     Pump(800);
                 while (System.Windows.Forms.Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "PleaseWaitForm") && DateTime.UtcNow < until);
-                bool closed = !Outlook.InspectorList.Items.Contains(inspector);
+                bool closed = inspector != null && !Outlook.InspectorList.Items.Contains(inspector);
                 Log("send", "\"" + item.Subject + "\" kept back by the add-in" + (closed ? ", its inspector closed" : "") + "; " + Windows() + Folders());
                 return;
             }
             item.MoveTo(Store.Folder(OlDefaultFolders.olFolderOutbox));
             item.Close(OlInspectorClose.olDiscard);
+            if (inspector == null)
+                _explorer.CloseInlineResponse();
             item.Sent = true;
             item.SentOn = DateTime.Now;
             item.SenderEmailAddress = item.SenderName = Outlook.Session.Accounts[1].SmtpAddress;
@@ -441,8 +461,9 @@ namespace PritaTo.Stubs.OutlookHost
             var startup = (FormRegionStartup)_addin;
             if (startup.GetFormRegionStorage(RegionName, item, 1033, mode, OlFormRegionSize.olFormRegionTypeSeparate) == null)
                 return null;
-            var region = new OutlookFormRegion(item, mode);
+            var region = new OutlookFormRegion(item, mode, inspector?.Caption ?? "Reading Pane - " + _explorer.Caption);
             startup.BeforeFormRegionShow(region);
+            region.Show();
             return region;
         }
 
@@ -469,7 +490,7 @@ namespace PritaTo.Stubs.OutlookHost
         /// </summary>
         static string Windows()
         {
-            return string.Concat(System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f != MainWindow && f.Visible).Select(f => "window " + f.GetType().Name + " \"" + f.Text + "\": "
+            return string.Concat(System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f != MainWindow && !(f.Tag is OutlookFormRegion) && f.Visible).Select(f => "window " + f.GetType().Name + " \"" + f.Text + "\": "
                 + string.Join(" | ", Descendants(f).OfType<Label>().Where(l => l.Visible && l.Text.Length > 0).Select(l => l.Text.Replace("\n", " "))) + "; "));
         }
 
@@ -492,8 +513,8 @@ namespace PritaTo.Stubs.OutlookHost
         }
 
         /// <summary>
-        /// Answers the front-most modal dialog the first queued answer fits; prints and cancels
-        /// the others, so the actions run unattended. While an answer waits or a dialog was just
+        /// Answers the front-most dialog or add-in window the first queued answer fits; prints and
+        /// cancels the other modal dialogs, so the actions run unattended. While an answer waits or a dialog was just
         /// answered, a dialog is given 5 seconds to close itself first (progress, sign-in).
         /// </summary>
         static void CloseDialogs()
@@ -501,8 +522,9 @@ namespace PritaTo.Stubs.OutlookHost
             var timer = new System.Windows.Forms.Timer { Interval = 500 };
             timer.Tick += delegate
             {
-                var forms = System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.Visible).Reverse().ToList();
-                var fit = forms.FirstOrDefault(f => Answers.Any(a => AnswerButton(f, a) != null));
+                var shown = System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.Visible && f != MainWindow && !(f.Tag is OutlookFormRegion)).Reverse().ToList();
+                var forms = shown.Where(f => f.Modal).ToList();
+                var fit = shown.FirstOrDefault(f => Answers.Any(a => AnswerButton(f, a) != null));
                 if (fit != null)
                 {
                     var answer = Answers.First(a => AnswerButton(fit, a) != null);
@@ -537,10 +559,26 @@ namespace PritaTo.Stubs.OutlookHost
             return Descendants(form).FirstOrDefault(c => (c is ButtonBase || c is LinkLabel) && c.Text.Replace("&", "") == answer.Last());
         }
 
+        /// <summary>
+        /// Sets each named control: a check box or radio button is checked by True; a value "?" is
+        /// asked on the console (e.g. a code the server printed).
+        /// </summary>
         static void Answer(Form form, List<string> answer)
         {
             foreach (var a in answer.Take(answer.Count - 1))
-                form.Controls.Find(a.Substring(0, a.IndexOf('=')), true)[0].Text = a.Substring(a.IndexOf('=') + 1);
+            {
+                var control = form.Controls.Find(a.Substring(0, a.IndexOf('=')), true)[0];
+                var value = a.Substring(a.IndexOf('=') + 1);
+                if (value == "?")
+                {
+                    Console.Write(control.Name + "? ");
+                    value = Console.ReadLine();
+                }
+                if (control is CheckBox || control is RadioButton)
+                    ((dynamic)control).Checked = bool.Parse(value);
+                else
+                    control.Text = value;
+            }
             var button = AnswerButton(form, answer);
             var link = button as LinkLabel;
             if (link != null)

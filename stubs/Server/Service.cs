@@ -295,8 +295,18 @@ namespace PritaTo.Server
             return new SaveDraftResponse { ID = item.ID };
         }
 
+        /// <summary>
+        /// Recipients with no account cannot sign in to read: each is named in one validation fault,
+        /// so the sender chooses another way for them to verify.
+        /// </summary>
         CreateMessageResponse CreateMessage(CreateMessageRequest r)
         {
+            var detail = new ValidationFault();
+            foreach (var rec in r.Message?.Recipients ?? new List<Recipient>())
+                if ((rec.RequiredAuthMethod ?? Policy.RecipientAuthMethod.DefaultValue) == RecipientAuthMethod.RegisteredCredential && rec.EmailAddress != null && !_users.ContainsKey(rec.EmailAddress))
+                    detail.Errors.Add(new ValidationError("Recipients/" + rec.EmailAddress + "/RequiredAuthMethod", rec.EmailAddress + " has no account to sign in with: choose a shared secret or phone verification.", ValidationReason.InvalidValue));
+            if (detail.Errors.Count > 0)
+                throw new ServiceFault(400, "Validation", detail.Errors[0].Message, detail);
             var item = NewItem(r, r.Message);
             item.SenderPickupID = NewPickup(item, null);
             item.Log.Add(DateTime.UtcNow.ToString("u") + " created by " + item.Sender);
@@ -502,13 +512,15 @@ namespace PritaTo.Server
             }
             item.IsDraft = false;
             item.Sent = DateTime.UtcNow;
-            item.Message.Expiration = item.Message.Expiration ?? Policy.Expiration.DefaultValue;
             item.SenderPickupID = item.SenderPickupID ?? NewPickup(item, null);
             foreach (var rec in recipients)
             {
                 var rc = new Rcpt { Recipient = rec, Method = rec.RequiredAuthMethod ?? Policy.RecipientAuthMethod.DefaultValue };
                 rc.PickupID = NewPickup(item, rc);
                 item.Rcpts.Add(rc);
+                // The notice the service would mail, as the example Outlook host delivers it.
+                Console.WriteLine("Notice to {0}: deliver {1} \"{2}\" \"Content-Class:urn:content-class:custom.PritaTo\" \"X-PritaTo-PickupID:<{3}@{4}>\"",
+                    rec.EmailAddress, item.Sender, item.Message.Subject, rc.PickupID, new Uri(_base).Host);
             }
             item.Log.Add(item.Sent.Value.ToString("u") + " sent by " + item.Sender + " to " + string.Join(", ", recipients.Select(x => x.EmailAddress)));
         }
@@ -546,7 +558,8 @@ namespace PritaTo.Server
         {
             if (item.Revoked)
                 return MessageStatus.Revoked;
-            if (item.Sent != null && item.Message.Expiration != null && item.Sent.Value + item.Message.Expiration.Value < DateTime.UtcNow)
+            // No expiration, or zero, means the message never expires.
+            if (item.Sent != null && item.Message.Expiration > TimeSpan.Zero && item.Sent.Value + item.Message.Expiration.Value < DateTime.UtcNow)
                 return MessageStatus.Expired;
             return MessageStatus.Valid;
         }
@@ -622,7 +635,18 @@ namespace PritaTo.Server
                 LabelOutlookAddin = new PropertyOverride<string> { Value = "Send Secure" },
                 AllowInlineAttachment = new PropertyDefinition<bool> { DefaultValue = true },
                 AllowFileAttachment = new PropertyDefinition<bool> { DefaultValue = true },
-                RecipientAuthMethod = new PropertyDefinition<RecipientAuthMethod> { DefaultValue = RecipientAuthMethod.RegisteredCredential, Adjustable = true, Visible = true },
+                RecipientAuthMethod = new PropertyDefinition<RecipientAuthMethod>
+                {
+                    DefaultValue = RecipientAuthMethod.RegisteredCredential,
+                    Options = new List<RecipientAuthMethod> { RecipientAuthMethod.RegisteredCredential, RecipientAuthMethod.SharedSecret, RecipientAuthMethod.Phone },
+                    Adjustable = true,
+                    Visible = true
+                },
+                Question = new PropertyDefinition<string>
+                {
+                    DefaultValue = "What is the name of our project?",
+                    Options = new List<string> { "What is the name of our project?", "Where did we first meet?", "What is the reference on my last invoice?" }
+                },
                 ReceiptNotification = new PropertyDefinition<bool> { DefaultValue = false, Adjustable = true, Visible = true },
                 Expiration = new PropertyDefinition<TimeSpan>
                 {

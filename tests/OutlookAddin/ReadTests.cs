@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using PritaTo.Client.Common;
 using PritaTo.Client.Common.Client;
 using PritaTo.Client.Common.DataContracts;
@@ -103,24 +104,24 @@ namespace PritaTo.Tests.OutlookAddin
         }
 
         [Fact]
-        public void SharedSecretMessageOpensOnlyAfterTheRightAnswer()
+        public void RecipientWithoutAccountGetsTheSharedSecretChosenInTheSendFormAndOpensOnlyWithTheRightAnswer()
         {
-            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
-            var pickupId = Send(new Recipient
-            {
-                RecipientType = RecipientType.To,
-                EmailAddress = "bob@example.org",
-                RequiredAuthMethod = RecipientAuthMethod.SharedSecret,
-                SharedSecret = new PasswordAuth { Question = "Our cat's name?", Password = "Tiger" }
-            }, "Plans", "<p>Meet at noon</p>");
+            string notice = null;
+            DataReceivedEventHandler noticed = (sender, e) => { if (e.Data != null && e.Data.StartsWith("Notice to newcomer@elsewhere.example: ")) notice = e.Data; };
+            _server.SignIn("alice@example.org", "alice-secret");
+            _server.OutputReceived += noticed;
             try
             {
-                var lines = RunHost(dir,
-                    "deliver", "alice@example.org", "Plans", "Content-Class:urn:content-class:custom.PritaTo", "X-PritaTo-PickupID:<" + pickupId + "@127.0.0.1>",
+                var sent = ConnectTests.RunHost("compose", "newcomer@elsewhere.example", "Plans", "Meet at noon", "send",
+                    "answer", "radioSharedSecret=True", "cbQuestion=Where did we first meet?", "txtAnswer=Tiger", "Send", "wait", "5000", "quit");
+                Account.ClearSession();
+                var lines = ConnectTests.RunHost("-account", "newcomer@elsewhere.example",
+                    "deliver", "alice@example.org", "Plans", "Content-Class:urn:content-class:custom.PritaTo", Regex.Match(notice, "X-PritaTo-PickupID:<[^>]+>").Value,
                     "select", "1",
                     "answer", "txtAnswer=Lion", "OK", "click", "View message", "click", "Retry",
                     "answer", "txtAnswer=Tiger", "OK", "click", "View message", "quit");
 
+                Assert.Contains(sent, l => l.StartsWith("send: \"Plans\" kept back by the add-in; window SendForm") && l.Contains("newcomer@elsewhere.example has no account"));
                 Assert.Contains(lines, l => l.StartsWith("deliver: Inbox 1 \"Plans\"") && l.EndsWith("class IPM.Note.Custom.PritaTo"));
                 var prompts = lines.Where(l => l.StartsWith("select: form region shows: ") || l.StartsWith("click: form region shows: ")).ToList();
                 Assert.Equal(4, prompts.Count);
@@ -128,11 +129,60 @@ namespace PritaTo.Tests.OutlookAddin
                 Assert.Contains("The answer is not correct.", prompts[1]);
                 Assert.Contains("Verify your identity to view your secure message.", prompts[2]);
                 Assert.DoesNotContain(prompts.Take(3), p => p.Contains("Meet at noon"));
-                Assert.Contains("<p>Meet at noon</p>", prompts[3]);
+                Assert.Contains("Meet at noon", prompts[3]);
             }
             finally
             {
-                Directory.Delete(dir, true);
+                _server.OutputReceived -= noticed;
+                Account.ClearSession();
+            }
+        }
+
+        [Fact]
+        public void ExplorerReadButtonOpensTheSelectedProtectedMailAndTheReplyButtonQuotesIt()
+        {
+            var pickupId = Send(new Recipient { RecipientType = RecipientType.To, EmailAddress = "bob@example.org" }, "Report", "<p>Numbers for bob</p>");
+            _server.SignIn("bob@example.org", "bob-secret");
+            try
+            {
+                var lines = RunHost(Path.GetTempPath(),
+                    "deliver", "carol@example.org", "Plain", "select", "1",
+                    "deliver", "alice@example.org", "Report", "Content-Class:urn:content-class:custom.PritaTo", "X-PritaTo-PickupID:<" + pickupId + "@127.0.0.1>",
+                    "select", "2", "click", "btnExplorerReadMessage", "wait", "3000", "click", "btnExplorerReply", "wait", "500", "quit");
+
+                var explorer = lines.Where(l => l.StartsWith("select: Microsoft.Outlook.Explorer")).ToList();
+                Assert.Contains("btnExplorerReadMessage[label=Read PritaTo Message enabled=True visible=False]", explorer[0]);
+                Assert.Contains("btnExplorerReadMessage[label=Read PritaTo Message enabled=True visible=True]", explorer[1]);
+                Assert.Contains(lines, l => l.StartsWith("click: btnExplorerReadMessage; Microsoft.Outlook.Mail.Read") && l.Contains("btnExplorerReply[enabled=True visible=True]"));
+                Assert.Contains(lines, l => l.StartsWith("wait: form region shows: ") && l.Contains("<p>Numbers for bob</p>"));
+                Assert.Contains(lines, l => l.StartsWith("click: btnExplorerReply; Microsoft.Outlook.Mail.Compose") && l.Contains("PT_SendProtected[label=Send Secure pressed=True"));
+                Assert.Contains(lines, l => l.StartsWith("wait: page Message shows: ") && l.Contains("Numbers for bob"));
+            }
+            finally
+            {
+                Account.ClearSession();
+            }
+        }
+
+        [Fact]
+        public void ProtectedInlineReplyIsRefusedAndAPlainOneSends()
+        {
+            var pickupId = Send(new Recipient { RecipientType = RecipientType.To, EmailAddress = "bob@example.org" }, "Report", "<p>Numbers for bob</p>");
+            _server.SignIn("bob@example.org", "bob-secret");
+            try
+            {
+                var lines = RunHost(Path.GetTempPath(),
+                    "deliver", "carol@example.org", "Plain", "select", "1", "inline", "reply", "send",
+                    "deliver", "alice@example.org", "Report", "Content-Class:urn:content-class:custom.PritaTo", "X-PritaTo-PickupID:<" + pickupId + "@127.0.0.1>",
+                    "select", "2", "wait", "3000", "inline", "reply", "send", "quit");
+
+                Assert.Contains(lines, l => l.StartsWith("send: \"RE: Plain\" sent to carol@example.org"));
+                Assert.Contains(lines, l => l.StartsWith("dialog: MessageBoxForm") && l.Contains("error determining the encryption options"));
+                Assert.Contains(lines, l => l.StartsWith("send: \"RE: Report\" kept back by the add-in;"));
+            }
+            finally
+            {
+                Account.ClearSession();
             }
         }
 
@@ -158,7 +208,8 @@ namespace PritaTo.Tests.OutlookAddin
             using (var pt = new PritaToClientWrapper())
             {
                 var recipients = new List<Recipient> { recipient };
-                CreateMessageResponse created = pt.Messages.CreateMessage(new CreateMessageRequest { Message = new Message { Subject = subject, Recipients = recipients, MessageType = MessageType.Normal } });
+                // Zero: the message never expires.
+                CreateMessageResponse created = pt.Messages.CreateMessage(new CreateMessageRequest { Message = new Message { Subject = subject, Recipients = recipients, MessageType = MessageType.Normal, Expiration = TimeSpan.Zero } });
                 var resolver = new ClientStorageResolver(pt);
                 foreach (var attachment in attachments.Where(a => a.TransferMethod == AttachmentTransferMethod.Remote))
                 {
