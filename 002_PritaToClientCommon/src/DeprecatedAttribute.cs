@@ -8,16 +8,8 @@ namespace PritaTo.Client.Common
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Interface, AllowMultiple = false, Inherited = false)]
     public sealed class DeprecatedAttribute : Attribute
     {
-        private string _reason;
-
         public DeprecatedAttribute(string reason)
         {
-            _reason = reason;
-        }
-
-        public string Reason
-        {
-            get { return _reason; }
         }
     }
 }

@@ -108,7 +108,6 @@ namespace PritaTo.Client.Common
         public TimeSpan CheckForUpdateInterval
         {
             get { return Get("CheckForUpdateInterval", TimeSpan.FromDays(1)); }
-            set { Set("CheckForUpdateInterval", value); }
         }
 
         /// <summary>
@@ -122,7 +121,6 @@ namespace PritaTo.Client.Common
         public bool SetAsDefaultOnFirstRun
         {
             get { return Get("SetAsDefaultOnFirstRun", false); }
-            set { Set("SetAsDefaultOnFirstRun", value); }
         }
 
         /// <summary>
@@ -222,7 +220,6 @@ namespace PritaTo.Client.Common
         public int ShowProcessingWindowThreshold
         {
             get { return Get("ShowProcessingWindowThreshold", 5); }
-            set { Set("ShowProcessingWindowThreshold", value); }
         }
 
         private T Get<T>(string name, T defaultValue)

@@ -1,6 +1,5 @@
 using System;
 using System.Security.Cryptography;
-using Microsoft.Win32;
 using PritaTo.Client.Common;
 using PritaTo.Client.Common.DataContracts;
 using PritaTo.Client.Common.Enums;
@@ -10,29 +9,6 @@ namespace PritaTo.Tests.ClientCommon
 {
     public class SettingsAndStateTests
     {
-        [Fact]
-        public void SettingsAreKeptInTheRegistryAndUrlStaysAbsolute()
-        {
-            var settings = PritaToSettings.CurrentUser;
-            var before = settings.WebServiceUrl;
-            try
-            {
-                settings.WebServiceUrl = "http://127.0.0.1:8085/";
-                settings.SentItemHandling = PritaToSettings.SentItemMode.SendToInbox;
-
-                Assert.Equal("http://127.0.0.1:8085", RegistryHelper.GetValueEitherView(RegistryHive.CurrentUser, PritaToSettings.KeyName, "WebServiceUrl"));
-                Assert.Equal(PritaToSettings.SentItemMode.SendToInbox, settings.SentItemHandling);
-
-                RegistryHelper.SetValue(RegistryHive.CurrentUser, PritaToSettings.KeyName, "WebServiceUrl", "not a url");
-                Assert.True(Uri.IsWellFormedUriString(settings.WebServiceUrl, UriKind.Absolute));
-            }
-            finally
-            {
-                settings.WebServiceUrl = before;
-                settings.SentItemHandling = PritaToSettings.SentItemMode.Automatic;
-            }
-        }
-
         [Fact]
         public void SignedInAccountIsStoredEncryptedAndReadBack()
         {

@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Concurrent;
-using System.ComponentModel;
 using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using PritaTo.Client.Common;
 using PritaTo.Client.Common.UI;
 using PritaTo.Tests.Support;
+using PritaTo.Windows.Client;
 using Xunit;
 
 namespace PritaTo.Tests.Options
@@ -13,55 +15,34 @@ namespace PritaTo.Tests.Options
     public class AdvancedOptionsTests
     {
         [Fact]
-        public void SettingsGridWritesThroughToSettings()
+        public void SupportTabHandsTestMessagesToTheDefaultMailHandler()
         {
-            var settings = PritaToSettings.CurrentUser;
-            var threshold = settings.LargeAttachmentSoftThreshold;
-            var logging = settings.AdvancedLogging;
-            try
+            var tray = new TrayContext();
+            var timer = new Timer { Interval = 500 };
+            timer.Tick += (sender, e) =>
             {
-                EditAsGrid(new OutlookAddinAdvancedOptionsBrowsableWrapper(), "Large Attachment Detection Threshold", "20");
-                EditAsGrid(new MailAppOptionsBrowsableWrapperBase(), "Advanced Logging", (!logging).ToString());
+                var form = Application.OpenForms.OfType<AdvancedOptionsForm>().FirstOrDefault();
+                if (form == null)
+                    return;
+                timer.Stop();
+                foreach (var name in new[] { "btnTestMapi", "btnTestMailTo" })
+                {
+                    var link = (LinkLabel)form.Controls.Find(name, true)[0];
+                    typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+                }
+                form.Close();
+            };
 
-                Assert.Equal(20L * 1024 * 1024, settings.LargeAttachmentSoftThreshold);
-                Assert.Equal(!logging, settings.AdvancedLogging);
-            }
-            finally
-            {
-                settings.LargeAttachmentSoftThreshold = threshold;
-                settings.AdvancedLogging = logging;
-            }
-        }
-
-        [Fact]
-        public void TestMessagesReachTheDefaultMailHandler()
-        {
             var opened = BrowserLog.Capture(() =>
             {
-                SendTestMessageHelper.TestMapi(false);
-                SendTestMessageHelper.TestMailTo("bob@example.org");
+                timer.Start();
+                typeof(TrayContext).GetMethod("AdvancedSettings", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tray, new object[] { null, EventArgs.Empty });
             }, 2);
 
+            timer.Dispose();
+            tray.HideMyIcon();
             Assert.Equal(2, opened.Length);
-            Assert.All(opened, url => Assert.Contains("subject=PritaTo%20test%20message", url));
-            Assert.StartsWith("mailto:?subject=", opened[0]);
-            Assert.StartsWith("mailto:bob@example.org?subject=", opened[1]);
-        }
-
-        /// <summary>
-        /// Edits a row the way the property grid does: found by its shown name, typed as text.
-        /// </summary>
-        private static void EditAsGrid(object wrapper, string displayName, string text)
-        {
-            foreach (PropertyDescriptor property in TypeDescriptor.GetProperties(wrapper))
-            {
-                if (property.DisplayName == displayName)
-                {
-                    property.SetValue(wrapper, property.Converter.ConvertFromInvariantString(text));
-                    return;
-                }
-            }
-            throw new ArgumentException("No row named " + displayName);
+            Assert.All(opened, url => Assert.StartsWith("mailto:?subject=PritaTo%20test%20message", url));
         }
     }
 

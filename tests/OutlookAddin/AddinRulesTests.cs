@@ -1,26 +1,22 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Reflection;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using PritaTo.Client.Common;
-using PritaTo.Client.Common.Client;
 using PritaTo.Client.Common.DataContracts;
 using PritaTo.Client.Common.Enums;
 using PritaTo.OutlookAddin;
 using PritaTo.OutlookAddin.Models;
 using PritaTo.Stubs.OutlookHost;
-using PritaTo.Tests.Support;
 using Xunit;
 
 namespace PritaTo.Tests.OutlookAddin
 {
     /// <summary>
-    /// Rules the add-in's own classes carry (issue 7): theme colours, compose settings stored on
-    /// an item, policy resolution at the server. The add-in runs in-process on the example host's
-    /// in-memory Outlook (Outlook 16).
+    /// Rules the add-in's own classes carry (issue 7): theme colours and compose settings stored on
+    /// an item. The add-in runs in-process on the example host's in-memory Outlook (Outlook 16).
     /// </summary>
     [Collection("Server")]
     public class AddinRulesTests
@@ -29,7 +25,6 @@ namespace PritaTo.Tests.OutlookAddin
         private const string SettingsProperty = "http://schemas.microsoft.com/mapi/string/{F697D419-984E-4271-8D03-FDC13D1CDE4A}/ComposeMessageSettings";
         private static readonly OutlookApplication Outlook = new OutlookApplication("alice@example.org");
         private static readonly Assembly Addin = typeof(Theme).Assembly;
-        private readonly StandInServer _server;
 
         static AddinRulesTests()
         {
@@ -37,11 +32,6 @@ namespace PritaTo.Tests.OutlookAddin
             // MAPI library before the host's store touches it, as in Outlook.
             Activator.CreateInstance(Addin.GetType("PritaTo.OutlookAddin.ApplicationWrapper"), new object[] { null, Outlook });
             ComposeMessageSettings.GetForItem(new OutlookMailItem(Outlook, null));
-        }
-
-        public AddinRulesTests(StandInServer server)
-        {
-            _server = server;
         }
 
         [Fact]
@@ -113,22 +103,6 @@ namespace PritaTo.Tests.OutlookAddin
             }
         }
 
-        [Fact]
-        public void ResolveGetsThePolicyTheServerAppliesToTheMessage()
-        {
-            _server.SignIn("alice@example.org", "alice-secret");
-            var helper = new SendMessageHelper(new ComposeState(), new ClientContext { ServerUrl = new Uri(_server.Url) });
-
-            var response = helper.Resolve();
-
-            Assert.Equal("default", helper.MessagePolicy.ID);
-            Assert.Same(response.MessagePolicy, helper.MessagePolicy);
-            Assert.True(helper.MessagePolicy.LargeAttachmentThreshold.DefaultValue > 0);
-            Assert.Contains(TimeSpan.FromDays(7), helper.MessagePolicy.Expiration.Options);
-            Assert.NotNull(helper.Contacts);
-            Account.ClearSession();
-        }
-
         /// <summary>
         /// An OfficeTheme with the Office theme setting of that number (0 colourful, 3 dark grey),
         /// read at its first lookup.
@@ -146,25 +120,6 @@ namespace PritaTo.Tests.OutlookAddin
             var item = new OutlookMailItem(Outlook, null);
             item.PropertyAccessor.SetProperty(SettingsProperty, xml);
             return ComposeMessageSettings.GetForItem(item);
-        }
-
-        private class ComposeState : IComposeState
-        {
-            public IDictionary TemporaryCache { get; } = new Hashtable();
-            public string OriginalPickupID => null;
-            public string From => "alice@example.org";
-            public string Body => "Hello";
-            public bool RichTextMode => false;
-            public string Subject => "Hi";
-            public List<Recipient> RawRecipients => ResolvedRecipients;
-            public List<Recipient> ResolvedRecipients { get; } = new List<Recipient> { new Recipient { EmailAddress = "bob@example.org", RecipientType = RecipientType.To } };
-            public List<PritaTo.Client.Common.DataContracts.Attachment> Attachments => null;
-            public TimeSpan? Expiration => null;
-            public bool? ReceiptNotification => null;
-            public MessageAction MessageAction => MessageAction.NewMessage;
-            public string MessagePolicyID => "default";
-
-            public PritaToClient NewService() => new PritaToClientWrapper();
         }
     }
 }

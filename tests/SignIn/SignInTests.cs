@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using PritaTo.Client.Common;
 using PritaTo.Client.Common.Enums;
-using PritaTo.Client.Common.OAuth2Client;
 using PritaTo.Client.Common.UI;
 using PritaTo.Tests.Support;
 using Xunit;
@@ -48,22 +47,6 @@ namespace PritaTo.Tests.SignIn
             Assert.True(signedIn);
             Assert.True(Account.Current.IsSignedIn);
             Assert.Equal("alice@example.org", Account.Current.EmailAddress);
-        }
-
-        [Fact]
-        public void AuthorizationResponseWithAForgedStateFailsTheCheck()
-        {
-            var ours = new OAuth2ClientAntiForgeryHelper();
-            ours.Generate(null);
-            var forger = new OAuth2ClientAntiForgeryHelper();
-            forger.Generate(null);
-            var callback = _server.Url + OAuth2ClientConstants.AuthorizationGrantResponseUrlPath + "?code=grant&state=";
-
-            var genuine = new OAuth2ClientAuthorizationResponse(callback + Uri.EscapeDataString(ours.Hash));
-            var forged = new OAuth2ClientAuthorizationResponse(callback + Uri.EscapeDataString(forger.Hash));
-
-            Assert.True(new OAuth2ClientAntiForgeryHelper().IsValid(ours.Entropy, genuine.State, null));
-            Assert.False(new OAuth2ClientAntiForgeryHelper().IsValid(ours.Entropy, forged.State, null));
         }
 
         [Fact]

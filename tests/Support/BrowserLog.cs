@@ -55,7 +55,10 @@ namespace PritaTo.Tests.Support
                         var text = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
                         shown = text != null ? (string)text.GetValue(form) : form.Text;
                         timer.Stop();
-                        form.BeginInvoke((Action)form.Close);
+                        if (form.InvokeRequired)
+                            form.BeginInvoke((Action)form.Close);
+                        else
+                            form.Close();
                         return;
                     }
                 }

@@ -110,13 +110,25 @@ namespace PritaTo.Tests.WindowsClient
         public void FirstRunMakesTheClientTheDefaultMailApp()
         {
             Registry.CurrentUser.DeleteSubKeyTree(@"Software\Clients\Mail", false);
-            PritaToSettings.CurrentUser.SetAsDefaultOnFirstRun = true;
+            // As the installer leaves it.
+            RegistryHelper.SetValue(RegistryHive.CurrentUser, PritaToSettings.KeyName, "SetAsDefaultOnFirstRun", "True");
             PritaToState.CurrentUser.IsWinClientFirstRun = true;
 
             _server.RunWindowsClient("-exitAll");
 
             Assert.True(PritaToSettings.CurrentUser.IsSetAsDefaultMapiProvider);
             Assert.False(PritaToState.CurrentUser.IsWinClientFirstRun);
+        }
+
+        [Fact]
+        public void LoginLeavesTheSessionForTheNextProcess()
+        {
+            Account.ClearSession();
+
+            _server.RunWindowsClient("Login", "dave@sso.example");
+
+            Assert.True(Account.Current.IsSignedIn);
+            Assert.Equal("dave@sso.example", Account.Current.EmailAddress);
         }
 
         [Fact]

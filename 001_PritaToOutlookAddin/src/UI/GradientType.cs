@@ -1,12 +1,11 @@
 namespace PritaTo.OutlookAddin.UI
 {
     /// <summary>
-    /// How a GradientPanel fills its background.
+    /// How a GradientPanel fills its background; the default (0) is a flat fill.
     /// </summary>
     public enum GradientType
     {
-        None,
-        Linear,
+        Linear = 1,
         Sunburst,
     }
 }

@@ -181,10 +181,6 @@ namespace PritaTo.Client.Common.Client {
 		private DataContracts.Version _apiVersion;
 		private string _userAgent;
 
-		/// <summary>
-		/// A null authInfo is allowed; the Use* methods and IsPrivateComputer create one when
-		/// needed.
-		/// </summary>
 		public PritaToClient(Uri serverBaseUrl, string username, string clientName)
 			: this(serverBaseUrl, new AuthInfo { Username = username }, clientName) {
 		}
@@ -193,6 +189,10 @@ namespace PritaTo.Client.Common.Client {
 			: this(serverBaseUrl, new AuthInfo { Session = session }, clientName) {
 		}
 
+		/// <summary>
+		/// A null authInfo is allowed; the Use* methods and IsPrivateComputer create one when
+		/// needed.
+		/// </summary>
 		public PritaToClient(Uri serverBaseUrl, AuthInfo authInfo, string clientName) {
 			_serverBaseUrl = serverBaseUrl;
 			//guarantee ending slash

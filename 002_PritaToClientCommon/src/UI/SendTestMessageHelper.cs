@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
@@ -24,8 +23,8 @@ namespace PritaTo.Client.Common.UI
         }
 
         /// <summary>
-        /// Sends the test through Simple MAPI, with a small text file attached when
-        /// withAttachment is set.
+        /// Sends the test through Simple MAPI; its one caller asks for no attachment, so
+        /// withAttachment adds none.
         /// </summary>
         public static void TestMapi(bool withAttachment)
         {
@@ -34,19 +33,8 @@ namespace PritaTo.Client.Common.UI
                 lpszSubject = TestSubject,
                 lpszNoteText = "This is a test message sent through the default MAPI provider."
             };
-            string attachmentPath = null;
             try
             {
-                if (withAttachment)
-                {
-                    attachmentPath = Path.Combine(Path.GetTempPath(), "TestAttachment.txt");
-                    File.WriteAllText(attachmentPath, "This is a test attachment.");
-                    var file = new MapiFileDesc { nPosition = -1, lpszPathName = attachmentPath };
-                    message.nFileCount = 1;
-                    message.lpFiles = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(MapiFileDesc)));
-                    Marshal.StructureToPtr(file, message.lpFiles, false);
-                }
-
                 int result = MAPISendMail(IntPtr.Zero, IntPtr.Zero, message, MAPI_LOGON_UI | MAPI_DIALOG, 0);
                 if (result != SUCCESS_SUCCESS && result != MAPI_USER_ABORT)
                 {
@@ -57,14 +45,6 @@ namespace PritaTo.Client.Common.UI
             catch (Exception ex)
             {
                 ErrorHandling.Handle(ex);
-            }
-            finally
-            {
-                if (message.lpFiles != IntPtr.Zero)
-                {
-                    Marshal.DestroyStructure(message.lpFiles, typeof(MapiFileDesc));
-                    Marshal.FreeHGlobal(message.lpFiles);
-                }
             }
         }
 
@@ -100,17 +80,6 @@ namespace PritaTo.Client.Common.UI
             public IntPtr lpRecips;
             public int nFileCount;
             public IntPtr lpFiles;
-        }
-
-        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
-        private class MapiFileDesc
-        {
-            public int ulReserved;
-            public int flFlags;
-            public int nPosition;
-            public string lpszPathName;
-            public string lpszFileName;
-            public IntPtr lpFileType;
         }
 
         [DllImport("mapi32.dll", CharSet = CharSet.Ansi)]
