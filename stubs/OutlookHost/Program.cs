@@ -514,8 +514,9 @@ namespace PritaTo.Stubs.OutlookHost
 
         /// <summary>
         /// Answers the front-most dialog or add-in window the first queued answer fits; prints and
-        /// cancels the other modal dialogs, so the actions run unattended. While an answer waits or a dialog was just
-        /// answered, a dialog is given 5 seconds to close itself first (progress, sign-in).
+        /// cancels the other modal dialogs, so the actions run unattended. While an answer waits or
+        /// a dialog was just answered, a dialog is given 5 seconds to close itself first (progress,
+        /// sign-in).
         /// </summary>
         static void CloseDialogs()
         {
