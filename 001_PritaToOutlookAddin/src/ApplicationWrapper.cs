@@ -325,7 +325,10 @@ namespace PritaTo.OutlookAddin
         string GetFolderName(string folderEntryID)
         {
             string folderName;
-            if (!_folderNames.TryGetValue(folderEntryID, out folderName))
+            bool found;
+            lock (_folderNames)
+                found = _folderNames.TryGetValue(folderEntryID, out folderName);
+            if (!found)
             {
                 try
                 {
@@ -339,7 +342,8 @@ namespace PritaTo.OutlookAddin
                     folderName = "UNKNOWNFOLDERNAME";
                 }
 
-                _folderNames.Add(folderEntryID, folderName);
+                lock (_folderNames)
+                    _folderNames[folderEntryID] = folderName;
             }
 
             return folderName;
