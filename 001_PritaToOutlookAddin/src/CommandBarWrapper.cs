@@ -86,7 +86,7 @@ namespace PritaTo.OutlookAddin
                 foreach (CommandBarControl ctrl in commandBar.Controls)
                 {
                     //~ the folder context menu has some weird controls which don't have a tag.
-                    if (ctrl.Tag.StartsWith(PT_TAG_PREFIX))
+                    if (ctrl.Tag != null && ctrl.Tag.StartsWith(PT_TAG_PREFIX))
                     {
                         ctrls.Add(ctrl);
                     }
