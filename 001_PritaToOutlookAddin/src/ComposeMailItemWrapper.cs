@@ -467,6 +467,8 @@ namespace PritaTo.OutlookAddin
 			}
 			catch (Exception exception)
 			{
+				this.IsSending = false;
+				ApplicationWrapper.Current.InvalidateRibbonControls("PT_SendProtected");
 				ErrorHandling.Handle(exception, false);
 			}
 		}
