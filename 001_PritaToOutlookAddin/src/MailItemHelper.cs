@@ -51,9 +51,14 @@ namespace PritaTo.OutlookAddin
             catch { }
 
             // On a message that has no transport headers this call can throw or return null.
-            // Nothing here catches that, so the error reaches the caller.
-            var transportHeaders = accessor.GetProperty(MapiProps.MailItem.PR_TRANSPORT_MESSAGE_HEADERS_W);
-            var match = Regex.Match(transportHeaders, PICKUPID_REGEX);
+            // Either case is treated as a missing header, so the lookup goes on.
+            string transportHeaders = null;
+            try
+            {
+                transportHeaders = accessor.GetProperty(MapiProps.MailItem.PR_TRANSPORT_MESSAGE_HEADERS_W);
+            }
+            catch { }
+            var match = transportHeaders == null ? null : Regex.Match(transportHeaders, PICKUPID_REGEX);
             // Failing to find the header is only logged, because the lookup goes on to the legacy
             // .prot attachment.
             if (match == null || !match.Success || match.Groups.Count < 2)

@@ -54,6 +54,7 @@ namespace PritaTo.Tests.OutlookAddin
             var getPickupId = Addin.GetType("PritaTo.OutlookAddin.MailItemHelper").GetMethod("GetPickupID");
             Assert.Equal("Ab12", getPickupId.Invoke(null, new object[] { Received("X-PritaTo-PickupID: <Ab12@pt.example>\r\n") }));
             Assert.Null(getPickupId.Invoke(null, new object[] { Received("Subject: no pickup\r\n") }));
+            Assert.Null(getPickupId.Invoke(null, new object[] { new OutlookMailItem(Outlook, null) }));
         }
 
         [Fact]
