@@ -285,8 +285,9 @@ namespace PritaTo.Client.Common
             // Only attachments marked Remote count toward the progress total. One with no scheme
             // of its own is sized as AES under the key generated just above, so the upload can
             // finish before its own key is set.
-            var totalUploadEncryptedSize = attachments.Where(a => a.TransferMethod == AttachmentTransferMethod.Remote).Sum(a => SecureMessageSerializer.GetEncryptedSize(a.Size, (a.EncryptionScheme != EncryptionScheme.None) ? a.EncryptionScheme : EncryptionScheme.AES, (a.EncryptionScheme != EncryptionScheme.None) ? a.EncryptionKey.Length : key.Length));
+            var totalUploadEncryptedSize = attachments == null ? 0L : attachments.Where(a => a.TransferMethod == AttachmentTransferMethod.Remote).Sum(a => SecureMessageSerializer.GetEncryptedSize(a.Size, (a.EncryptionScheme != EncryptionScheme.None) ? a.EncryptionScheme : EncryptionScheme.AES, (a.EncryptionScheme != EncryptionScheme.None) ? a.EncryptionKey.Length : key.Length));
             var uploadedSoFar = 0L;
+            if (attachments != null)
             foreach (var attachment in attachments)
                 {
                 // Attachments that already have a remote storage object are not uploaded again.
