@@ -146,7 +146,7 @@ namespace PritaTo.OutlookAddin {
         /// body is cancelled. Otherwise the default print runs.
         /// </summary>
         internal void OnPrint(ref bool CancelDefault) {
-            if (IsDecrypted) {
+            if (_viewMessageControl != null && IsDecrypted) {
                 CancelDefault = true;
                 _viewMessageControl.ShowPrint();
             }
