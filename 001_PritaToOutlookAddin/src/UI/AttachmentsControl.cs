@@ -61,7 +61,12 @@ namespace PritaTo.OutlookAddin.UI
         /// </summary>
         public void SetAttachments(IEnumerable<Attachment> attachments, ViewMessageManager manager, PritaToClient pt)
         {
+			var oldControls = this.Controls.Cast<Control>().ToList();
 			this.Controls.Clear();
+			foreach (var oldControl in oldControls)
+			{
+				oldControl.Dispose();
+			}
 
             foreach (var att in attachments)
             {
