@@ -71,6 +71,10 @@ namespace PritaTo.OutlookAddin.UI
         {
             // Clears all rows and measurements so that a repeated call rebuilds from the top
             // rather than appending.
+            foreach (Control control in Controls.Cast<Control>().ToList())
+            {
+                control.Dispose();
+            }
             Controls.Clear();
             _labels = new List<Label>();
             _recipients = new List<RecipientControl>();
@@ -170,9 +174,10 @@ namespace PritaTo.OutlookAddin.UI
                     _statusLocationLeft = statusLabel.Left;
                 }
 
-                if (statusLabel.Right >= _preferredWidth)
+                int statusRight = _statusLocationLeft + _statusLabels.Max(l => l.Width);
+                if (statusRight >= _preferredWidth)
                 {
-                    _preferredWidth = statusLabel.Right;
+                    _preferredWidth = statusRight;
                 }
 
                 // Every recipient takes one row of _rowHeight. Changing RowHeight later does not
