@@ -101,7 +101,7 @@ namespace PritaTo.OutlookAddin.UI
 			{
 				this._rcptListTo.SetRecipients(value);
 				this._rcptListTo.Visible = true;
-				this.Update();
+				this.PerformLayout();
 			}
 		}
 
