@@ -1130,7 +1130,14 @@ namespace PritaTo.OutlookAddin
 				var task = this.webBrowser.CoreWebView2.ExecuteScriptAsync("document.documentElement.outerHTML");
 				// This blocks the caller for up to 5 seconds. On timeout or error, the HTML
 				// rendered before navigation is returned instead of the live DOM.
-				task.Wait(5000);
+				// The message loop is pumped while waiting, because the script result is
+				// delivered through it when this runs on the UI thread.
+				var deadline = DateTime.UtcNow.AddMilliseconds(5000);
+				while (!task.IsCompleted && DateTime.UtcNow < deadline)
+				{
+					Application.DoEvents();
+					System.Threading.Thread.Sleep(1);
+				}
 				if (task.IsCompleted)
 				{
 					// ExecuteScriptAsync returns the result as a JSON string literal, so it is
