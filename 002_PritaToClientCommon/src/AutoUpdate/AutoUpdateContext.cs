@@ -38,9 +38,11 @@ namespace PritaTo.Client.Common.AutoUpdate
                             using (StreamReader reader = new StreamReader(dataFile))
                             {
                                 var organization = reader.ReadLine().Trim();
+                                var separator = organization.LastIndexOf('/');
+                                var hasServerUrl = separator > 0 && Uri.IsWellFormedUriString(organization.Substring(0, separator), UriKind.Absolute);
 
-                                _serverUrl = new Uri(PritaToSettings.CurrentUser.WebServiceUrl);
-                                _partyId = organization;
+                                _serverUrl = new Uri(hasServerUrl ? organization.Substring(0, separator) : PritaToSettings.CurrentUser.WebServiceUrl);
+                                _partyId = hasServerUrl ? organization.Substring(separator + 1) : organization;
                             }
                         }
                         catch (Exception ex)
