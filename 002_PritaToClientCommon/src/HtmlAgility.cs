@@ -329,9 +329,9 @@ namespace PritaTo.Client.Common
             // Hex Unicode: \75, \0075, \000075  → convert to actual character
             css = Regex.Replace(css, @"\\([0-9a-fA-F]{1,6})\s?", m =>
             {
-                // Escapes outside 1 to 0x10FFFF are dropped; for example \75 becomes "u" and \0
-                // becomes nothing.
-                if (int.TryParse(m.Groups[1].Value, System.Globalization.NumberStyles.HexNumber, null, out int codePoint) && codePoint > 0 && codePoint <= 0x10FFFF)
+                // Escapes outside 1 to 0x10FFFF, or in the surrogate range, are dropped; for
+                // example \75 becomes "u" and \0 becomes nothing.
+                if (int.TryParse(m.Groups[1].Value, System.Globalization.NumberStyles.HexNumber, null, out int codePoint) && codePoint > 0 && codePoint <= 0x10FFFF && (codePoint < 0xD800 || codePoint > 0xDFFF))
                 {
                     return char.ConvertFromUtf32(codePoint);
                 }
@@ -364,6 +364,9 @@ namespace PritaTo.Client.Common
             // IE filter properties enabling remote resource loading
             css = Regex.Replace(css, @"-ms-filter\s*:[^;]+;?", "", RegexOptions.IgnoreCase);
             css = Regex.Replace(css, @"filter\s*:\s*[^;]*progid[^;]*;?", "", RegexOptions.IgnoreCase);
+
+            // Keep the result inside its style element: no raw "<" may remain
+            css = css.Replace("<", "\\3C ");
 
             return css;
 
