@@ -277,6 +277,10 @@ namespace PritaTo.Client.Common
                 {
                     _ssoResult = DoSingleSignOnInternal(_owner);
                 }
+                else
+                {
+                    _ssoResult = null;
+                }
                 // Closing the wait form lets ShowDialog in DoSignInInternal return and read
                 // _ssoResult.
                 _checkSsoWaitForm.DialogResult = DialogResult.OK;
