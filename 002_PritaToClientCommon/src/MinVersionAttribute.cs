@@ -39,6 +39,10 @@ namespace PritaTo.Client.Common
             lock (_cache)
             {
                 string name = Enum.GetName(enumType, value);
+                if (name == null)
+                {
+                    return null;
+                }
                 string nameHash = "GMVAEnum" + enumType.Name + name;
                 MinVersionAttribute ret = null;
                 _cache.TryGetValue(nameHash, out ret);
@@ -46,8 +50,8 @@ namespace PritaTo.Client.Common
                 // each call.
                 if (ret == null)
                 {
-                    // A value with no named member gives a null name, and FirstOrDefault then
-                    // returns null, which throws here.
+                    // A value with no named member gives a null name and has already returned
+                    // null above.
                     ret = (MinVersionAttribute)enumType.GetMembers().Where(m => m.Name == name).FirstOrDefault().GetCustomAttributes(typeof(MinVersionAttribute), true).FirstOrDefault();
                     if (ret != null)
                     {
