@@ -70,9 +70,19 @@ namespace PritaTo.Client.Common.OAuth2Client
 
         private void ParseJSON(string json)
         {
-            // A JSON null literal deserializes to null here, and the TryGetValue call below then
-            // throws NullReferenceException.
-            var tokens = JsonConvert.DeserializeObject<Dictionary<string, object>>(json);
+            // A JSON null literal deserializes to null here, and is rejected below like any
+            // unreadable reply.
+            Dictionary<string, object> tokens;
+            try
+            {
+                tokens = JsonConvert.DeserializeObject<Dictionary<string, object>>(json);
+            }
+            catch (JsonException)
+            {
+                throw new OAuth2ClientException("Unable to parse the token endpoint response.");
+            }
+            if (tokens == null)
+                throw new OAuth2ClientException("Unable to parse the token endpoint response.");
 
             object o;
             // An error field that is present but empty leaves IsError false, and parsing goes on
