@@ -65,13 +65,14 @@ namespace PritaTo.Client.Common
 
         List<string> _urls;
         int _currentSegment;
+        long _segmentBytesRead;
 
         HttpWebRequest _request;
         Stream _responseStream;
 
         /// <summary>
         /// Always requests the segment at _currentSegment from its start; a retry after a
-        /// mid-segment failure therefore reads that segment again from byte zero.
+        /// mid-segment failure skips the bytes of that segment already returned to the caller.
         /// </summary>
         private void BeginRequest()
         {
@@ -84,6 +85,16 @@ namespace PritaTo.Client.Common
                 throw new ApplicationException("Download server returned error code: " + ((int)response.StatusCode).ToString());
 
             _responseStream = response.GetResponseStream();
+
+            long toSkip = _segmentBytesRead;
+            byte[] skip = new byte[4096];
+            while (toSkip > 0)
+            {
+                int n = _responseStream.Read(skip, 0, (int)Math.Min(skip.Length, toSkip));
+                if (n == 0)
+                    throw new IOException("Segment ended before the resume point.");
+                toSkip -= n;
+            }
         }
 
         protected override void Dispose(bool disposing)
@@ -154,6 +165,7 @@ namespace PritaTo.Client.Common
                         // The index is advanced before the next request, so a failure in
                         // BeginRequest below retries the new segment, not the finished one.
                         _currentSegment++;
+                        _segmentBytesRead = 0;
 
                         if (_currentSegment < _urls.Count)
                         {
@@ -178,7 +190,7 @@ namespace PritaTo.Client.Common
                             if (retry)
                             {
                                 // Dropping the stream makes the next loop pass reopen the current
-                                // segment from its start.
+                                // segment and skip the bytes already returned.
                                 _responseStream = null;
                                 errors = 0;
                                 continue;
@@ -200,6 +212,7 @@ namespace PritaTo.Client.Common
             // Position grows only by bytes actually handed back, so it stays equal to the total
             // returned to the caller.
             _position += bytesRead;
+            _segmentBytesRead += bytesRead;
 
             return bytesRead;
         }
@@ -388,10 +401,14 @@ namespace PritaTo.Client.Common
 
                 if (all)
                 {
-                    Task.WaitAll(_uploadTasks.ToArray());
-
                     try
                     {
+                        try
+                        {
+                            Task.WaitAll(_uploadTasks.ToArray());
+                        }
+                        catch (AggregateException) { }
+
                         foreach (var task in _uploadTasks)
                             VerifyTaskSuccess(task);
                     }
