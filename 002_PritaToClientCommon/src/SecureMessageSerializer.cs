@@ -359,7 +359,7 @@ public class SecureMessageSerializer : IDisposable
 
     private static void DecryptAttachment(Attachment attachment, Stream attachmentStream, Stream outputStream)
     {
-        using (var stream = new AttachmentDecodeStream(attachmentStream, leaveOpen: false, attachment))
+        using (var stream = new AttachmentDecodeStream(attachmentStream, leaveOpen: true, attachment))
         {
             StreamHelper.CopyStream(outputStream, stream);
         }
@@ -720,7 +720,7 @@ public class SecureMessageSerializer : IDisposable
         {
             info.EncryptionScheme = EncryptionScheme.AES;
             info.EncryptionKey = GenerateEncryptionKey(info.EncryptionScheme);
-            attachStream = new AttachmentEncodeStream(storageResolver.GetObjectStream(info.StorageObjectID), leaveOpen: true, info);
+            attachStream = new AttachmentEncodeStream(storageResolver.GetObjectStream(info.StorageObjectID), leaveOpen: false, info);
         }
         else
         {
