@@ -84,10 +84,15 @@ namespace PritaTo.Client.Common
         {
             byte[] buf = new byte[n];
 
-            // A single Read call may return fewer bytes than asked on network streams, which here
-            // throws instead of retrying.
-            if (_stream.Read(buf, 0, n) != n) {
-                throw new ParseException("Unexpected end of data stream");
+            // A single Read call may return fewer bytes than asked on network streams, so reads
+            // repeat until n bytes arrive or the stream ends.
+            int total = 0;
+            while (total < n) {
+                int read = _stream.Read(buf, total, n - total);
+                if (read <= 0) {
+                    throw new ParseException("Unexpected end of data stream");
+                }
+                total += read;
             }
             return buf;
         }
