@@ -141,9 +141,8 @@ namespace PritaTo.Client.Common
         /// </summary>
         public static string UrlMyPathEncode(string raw)
         {
-            // Dots turn existing dots into percent signs on decoding, so a raw '.' does not
-            // survive a round trip.
-            return Uri.EscapeUriString(raw).Replace("%", ".");
+            // Raw dots are escaped as "%2E" first, so every '.' in the output stands for a '%'.
+            return Uri.EscapeUriString(raw).Replace(".", "%2E").Replace("%", ".");
         }
 
         /// <summary>
@@ -168,7 +167,7 @@ namespace PritaTo.Client.Common
             var ms = new MemoryStream();
             string xml;
             if (prettyFormat) {
-                var settings = new System.Xml.XmlWriterSettings() { Indent = true };
+                var settings = new System.Xml.XmlWriterSettings() { Indent = true, OmitXmlDeclaration = removeRootMarkup };
                 var xw = System.Xml.XmlWriter.Create(ms, settings);
                 ser.WriteObject(xw, obj);
                 xw.Flush();
