@@ -64,16 +64,9 @@ namespace PritaTo.Client.Common
             get
             {
                 string computed = Compute();
-                // A root-relative URL is returned whole here, not just its query part.
-                if (computed.StartsWith("/"))
-                {
-                    return computed;
-                }
-                else
-                {
-                    // With no '?', IndexOf gives -1, so the whole URL is returned.
-                    return computed.Substring(computed.IndexOf('?') + 1);
-                }
+                // A root-relative URL gives its query part, the same as an absolute one. With no
+                // '?', IndexOf gives -1, so the whole URL is returned.
+                return computed.Substring(computed.IndexOf('?') + 1);
             }
         }
 
