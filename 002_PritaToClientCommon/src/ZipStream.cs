@@ -10,6 +10,7 @@ namespace PritaTo.Client.Common
 		CompressionMode _mode;
 		long _compressedSize;
 		private bool _bFirstOp = true;
+		private bool _bClosed = false;
 
 		private ZipStream(Stream stream, CompressionMode mode)
 			: base(new CountLengthStream(stream), mode)
@@ -57,6 +58,9 @@ namespace PritaTo.Client.Common
 
 		public override void Close()
 		{
+			if (_bClosed)
+				return;
+			_bClosed = true;
 			// BaseStream is captured before base.Close() so the checksum can be written after the
 			// deflate data has been flushed into it.
 			Stream baseStream = BaseStream;
