@@ -172,7 +172,7 @@ namespace PritaTo.Client.API
             Trace.WriteLine("Start DraftMessage");
             // ClientUserAgent is set once; later instances keep the first value even if
             // SetAgentName gives a different name.
-            if (String.IsNullOrEmpty(PritaToClientWrapper.ClientUserAgent))
+            if (String.IsNullOrEmpty(PritaToClientWrapper.ClientUserAgent) && !String.IsNullOrEmpty(_agentName))
             {
                 // Set the User-Agent / VersionString for API calls to the PritaTo web service.
                 PritaToClientWrapper.ClientUserAgent = _agentName + " ";
@@ -196,7 +196,7 @@ namespace PritaTo.Client.API
             // The name is stored before OnConnection so that the first connection builds the user
             // agent from it.
             _agentName = agentName;
-            if (firstConnection)
+            if (firstConnection || String.IsNullOrEmpty(PritaToClientWrapper.ClientUserAgent))
             {
                 OnConnection();
             }
@@ -216,10 +216,10 @@ namespace PritaTo.Client.API
             if (string.IsNullOrEmpty(_agentName))
             {
                 // A caller that never set a name still gets a non-empty agent name in the compose
-                // state; this only helps the user agent if the first connection happens here.
+                // state; this also names the user agent if it has not been built yet.
                 _agentName = "PritaTo MAPI Provider";
             }
-            if (firstConnection)
+            if (firstConnection || String.IsNullOrEmpty(PritaToClientWrapper.ClientUserAgent))
             {
                 OnConnection();
             }
