@@ -39,9 +39,9 @@ namespace PritaTo.Windows.Client
             if (string.IsNullOrEmpty(mailToUrl))
                 return;
 
-            // The whole link is decoded before splitting, so an encoded '?', '&' or ',' inside a
-            // value becomes a real separator below.
-            decodedMailtoUrl = System.Web.HttpUtility.UrlDecode(mailToUrl);
+            // Each part is decoded only after splitting, so an encoded '?', '&' or ',' inside a
+            // value stays part of that value.
+            decodedMailtoUrl = mailToUrl;
 
             int headerStartIndex = decodedMailtoUrl.IndexOf('?');
 
@@ -89,7 +89,7 @@ namespace PritaTo.Windows.Client
             {
                 if (!string.IsNullOrEmpty(recipient))
                 {
-                    _draft.AddRecipient(recipient, (int)type);
+                    _draft.AddRecipient(Uri.UnescapeDataString(recipient), (int)type);
                 }
             }
         }
@@ -132,7 +132,7 @@ namespace PritaTo.Windows.Client
 
             // Keys match case-insensitively; unknown keys are ignored, and a repeated subject or
             // body is overwritten by the later one.
-            switch (key.ToLower())
+            switch (Uri.UnescapeDataString(key).ToLower())
             {
                 case "to":
                     AddRecipientsToDraftMessage(value, RecipientType.To);
@@ -144,10 +144,10 @@ namespace PritaTo.Windows.Client
                     AddRecipientsToDraftMessage(value, RecipientType.Bcc);
                     break;
                 case "subject":
-                    _draft.SetSubject(value);
+                    _draft.SetSubject(Uri.UnescapeDataString(value));
                     break;
                 case "body":
-                    _draft.SetBody(value);
+                    _draft.SetBody(Uri.UnescapeDataString(value));
                     break;
             }
         }

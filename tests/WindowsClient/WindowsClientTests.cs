@@ -40,6 +40,11 @@ namespace PritaTo.Tests.WindowsClient
                 draft.Recipients.Select(r => r.RecipientType + " " + r.EmailAddress).ToArray());
             Assert.Equal("Hi there", draft.Subject);
             Assert.Contains("Hello Bob", draft.Body);
+
+            // Encoded separators stay inside their value, and a '+' in an address is not a space.
+            draft = ReadDraft(_server.RunWindowsClient("mailto:bob+news@example.org?subject=Q%26A%2C%20part%201"));
+            Assert.Equal("bob+news@example.org", Assert.Single(draft.Recipients).EmailAddress);
+            Assert.Equal("Q&A, part 1", draft.Subject);
         }
 
         [Fact]
