@@ -10,7 +10,7 @@ namespace MsHtmHstInterop
 	/// </summary>
 	[ComImport]
 	[Guid("3050F3F0-98B5-11CF-BB82-00AA00BDCE0B")]
-	[InterfaceType(ComInterfaceType.InterfaceIsDual)]
+	[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 	[TypeIdentifier]
 	public interface ICustomDoc
 	{
@@ -31,7 +31,7 @@ namespace MsHtmHstInterop
 	[ComImport]
 	[Guid("BD3F23C0-D43E-11CF-893B-00AA00BDCE1A")]
 	[TypeIdentifier]
-	[InterfaceType(ComInterfaceType.InterfaceIsDual)]
+	[InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
 	public interface IDocHostUIHandler
 	{
 		/// <summary>
