@@ -15,7 +15,7 @@ using Xunit;
 namespace PritaTo.Tests.OutlookAddin
 {
     /// <summary>
-    /// Rules the add-in's own classes carry (issue 7): theme colours and compose settings stored on
+    /// Rules the add-in's own classes carry: theme colours and compose settings stored on
     /// an item. The add-in runs in-process on the example host's in-memory Outlook (Outlook 16).
     /// </summary>
     [Collection("Server")]

@@ -9,7 +9,7 @@ using Xunit;
 namespace PritaTo.Tests.OutlookAddin
 {
     /// <summary>
-    /// Job O1: the add-in loaded, used and unloaded by the example Outlook host (stubs/OutlookHost).
+    /// The add-in loaded, used and unloaded by the example Outlook host (stubs/OutlookHost).
     /// </summary>
     public class ConnectTests
     {
@@ -47,7 +47,7 @@ namespace PritaTo.Tests.OutlookAddin
     }
 
     /// <summary>
-    /// Jobs O2 and O11 to O14 in the example host with the stand-in server: sign-in and sign-out
+    /// In the example host with the stand-in server: sign-in and sign-out
     /// from the ribbon, Options and the diagnostics log mail, the outbox, the maximum message size.
     /// </summary>
     [Collection("Server")]

@@ -19,7 +19,7 @@ using Xunit;
 namespace PritaTo.Tests.OutlookAddin
 {
     /// <summary>
-    /// Jobs O6 to O10: alice sends bob a secure message; bob's Outlook (the example host) gets its
+    /// Alice sends bob a secure message; bob's Outlook (the example host) gets its
     /// notification with the pickup header, recognises it and reads it with the add-in.
     /// </summary>
     [Collection("Server")]

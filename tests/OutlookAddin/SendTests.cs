@@ -11,7 +11,7 @@ using Xunit;
 namespace PritaTo.Tests.OutlookAddin
 {
     /// <summary>
-    /// Jobs O3 to O5 in the example host with the stand-in server: a protected message composed,
+    /// In the example host with the stand-in server: a protected message composed,
     /// sent through the server and read back by a recipient; an unprotected one left as it was;
     /// a validation fault shown in the send form.
     /// </summary>
