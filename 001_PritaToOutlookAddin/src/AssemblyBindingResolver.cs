@@ -64,13 +64,13 @@ namespace PritaTo.OutlookAddin
 
         private static string GetAddinDirectory()
         {
-            Assembly calling = typeof(AssemblyBindingResolver).Assembly;
-            if (!string.IsNullOrEmpty(calling.Location))
+            Assembly addinAssembly = typeof(AssemblyBindingResolver).Assembly;
+            if (!string.IsNullOrEmpty(addinAssembly.Location))
             {
-                return Path.GetDirectoryName(calling.Location);
+                return Path.GetDirectoryName(addinAssembly.Location);
             }
             // Fall back to CodeBase when Location is empty.
-            return Path.GetDirectoryName(new Uri(calling.CodeBase).LocalPath);
+            return Path.GetDirectoryName(new Uri(addinAssembly.CodeBase).LocalPath);
         }
     }
 }

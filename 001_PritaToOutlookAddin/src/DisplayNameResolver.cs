@@ -115,22 +115,22 @@ namespace PritaTo.OutlookAddin
         private static string GetMailboxDNFromStoreEntryID(byte[] entryId)
         {
             int offset = 60;
-            int indexOfTerminatingTilde = -1;
+            int mailboxDNStart = -1;
             for (int i = offset; i < entryId.Length; i++)
             {
                 if (entryId[i] == 0)
                 {
-                    indexOfTerminatingTilde = i + 1;
+                    mailboxDNStart = i + 1;
                     break;
                 }
             }
             // An entry ID of 60 bytes or fewer, or one with no zero byte past offset 60, also ends
             // up here.
-            if (indexOfTerminatingTilde == -1)
+            if (mailboxDNStart == -1)
                 throw new InvalidDataException("Could not parse entry ID for this data store.");
 
             string mailboxDN = "";
-            for (int i = indexOfTerminatingTilde; i < entryId.Length; i++)
+            for (int i = mailboxDNStart; i < entryId.Length; i++)
             {
                 if (entryId[i] == 0)
                     break;

@@ -202,12 +202,12 @@ namespace PritaTo.OutlookAddin
             if (string.IsNullOrEmpty(attachmentName)) return attachmentName;
 
             var invalidChars = Path.GetInvalidFileNameChars();
-            var sb = attachmentName;
+            var safeName = attachmentName;
             foreach (var badChar in invalidChars)
             {
-                sb = sb.Replace(badChar, '_');
+                safeName = safeName.Replace(badChar, '_');
             }
-            return sb;
+            return safeName;
         }
 
         private static Stream WriteToTempFile(Attachment olAttach, TempFileManager tempFiles)

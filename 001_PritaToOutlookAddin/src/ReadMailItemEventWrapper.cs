@@ -603,16 +603,16 @@ namespace PritaTo.OutlookAddin
 							}
 						}
 
-						stdole.IUnknown newBodyHtml = (stdole.IUnknown)mailItemAfterReply.MAPIOBJECT;
+						stdole.IUnknown replyMapiObject = (stdole.IUnknown)mailItemAfterReply.MAPIOBJECT;
 
 						// Both scratch items, the reply and the placeholder source, are discarded
 						// from Drafts through MAPI so neither is left behind.
-						MapiNet.MapiDiscardMessage(newBodyHtml, (stdole.IUnknown)draftsFolder.MAPIOBJECT);
+						MapiNet.MapiDiscardMessage(replyMapiObject, (stdole.IUnknown)draftsFolder.MAPIOBJECT);
 					}
 
-					stdole.IUnknown quotedBodyHtml = (stdole.IUnknown)mailItem.MAPIOBJECT;
+					stdole.IUnknown sourceMapiObject = (stdole.IUnknown)mailItem.MAPIOBJECT;
 
-					MapiNet.MapiDiscardMessage(quotedBodyHtml, (stdole.IUnknown)draftsFolder.MAPIOBJECT);
+					MapiNet.MapiDiscardMessage(sourceMapiObject, (stdole.IUnknown)draftsFolder.MAPIOBJECT);
 				}
 			}
 			catch (Exception ex)

@@ -34,29 +34,25 @@ namespace PritaTo.Windows.Client
         /// <param name="mailToUrl"></param>
         private static void BuildDraftMessage(string mailToUrl)
         {
-            string decodedMailtoUrl;
-
             if (string.IsNullOrEmpty(mailToUrl))
                 return;
 
             // Each part is decoded only after splitting, so an encoded '?', '&' or ',' inside a
             // value stays part of that value.
-            decodedMailtoUrl = mailToUrl;
-
-            int headerStartIndex = decodedMailtoUrl.IndexOf('?');
+            int headerStartIndex = mailToUrl.IndexOf('?');
 
             if (headerStartIndex < 0)
             {
-                ProcessTo(decodedMailtoUrl);
+                ProcessTo(mailToUrl);
                 return;
             }
 
-            ProcessTo(decodedMailtoUrl.Substring(0, headerStartIndex));
+            ProcessTo(mailToUrl.Substring(0, headerStartIndex));
 
             // A trailing '?' with nothing after it adds no headers.
-            if (decodedMailtoUrl.Length > headerStartIndex + 1)
+            if (mailToUrl.Length > headerStartIndex + 1)
             {
-                ProcessHeaders(decodedMailtoUrl.Substring(headerStartIndex + 1));
+                ProcessHeaders(mailToUrl.Substring(headerStartIndex + 1));
             }
         }
 

@@ -68,10 +68,10 @@ namespace PritaTo.Windows.Client
             string prepTemp = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), TEMP_PDF_SUBDIR);
             // Both paths are made full before comparing, so relative or dotted forms cannot pass
             // the folder check.
-            string path1 = new System.IO.FileInfo(tempPDF).FullName;
-            string path2 = new System.IO.FileInfo(prepTemp).FullName;
+            string pdfFullPath = new System.IO.FileInfo(tempPDF).FullName;
+            string tempFolderFullPath = new System.IO.FileInfo(prepTemp).FullName;
             // only delete if we are in the prep temp folder
-            if (path1.StartsWith(path2, StringComparison.InvariantCultureIgnoreCase))
+            if (pdfFullPath.StartsWith(tempFolderFullPath, StringComparison.InvariantCultureIgnoreCase))
             {
                 // Clean up temp file
                 try

@@ -30,10 +30,10 @@ namespace PritaTo.Tests.SignIn
 
             var signedIn = SignIn("alice@example.org", form =>
             {
-                var message = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                if (message != null)
+                var messageField = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+                if (messageField != null)
                 {
-                    fault = (string)message.GetValue(form);
+                    fault = (string)messageField.GetValue(form);
                     form.Close();
                 }
                 else if (form is LoginForm && form.Controls.Find("btnSignIn", false)[0].Enabled && (passwords.Count == 2 || passwords.Count == 1 && fault != null))

@@ -52,8 +52,8 @@ namespace PritaTo.Tests.Support
                     // run on the worker's thread.
                     if (form.Modal && !(form is Client.Common.UI.PleaseWaitForm))
                     {
-                        var text = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-                        shown = text != null ? (string)text.GetValue(form) : form.Text;
+                        var textField = form.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                        shown = textField != null ? (string)textField.GetValue(form) : form.Text;
                         timer.Stop();
                         if (form.InvokeRequired)
                             form.BeginInvoke((Action)form.Close);

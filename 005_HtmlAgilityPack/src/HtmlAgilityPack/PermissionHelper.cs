@@ -57,8 +57,8 @@ namespace HtmlAgilityPack
 
             // This set holds only the unrestricted DNS permission, and the same subset rule
             // applies.
-            var regPermission = new System.Net.DnsPermission(System.Security.Permissions.PermissionState.Unrestricted);
-            permissionSet.AddPermission(regPermission);
+            var dnsPermission = new System.Net.DnsPermission(System.Security.Permissions.PermissionState.Unrestricted);
+            permissionSet.AddPermission(dnsPermission);
 
             return permissionSet.IsSubsetOf(AppDomain.CurrentDomain.PermissionSet);
         }
