@@ -43,9 +43,9 @@ namespace PritaTo.Client.Common
                 {
                     return null;
                 }
-                string nameHash = "GMVAEnum" + enumType.Name + name;
+                string cacheKey = "GMVAEnum" + enumType.Name + name;
                 MinVersionAttribute ret = null;
-                _cache.TryGetValue(nameHash, out ret);
+                _cache.TryGetValue(cacheKey, out ret);
                 // Only found attributes are cached, so members without one are looked up again
                 // each call.
                 if (ret == null)
@@ -55,7 +55,7 @@ namespace PritaTo.Client.Common
                     ret = (MinVersionAttribute)enumType.GetMembers().Where(m => m.Name == name).FirstOrDefault().GetCustomAttributes(typeof(MinVersionAttribute), true).FirstOrDefault();
                     if (ret != null)
                     {
-                        _cache[nameHash] = ret;
+                        _cache[cacheKey] = ret;
                     }
                 }
 

@@ -45,14 +45,14 @@ namespace PritaTo.Client.Common
         /// <returns></returns>
         public static object GetValueInHiveAndView(RegistryHive hive, RegistryView view, string keyName, string valueName)
         {
-            using (RegistryKey rk = RegistryKey.OpenBaseKey(hive, view))
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, view))
             {
                 // Opened read-only; a missing key returns null instead of throwing.
-                using (RegistryKey one = rk.OpenSubKey(keyName, false))
+                using (RegistryKey subKey = baseKey.OpenSubKey(keyName, false))
                 {
-                    if (one != null)
+                    if (subKey != null)
                     {
-                        return one.GetValue(valueName, null);
+                        return subKey.GetValue(valueName, null);
                     }
                 }
             }
@@ -66,11 +66,11 @@ namespace PritaTo.Client.Common
         /// </summary>
         public static void SetValueInHiveAndView<T>(RegistryHive hive, RegistryView view, string keyName, string valueName, T value)
         {
-            using (RegistryKey rk = RegistryKey.OpenBaseKey(hive, view))
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, view))
             {
-                using (RegistryKey one = rk.CreateSubKey(keyName))
+                using (RegistryKey subKey = baseKey.CreateSubKey(keyName))
                 {
-                    one.SetValue(valueName, value != null ? value.ToString() : string.Empty);
+                    subKey.SetValue(valueName, value != null ? value.ToString() : string.Empty);
                 }
             }
         }
@@ -85,12 +85,12 @@ namespace PritaTo.Client.Common
         /// <param name="intValue"></param>
         public static void SetValueInHiveAndView(RegistryHive hive, RegistryView view, string keyName, string valueName, int intValue)
         {
-            using (RegistryKey rk = RegistryKey.OpenBaseKey(hive, view))
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, view))
             {
-                using (RegistryKey one = rk.CreateSubKey(keyName))
+                using (RegistryKey subKey = baseKey.CreateSubKey(keyName))
                 {
                     // Boxed int, so it is stored as REG_DWORD, unlike the generic overload.
-                    one.SetValue(valueName, intValue);
+                    subKey.SetValue(valueName, intValue);
                 }
             }
         }
@@ -122,22 +122,22 @@ namespace PritaTo.Client.Common
         {
             if (Environment.Is64BitOperatingSystem == true)
             {
-                using (RegistryKey rk = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64))
+                using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64))
                 {
                     // CreateSubKey creates the key if it is missing, so deleting a value can leave
                     // an empty key behind; DeleteValue with false ignores a missing value.
-                    using (RegistryKey one = rk.CreateSubKey(keyName))
+                    using (RegistryKey subKey = baseKey.CreateSubKey(keyName))
                     {
-                        one.DeleteValue(valueName, false);
+                        subKey.DeleteValue(valueName, false);
                     }
                 }
             }
 
-            using (RegistryKey rk = RegistryKey.OpenBaseKey(hive, RegistryView.Registry32))
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry32))
             {
-                using (RegistryKey one = rk.CreateSubKey(keyName))
+                using (RegistryKey subKey = baseKey.CreateSubKey(keyName))
                 {
-                    one.DeleteValue(valueName, false);
+                    subKey.DeleteValue(valueName, false);
                 }
             }
         }
@@ -146,16 +146,16 @@ namespace PritaTo.Client.Common
         {
             if (Environment.Is64BitOperatingSystem == true)
             {
-                using (RegistryKey rk = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64))
+                using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry64))
                 {
                     // With false, a missing key tree is ignored rather than throwing.
-                    rk.DeleteSubKeyTree(keyName, false);
+                    baseKey.DeleteSubKeyTree(keyName, false);
                 }
             }
 
-            using (RegistryKey rk = RegistryKey.OpenBaseKey(hive, RegistryView.Registry32))
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(hive, RegistryView.Registry32))
             {
-                rk.DeleteSubKeyTree(keyName, false);
+                baseKey.DeleteSubKeyTree(keyName, false);
             }
         }
     }

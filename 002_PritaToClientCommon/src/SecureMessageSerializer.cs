@@ -102,9 +102,9 @@ public class SecureMessageSerializer : IDisposable
             {
                 if (_header.GetElementShort((int)ElementID.eBodyHashMethod) == (short)BodyHashMethod.SHA512)
                 {
-                    using (SHA512CryptoServiceProvider sha256 = new SHA512CryptoServiceProvider())
+                    using (SHA512CryptoServiceProvider sha512 = new SHA512CryptoServiceProvider())
                     {
-                        var computedHash = sha256.ComputeHash(inputStream);
+                        var computedHash = sha512.ComputeHash(inputStream);
                         var expectedHash = _header.GetElementBinary((int)ElementID.eBodyHash);
                         if (!StreamHelper.Equal(computedHash, expectedHash))
                         {
@@ -177,7 +177,7 @@ public class SecureMessageSerializer : IDisposable
             inputStream.Position = _headerSize;
             int iContentsDataSize = strmHelper.ReadInt();
 
-            int iRandomNumber = strmHelper.ReadInt();
+            int iEncryptedContentsDataSize = strmHelper.ReadInt();
 
             if (_message.EncryptionScheme == null)
             {
@@ -185,7 +185,7 @@ public class SecureMessageSerializer : IDisposable
             }
             else if (_message.EncryptionScheme == EncryptionScheme.None)
             {
-                if (iRandomNumber != iContentsDataSize)
+                if (iEncryptedContentsDataSize != iContentsDataSize)
                     throw ValidationFault.New("MessageData", "Inconsistant body sizes.", ValidationReason.Corruption);
 
                 long start = inputStream.Position;
@@ -208,7 +208,7 @@ public class SecureMessageSerializer : IDisposable
                     var cryptoStream = new CryptoStream(inputStream, transform, CryptoStreamMode.Read);
                     long start = inputStream.Position;
                     _body.Decode(cryptoStream);
-                    if (inputStream.Position - start != iRandomNumber)
+                    if (inputStream.Position - start != iEncryptedContentsDataSize)
                         throw ValidationFault.New("MessageData", "Invalid encrypted body size.", ValidationReason.Corruption);
                 }
             }
@@ -374,9 +374,9 @@ public class SecureMessageSerializer : IDisposable
 
     public void ComputeBodyHash(Stream stream)
     {
-        using (SHA512CryptoServiceProvider sha256 = new SHA512CryptoServiceProvider())
+        using (SHA512CryptoServiceProvider sha512 = new SHA512CryptoServiceProvider())
         {
-            _bodyHash = sha256.ComputeHash(stream);
+            _bodyHash = sha512.ComputeHash(stream);
         }
     }
 
@@ -419,8 +419,8 @@ public class SecureMessageSerializer : IDisposable
         System.Version assemblyVer = Assembly.GetExecutingAssembly().GetName().Version;
         headerBag.SetElementShort((int)ElementID.eClientMajorVersion, (short)assemblyVer.Major);
         headerBag.SetElementShort((int)ElementID.eClientMinorVersion, (short)assemblyVer.Minor);
-        headerBag.SetElementInt((int)ElementID.eClientBuild, (int)assemblyVer.Build);
-        headerBag.SetElementInt((int)ElementID.eClientRevision, (int)assemblyVer.Revision);
+        headerBag.SetElementInt((int)ElementID.eClientBuild, assemblyVer.Build);
+        headerBag.SetElementInt((int)ElementID.eClientRevision, assemblyVer.Revision);
         int iRecipientOptions = RecipientOptions;
         headerBag.SetElementInt((int)ElementID.eRecipientOptions, iRecipientOptions);
 
@@ -439,12 +439,12 @@ public class SecureMessageSerializer : IDisposable
             string toType = rec.EmailAddress.ToLower();
 
             var key = Encoding.ASCII.GetBytes(toType);
-            var recipienttHash = AdlerHash.Compute(key, 0, key.Length); // these use 32 bit adlers to enable compat with SLS 1.0
+            var recipientHash = AdlerHash.Compute(key, 0, key.Length); // these use 32 bit adlers to enable compat with SLS 1.0
             byte[] recipientIDByte = new byte[4];
-            recipientIDByte[3] = (byte)((recipienttHash) & 0xff);
-            recipientIDByte[2] = (byte)((recipienttHash >> 8) & 0xff);
-            recipientIDByte[1] = (byte)((recipienttHash >> 16) & 0xff);
-            recipientIDByte[0] = (byte)((recipienttHash >> 24) & 0xff);
+            recipientIDByte[3] = (byte)((recipientHash) & 0xff);
+            recipientIDByte[2] = (byte)((recipientHash >> 8) & 0xff);
+            recipientIDByte[1] = (byte)((recipientHash >> 16) & 0xff);
+            recipientIDByte[0] = (byte)((recipientHash >> 24) & 0xff);
 
             recipientIds.Write(recipientIDByte, 0, 4);
         }
@@ -491,8 +491,8 @@ public class SecureMessageSerializer : IDisposable
 
             PrepareBody(out encryptedAttachmentStreams);
 
-            using (SHA512CryptoServiceProvider sha256 = new SHA512CryptoServiceProvider())
-            using (CryptoStream hashStream = new CryptoStream(new PassThroughStream(outputStream), sha256, CryptoStreamMode.Write))
+            using (SHA512CryptoServiceProvider sha512 = new SHA512CryptoServiceProvider())
+            using (CryptoStream hashStream = new CryptoStream(new PassThroughStream(outputStream), sha512, CryptoStreamMode.Write))
             {
                 StreamHelper writer = new StreamHelper(hashStream);
 
@@ -586,7 +586,7 @@ public class SecureMessageSerializer : IDisposable
                 }
 
                 hashStream.FlushFinalBlock();
-                _bodyHash = sha256.Hash;
+                _bodyHash = sha512.Hash;
 
             }
         }

@@ -68,20 +68,20 @@ namespace PritaTo.Client.Common
             // session is kept unconverted.
             try
             {
-                byte[] encrypteSessionBytes = Convert.FromBase64String(PritaToState.CurrentUser.Session);
-                if (encrypteSessionBytes != null && encrypteSessionBytes.Length > 0)
+                byte[] encryptedSessionBytes = Convert.FromBase64String(PritaToState.CurrentUser.Session);
+                if (encryptedSessionBytes != null && encryptedSessionBytes.Length > 0)
                 {
-                    byte[] sessionBytes = DPAPI.Decrypt(encrypteSessionBytes, DataProtectionScope.CurrentUser);
+                    byte[] sessionBytes = DPAPI.Decrypt(encryptedSessionBytes, DataProtectionScope.CurrentUser);
                     if (sessionBytes != null)
                     {
                         // The stored session is DPAPI-encrypted UTF-16 data-contract text.
                         // "FingerprintBiometrics" is replaced with "NotSet" before parsing.
-                        Account acc = StringFormatters.DeserializeDataContract<Account>(Encoding.Unicode.GetString(sessionBytes).Replace("FingerprintBiometrics", "NotSet"), false);
-                        string newSession = JsonConvert.SerializeObject(acc, JsonWebServiceHelper.SerializerSettings);
+                        Account account = StringFormatters.DeserializeDataContract<Account>(Encoding.Unicode.GetString(sessionBytes).Replace("FingerprintBiometrics", "NotSet"), false);
+                        string newSession = JsonConvert.SerializeObject(account, JsonWebServiceHelper.SerializerSettings);
                         // Re-encrypted for the current user in the same UTF-16 form, so readers of
                         // the session need no other change.
-                        encrypteSessionBytes = DPAPI.Encrypt(Encoding.Unicode.GetBytes(newSession), DataProtectionScope.CurrentUser);
-                        PritaToState.CurrentUser.Session = Convert.ToBase64String(encrypteSessionBytes);
+                        encryptedSessionBytes = DPAPI.Encrypt(Encoding.Unicode.GetBytes(newSession), DataProtectionScope.CurrentUser);
+                        PritaToState.CurrentUser.Session = Convert.ToBase64String(encryptedSessionBytes);
                     }
                 }
             }

@@ -42,7 +42,7 @@ namespace PritaTo.Client.Common
                     // Report progress.
                     if (progressHandler != null) {
                         // Reports the running total, not the size of this chunk.
-                        progressHandler((Int64)bytesCopied);
+                        progressHandler(bytesCopied);
                     }
                 }
             } catch (CopyStreamException) {

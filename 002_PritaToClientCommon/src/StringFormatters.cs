@@ -285,15 +285,15 @@ namespace PritaTo.Client.Common
                         // values.
                         obj = FormatterServices.GetUninitializedObject(t);
                     }
-                    string rawTuple = SerializeDataContract(obj, false, false);
-                    string emptyTuple;
+                    string rawXml = SerializeDataContract(obj, false, false);
+                    string emptyXml;
 
                     // A self-closing root tag has no separate start and end, so one member is set
                     // to force a full element.
-                    if (rawTuple.EndsWith("/>"))
+                    if (rawXml.EndsWith("/>"))
                     {
                         // Initialize the dummy object to make the parsing algorithm work below.
-                        emptyTuple = rawTuple;
+                        emptyXml = rawXml;
                         // Find the first and last attributes that will emit any xml.
                         var propInfos = t.GetProperties();
                         foreach (var pi in propInfos)
@@ -340,9 +340,9 @@ namespace PritaTo.Client.Common
                             }
                         }
 
-                        rawTuple = SerializeDataContract(obj, false, false);
+                        rawXml = SerializeDataContract(obj, false, false);
                         // Still self-closing means no supported member type could be set.
-                        if (rawTuple.EndsWith("/>"))
+                        if (rawXml.EndsWith("/>"))
                         {
                             // In case we can't ever figure out a suitable value
                             throw new InvalidOperationException("Could not determine root markup for type " + t.ToString());
@@ -350,12 +350,12 @@ namespace PritaTo.Client.Common
                     }
                     else
                     {
-                        emptyTuple = null;
+                        emptyXml = null;
                     }
 
                     // Parse the representative root markup from the raw tag-set.
                     var re = new Regex("<.*?>");
-                    var rm = re.Matches(rawTuple);
+                    var rm = re.Matches(rawXml);
                     string start = null, end = null;
                     if (rm.Count >= 1)
                     {
@@ -383,8 +383,8 @@ namespace PritaTo.Client.Common
                     }
                     // For reference types this serializes null and yields ""; for strings it
                     // yields the empty-string element.
-                    string nullValueTuple = SerializeDataContract(obj, false, false);
-                    tuple = Tuple.Create(start, end, nullValueTuple, emptyTuple);
+                    string nullValueXml = SerializeDataContract(obj, false, false);
+                    tuple = Tuple.Create(start, end, nullValueXml, emptyXml);
                     s_rootMarkup[t] = tuple;
                 }
                 return tuple;

@@ -61,13 +61,13 @@ namespace PritaTo.Client.Common
         public GetMessageResponse PickupMessage(string pickupId, string password = null, AuthInfo recipientAuth = null, bool privateComputer = false)
         {
             _pickupId = pickupId;
-            object lockPickupId;
+            object pickupLock;
             lock (_getMessageLocks)
             {
-                if (!_getMessageLocks.TryGetValue(pickupId, out lockPickupId))
+                if (!_getMessageLocks.TryGetValue(pickupId, out pickupLock))
                 {
-                    lockPickupId = new object();
-                    _getMessageLocks.Add(pickupId, lockPickupId);
+                    pickupLock = new object();
+                    _getMessageLocks.Add(pickupId, pickupLock);
                 }
             }
             try
@@ -100,7 +100,7 @@ namespace PritaTo.Client.Common
                     // The lock entry is removed in the finally block below. A caller that arrives
                     // after that removal gets a new lock object, so the serialisation only applies
                     // between overlapping calls.
-                    lock (lockPickupId)
+                    lock (pickupLock)
                     {
                         _getMessageResponse = svc.Messages.GetMessage(req);
                     }

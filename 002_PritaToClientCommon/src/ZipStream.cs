@@ -69,7 +69,7 @@ namespace PritaTo.Client.Common
 			// trailing checksum.
 			if (_mode == CompressionMode.Compress && baseStream.Length > 0)
 			{
-				int adler = (int)AlderComplete();
+				int adler = (int)AdlerComplete();
 				// The checksum is written big-endian, high byte first, after the compressed data.
 				byte[] full_adler = { (byte)((adler >> 24) & 255),
 					(byte)((adler >> 16) & 255),
@@ -113,7 +113,7 @@ namespace PritaTo.Client.Common
 			if (b >= MOD_ADLER) b -= MOD_ADLER;
 		}
 
-		UInt32 AlderComplete()
+		UInt32 AdlerComplete()
 		{
 			// Combined checksum with b in the high 16 bits and a in the low 16 bits; a starts at 1
 			// so empty input gives 1.
@@ -173,9 +173,9 @@ namespace PritaTo.Client.Common
 
 			public override int Read(byte[] buffer, int offset, int count)
 			{
-				int num = _stream.Read(buffer, offset, count);
-				_len += num;
-				return num;
+				int bytesRead = _stream.Read(buffer, offset, count);
+				_len += bytesRead;
+				return bytesRead;
 			}
 
 			public override long Seek(long offset, System.IO.SeekOrigin origin)

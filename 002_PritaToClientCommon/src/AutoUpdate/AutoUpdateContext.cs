@@ -86,12 +86,12 @@ namespace PritaTo.Client.Common.AutoUpdate
             {
                 FileSecurity fileSecurity = File.GetAccessControl(fileName);
 
-                String accessRight = WindowsIdentity.GetCurrent().Name;
+                String userName = WindowsIdentity.GetCurrent().Name;
                 FileSystemRights fileRights = FileSystemRights.FullControl;
                 AccessControlType accessControlType = AccessControlType.Allow;
 
-                Trace.WriteLine("Adding FullControl to " + accessRight  + " for " + fileName);
-                fileSecurity.AddAccessRule(new FileSystemAccessRule(accessRight, fileRights, accessControlType));
+                Trace.WriteLine("Adding FullControl to " + userName  + " for " + fileName);
+                fileSecurity.AddAccessRule(new FileSystemAccessRule(userName, fileRights, accessControlType));
                 File.SetAccessControl(fileName, fileSecurity);
             }
             catch (Exception ex)

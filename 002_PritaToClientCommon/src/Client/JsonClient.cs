@@ -344,8 +344,8 @@ namespace PritaTo.Client.Common.Client {
 					throw new InvalidOperationException("Argument count not implemented.");
 				}
 
-				((BaseRequest)request).AuthInfo = _service._authInfo;
-				((BaseRequest)request).Version = _service._apiVersion;
+				request.AuthInfo = _service._authInfo;
+				request.Version = _service._apiVersion;
 
 				//serialize arguments to send with Web request
 				string request_json = JsonConvert.SerializeObject(request, _jsonFormatting, JsonWebServiceHelper.SerializerSettings);

@@ -29,9 +29,9 @@ namespace PritaTo.Client.Common.Support
                 }
                 else
                 {
-                    var val1 = oKeyAddins1.GetValue("PritaTo.OutlookAddin.Connect")?.ToString();
+                    var addinListValue = oKeyAddins1.GetValue("PritaTo.OutlookAddin.Connect")?.ToString();
 
-                    if (val1 == null)
+                    if (addinListValue == null)
                     {
                         WriteLog(
                             "[HKEY_CURRENT_USER\\SOFTWARE\\Policies\\Microsoft\\Office\\16.0\\Outlook\\Resiliency\\AddinList] PritaTo.OutlookAddin.Connect not found...");
@@ -40,12 +40,12 @@ namespace PritaTo.Client.Common.Support
                     {
                         WriteLog(
                             "[HKEY_CURRENT_USER\\SOFTWARE\\Policies\\Microsoft\\Office\\16.0\\Outlook\\Resiliency\\AddinList] PritaTo.OutlookAddin.Connect:" +
-                            val1);
+                            addinListValue);
                         // Both the plain and the zero-padded spellings of 1 are accepted, since
                         // the value may be stored as a number or as text.
-                        if (val1 != "00000001" && val1 != "1")
+                        if (addinListValue != "00000001" && addinListValue != "1")
                         {
-                            WriteLog("WARNING: Expected Value = 00000001 Current Value = " + val1);
+                            WriteLog("WARNING: Expected Value = 00000001 Current Value = " + addinListValue);
                         }
                     }
                 }
@@ -63,9 +63,9 @@ namespace PritaTo.Client.Common.Support
                 }
                 else
                 {
-                    var val2 = oKeyAddins2.GetValue("LoadBehavior")?.ToString();
+                    var loadBehavior = oKeyAddins2.GetValue("LoadBehavior")?.ToString();
 
-                    if (val2 == null)
+                    if (loadBehavior == null)
                     {
                         WriteLog(
                             "[HKEY_CURRENT_USER\\SOFTWARE\\Microsoft\\Office\\Outlook\\Addins\\PritaTo.OutlookAddin.Connect] LoadBehavior not found...");
@@ -74,12 +74,12 @@ namespace PritaTo.Client.Common.Support
                     {
                         WriteLog(
                             "[HKEY_CURRENT_USER\\SOFTWARE\\Microsoft\\Office\\Outlook\\Addins\\PritaTo.OutlookAddin.Connect] LoadBehavior:" +
-                            val2);
+                            loadBehavior);
                         // Here only the exact string "00000003" passes, so a DWORD 3, which
                         // ToString renders as "3", is still warned about.
-                        if (val2 != "00000003")
+                        if (loadBehavior != "00000003")
                         {
-                            WriteLog("WARNING: Expected Value=00000003 Current Value=" + val2);
+                            WriteLog("WARNING: Expected Value=00000003 Current Value=" + loadBehavior);
                         }
                     }
                 }
@@ -106,14 +106,14 @@ namespace PritaTo.Client.Common.Support
                     {
                         // A missing value returns null, and ToString then throws into the outer
                         // catch.
-                        var val3 = oKeyResiliency1.GetValue("PritaTo.OutlookAddin.Connect").ToString();
+                        var doNotDisableValue = oKeyResiliency1.GetValue("PritaTo.OutlookAddin.Connect").ToString();
                         WriteLog(
                             "[HKEY_CURRENT_USER\\Software\\Policies\\Microsoft\\Office\\16.0\\Outlook\\Resiliency\\AddinList]\"PritaTo.OutlookAddin.Connect\" = dword:" +
-                            val3);
+                            doNotDisableValue);
 
-                        if (val3 != "1" && val3 != "00000001")
+                        if (doNotDisableValue != "1" && doNotDisableValue != "00000001")
                         {
-                            WriteLog("WARNING: Expected Value=00000001 Current Value=" + val3);
+                            WriteLog("WARNING: Expected Value=00000001 Current Value=" + doNotDisableValue);
                         }
 
                         oKeyResiliency1.Close();
@@ -128,32 +128,32 @@ namespace PritaTo.Client.Common.Support
                         }
                         else
                         {
-                            var val4Dtype =
+                            var reminderDtype =
                                 oKeyResiliency2.GetValue("PritaTo.OutlookAddin.Connect\\dtype").ToString();
                             // The cast requires a DWORD. A missing value or a different value type
                             // throws and ends the dump.
-                            var val4Val = (int)oKeyResiliency2.GetValue("PritaTo.OutlookAddin.Connect");
+                            var reminderValue = (int)oKeyResiliency2.GetValue("PritaTo.OutlookAddin.Connect");
                             // Formats as eight lowercase hex digits, so 255 becomes "000000ff", to
                             // match the expected string below.
-                            string val4 = val4Val.ToString("x8");
+                            string reminderHex = reminderValue.ToString("x8");
 
                             WriteLog(
                                 "[HKEY_CURRENT_USER\\Software\\Policies\\Microsoft\\Office\\16.0\\Outlook\\Resiliency\\NotificationReminderAddinData]\"PritaTo.OutlookAddin.Connect\\dtype\" = dword:" +
-                                val4Dtype);
+                                reminderDtype);
 
                             WriteLog(
                                 "[HKEY_CURRENT_USER\\Software\\Policies\\Microsoft\\Office\\16.0\\Outlook\\Resiliency\\NotificationReminderAddinData]\"PritaTo.OutlookAddin.Connect\" = dword:" +
-                                val4);
+                                reminderHex);
 
-                            if (val4Dtype != "0" && val4Dtype != "00000000")
+                            if (reminderDtype != "0" && reminderDtype != "00000000")
                             {
-                                WriteLog("WARNING: Expected Value=00000000 Current Value=" + val4Dtype);
+                                WriteLog("WARNING: Expected Value=00000000 Current Value=" + reminderDtype);
                             }
 
-                            if (val4 != "967a844d")
+                            if (reminderHex != "967a844d")
                             {
-                                WriteLog("WARNING: Expected Value=967a844d Current Value=" + val4 + "[" +
-                                         val4Val.ToString() + "]");
+                                WriteLog("WARNING: Expected Value=967a844d Current Value=" + reminderHex + "[" +
+                                         reminderValue.ToString() + "]");
                             }
 
                             oKeyResiliency2.Close();
