@@ -433,7 +433,7 @@ namespace PritaTo.OutlookAddin
                 var mailItem = Item as MailItem;
                 if (mailItem != null)
                 {
-                    ComposeMailItemWrapper comp = null;
+                    ComposeMailItemWrapper mailItemWrapper = null;
                     var compInline = ComposeInlineResponseWrapper.Find(mailItem);
 
                     if (compInline != null)
@@ -447,8 +447,8 @@ namespace PritaTo.OutlookAddin
                         return;
                     }
 
-                    var comp2 = ComposeInspectorWrapper.Find(mailItem);
-                    if (comp2 == null)
+                    var inspectorWrapper = ComposeInspectorWrapper.Find(mailItem);
+                    if (inspectorWrapper == null)
                     {
                         if (!string.IsNullOrEmpty(mailItem.VotingResponse))	//~ this is probably quite hacky, but the Inspectors collection
                         {                                                   //~ never has inspectors for any voting buttons that are used.
@@ -456,15 +456,15 @@ namespace PritaTo.OutlookAddin
                             return;
                         }
 
-                        comp = new ComposeMailItemWrapper(mailItem);		//~ sometimes, compose inspectors are closed, and do not
+                        mailItemWrapper = new ComposeMailItemWrapper(mailItem);		//~ sometimes, compose inspectors are closed, and do not
                     }													    //~ receive the ItemSend event. This is a close-inspector
                     else                                                    //~ catch-all for the same code.
-                        comp = comp2.MailItemWrapper;
+                        mailItemWrapper = inspectorWrapper.MailItemWrapper;
 
-                    if (comp == null)
+                    if (mailItemWrapper == null)
                         throw new Exception("Couldn't find MailItem wrapper for this message.");
 
-                    comp.ItemSend(ref Cancel);
+                    mailItemWrapper.ItemSend(ref Cancel);
                 }
             }
             catch (Exception ex)
@@ -577,11 +577,11 @@ namespace PritaTo.OutlookAddin
                 if (foregroundWinHandle != IntPtr.Zero)
                     foregroundText = Win32.GetWindowText(foregroundWinHandle);
 
-                object o = Outlook.ActiveWindow();
-                if (o != null)
+                object activeWindow = Outlook.ActiveWindow();
+                if (activeWindow != null)
                 {
-                    Explorer exp = o as Explorer;
-                    Inspector insp = o as Inspector;
+                    Explorer exp = activeWindow as Explorer;
+                    Inspector insp = activeWindow as Inspector;
                     string caption = exp != null ? exp.Caption : insp != null ? insp.Caption : "";
 
                     if (string.Equals(foregroundText, caption))

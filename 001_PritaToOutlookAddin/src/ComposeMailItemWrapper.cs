@@ -121,20 +121,20 @@ namespace PritaTo.OutlookAddin
 		/// </summary>
 		public static string GetOrAssignWrapperKey(Microsoft.Office.Interop.Outlook._MailItem mailItem)
 		{
-			string text = null;
+			string wrapperKey = null;
 			try
 			{
-				text = (mailItem.GetNativeMapiPropertyAccessor().GetProperty(MapiProps.MailItem.WrapperKey) as string);
+				wrapperKey = (mailItem.GetNativeMapiPropertyAccessor().GetProperty(MapiProps.MailItem.WrapperKey) as string);
 			}
 			catch (Exception)
 			{
 			}
-			if (string.IsNullOrEmpty(text))
+			if (string.IsNullOrEmpty(wrapperKey))
 			{
-				text = Guid.NewGuid().ToString();
-				mailItem.GetNativeMapiPropertyAccessor().SetProperty(MapiProps.MailItem.WrapperKey, text);
+				wrapperKey = Guid.NewGuid().ToString();
+				mailItem.GetNativeMapiPropertyAccessor().SetProperty(MapiProps.MailItem.WrapperKey, wrapperKey);
 			}
-			return text;
+			return wrapperKey;
 		}
 
 		public void ItemSend(ref bool Cancel)
@@ -146,7 +146,7 @@ namespace PritaTo.OutlookAddin
 				Cancel = true;
 				return;
 			}
-			bool flag = false;
+			bool sendHandedOff = false;
 			this.IsSending = true;
 			ApplicationWrapper.Current.InvalidateRibbonControls("PT_SendProtected");
 			try
@@ -163,8 +163,8 @@ namespace PritaTo.OutlookAddin
 					if (unresolvedRecipientNames.Count > 0)
 					{
 						ErrorHandling.LogIfAdvanced("Send cancelled: unresolved recipient names: " + string.Join("; ", unresolvedRecipientNames), true);
-						string text = "Microsoft Outlook does not recognize the following names:" + Environment.NewLine + Environment.NewLine + string.Join(Environment.NewLine, unresolvedRecipientNames) + Environment.NewLine + Environment.NewLine + "Please check the recipient names and try again.";
-						MessageBox.Show(ApplicationWrapper.Current.ActiveWin32Window, text, Branding.Current.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+						string message = "Microsoft Outlook does not recognize the following names:" + Environment.NewLine + Environment.NewLine + string.Join(Environment.NewLine, unresolvedRecipientNames) + Environment.NewLine + Environment.NewLine + "Please check the recipient names and try again.";
+						MessageBox.Show(ApplicationWrapper.Current.ActiveWin32Window, message, Branding.Current.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 						Cancel = true;
 					}
 					else if (string.IsNullOrWhiteSpace(this.MailItem.Subject) && MessageBox.Show(ApplicationWrapper.Current.ActiveWin32Window, "Send this message without a subject?", Branding.Current.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) != DialogResult.Yes)
@@ -175,13 +175,13 @@ namespace PritaTo.OutlookAddin
 					{
 						if (!ComposeMessageSettings.GetForItem(this.MailItem).ProtectMessage)
 						{
-							ICollection<ReferenceAttachmentModel> all = ReferenceAttachment.GetAll(this.MailItem);
-							if (all.Count > 0)
+							ICollection<ReferenceAttachmentModel> referenceAttachments = ReferenceAttachment.GetAll(this.MailItem);
+							if (referenceAttachments.Count > 0)
 							{
-								string text2 = "The following " + Branding.Current.ProductNameShort + " reference attachments are currently attached to this message, but you have not chosen to send this message using " + Branding.Current.ProductNameShort + ".  To continue, either turn on protection for this message or remove the following attachments and resend.\n\n";
-								text2 = text2 + "    " + string.Join("\n    ", from a in all
+								string message = "The following " + Branding.Current.ProductNameShort + " reference attachments are currently attached to this message, but you have not chosen to send this message using " + Branding.Current.ProductNameShort + ".  To continue, either turn on protection for this message or remove the following attachments and resend.\n\n";
+								message = message + "    " + string.Join("\n    ", from a in referenceAttachments
 								select a.Name);
-								MessageBox.Show(ApplicationWrapper.Current.ActiveWin32Window, text2, Branding.Current.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+								MessageBox.Show(ApplicationWrapper.Current.ActiveWin32Window, message, Branding.Current.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 								Cancel = true;
 							}
 							else
@@ -202,45 +202,45 @@ namespace PritaTo.OutlookAddin
 							}
 							else
 							{
-								bool flag2 = this.WarnMessagePolicyUnapprovedAttachment();
-								if (!flag2)
+								bool cancelSend = this.WarnMessagePolicyUnapprovedAttachment();
+								if (!cancelSend)
 								{
-									string text3 = null;
-									bool flag3 = false;
-									bool flag4 = false;
+									string warning = null;
+									bool hasDeferredDelivery = false;
+									bool hasVotingOptions = false;
 									// Outlook reports "no deferred delivery" with a far-future
 									// year, so any year below 4501 means the user set a delivery
 									// delay.
 									if (this.MailItem.DeferredDeliveryTime.Year < 4501)
 									{
-										flag3 = true;
+										hasDeferredDelivery = true;
 									}
 									if (!string.IsNullOrEmpty(this.MailItem.VotingOptions))
 									{
-										flag4 = true;
+										hasVotingOptions = true;
 									}
 									// Voting buttons and delayed delivery only produce a warning;
 									// choosing Yes sends anyway and the options are not honoured.
-									if (flag4 & flag3)
+									if (hasVotingOptions & hasDeferredDelivery)
 									{
-										text3 = "Use of voting buttons and delay delivery are not supported for " + Branding.Current.ProductNameShort + " messages.  Would you still like to send this message? To continue, click Yes to send now, or No to cancel.";
+										warning = "Use of voting buttons and delay delivery are not supported for " + Branding.Current.ProductNameShort + " messages.  Would you still like to send this message? To continue, click Yes to send now, or No to cancel.";
 									}
-									else if (flag4)
+									else if (hasVotingOptions)
 									{
-										text3 = "Use of voting buttons is not supported for " + Branding.Current.ProductNameShort + " messages.  Would you still like to send this message? To continue, click Yes to send now, or No to cancel.";
+										warning = "Use of voting buttons is not supported for " + Branding.Current.ProductNameShort + " messages.  Would you still like to send this message? To continue, click Yes to send now, or No to cancel.";
 									}
-									else if (flag3)
+									else if (hasDeferredDelivery)
 									{
-										text3 = "Delay Delivery is not supported for " + Branding.Current.ProductNameShort + " messages.  Would you still like to send this message? To continue, click Yes to send now, or No to cancel.";
+										warning = "Delay Delivery is not supported for " + Branding.Current.ProductNameShort + " messages.  Would you still like to send this message? To continue, click Yes to send now, or No to cancel.";
 									}
-									// Only an explicit No cancels; flag2 doubles as the overall
+									// Only an explicit No cancels; cancelSend doubles as the overall
 									// "cancel" result from both the policy check and this prompt.
-									if (!string.IsNullOrEmpty(text3) && MessageBox.Show(ApplicationWrapper.Current.ActiveWin32Window, text3, Branding.Current.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) == DialogResult.No)
+									if (!string.IsNullOrEmpty(warning) && MessageBox.Show(ApplicationWrapper.Current.ActiveWin32Window, warning, Branding.Current.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation) == DialogResult.No)
 									{
-										flag2 = true;
+										cancelSend = true;
 									}
 								}
-								if (flag2)
+								if (cancelSend)
 								{
 									Cancel = true;
 								}
@@ -270,7 +270,7 @@ namespace PritaTo.OutlookAddin
 										});
 										// Marks that the asynchronous send owns the IsSending
 										// flag, so the finally block leaves it set.
-										flag = true;
+										sendHandedOff = true;
 									}
 								}
 							}
@@ -282,7 +282,7 @@ namespace PritaTo.OutlookAddin
 			{
 				// Every path that did not hand off to BeginSending clears IsSending here,
 				// including cancels and exceptions, so the user can try sending again.
-				if (!flag)
+				if (!sendHandedOff)
 				{
 					this.IsSending = false;
 					ApplicationWrapper.Current.InvalidateRibbonControls("PT_SendProtected");
@@ -333,18 +333,18 @@ namespace PritaTo.OutlookAddin
 		{
 			if (Name == "ReadReceiptRequested" || Name == "OriginatorDeliveryReportRequested")
 			{
-				ComposeMessageSettings forItem = ComposeMessageSettings.GetForItem(this._mailItem);
+				ComposeMessageSettings settings = ComposeMessageSettings.GetForItem(this._mailItem);
 				// Either a read receipt or a delivery report maps onto the single
 				// receipt-notification setting.
-				forItem.ReceiptNotification = (this._mailItem.ReadReceiptRequested || this._mailItem.OriginatorDeliveryReportRequested);
-				ComposeMessageSettings.SetForItem(this._mailItem, forItem);
+				settings.ReceiptNotification = (this._mailItem.ReadReceiptRequested || this._mailItem.OriginatorDeliveryReportRequested);
+				ComposeMessageSettings.SetForItem(this._mailItem, settings);
 				ApplicationWrapper.Current.InvalidateUI();
 				return;
 			}
 			if (Name == "ExpiryTime")
 			{
 				DateTime expiryTime = this._mailItem.ExpiryTime;
-				ComposeMessageSettings forItem2 = ComposeMessageSettings.GetForItem(this._mailItem);
+				ComposeMessageSettings settings = ComposeMessageSettings.GetForItem(this._mailItem);
 				// Outlook uses a far-future year for "no expiry"; below 3000 the expiry is
 				// converted to a duration from now and clamped into the policy's range before it is
 				// stored, e.g. an expiry 2 days away with a 7-day minimum becomes 7 days.
@@ -359,13 +359,13 @@ namespace PritaTo.OutlookAddin
 					{
 						expiration = this.MessagePolicy.ExpirationMaximum;
 					}
-					forItem2.Expiration = expiration;
+					settings.Expiration = expiration;
 				}
 				else if (this.MessagePolicy.ExpirationOptions.Contains(TimeSpan.Zero))
 				{
-					forItem2.Expiration = TimeSpan.Zero;
+					settings.Expiration = TimeSpan.Zero;
 				}
-				ComposeMessageSettings.SetForItem(this._mailItem, forItem2);
+				ComposeMessageSettings.SetForItem(this._mailItem, settings);
 				ApplicationWrapper.Current.InvalidateUI();
 				return;
 			}
@@ -399,10 +399,10 @@ namespace PritaTo.OutlookAddin
 			{
 				// The address used for sign-in and sending prefers the on-behalf-of name, then the
 				// chosen account's SMTP address, then the signed-in service account.
-				string text = this.MailItem.SentOnBehalfOfName;
-				if (!string.IsNullOrEmpty(text))
+				string sentOnBehalfOfName = this.MailItem.SentOnBehalfOfName;
+				if (!string.IsNullOrEmpty(sentOnBehalfOfName))
 				{
-					return DisplayNameResolver.GetAddressForNameOrAddress(text);
+					return DisplayNameResolver.GetAddressForNameOrAddress(sentOnBehalfOfName);
 				}
 				Microsoft.Office.Interop.Outlook.Account sendUsingAccount = this.MailItem.SendUsingAccount;
 				if (sendUsingAccount != null)
@@ -459,10 +459,10 @@ namespace PritaTo.OutlookAddin
 				// is attached and nothing is filed.
 				if (this.CanSaveSentItem)
 				{
-					this._sendController.SaveSentNotification += new SaveSentNotificationHandler(this._sendManager_SaveSentNotification);
+					this._sendController.SaveSentNotification += new SaveSentNotificationHandler(this._sendController_SaveSentNotification);
 				}
-				this._sendController.SendComplete += new EventHandler(this._sendManager_SendComplete);
-				this._sendController.SendCanceled += new EventHandler(this._sendManager_SendCanceled);
+				this._sendController.SendComplete += new EventHandler(this._sendController_SendComplete);
+				this._sendController.SendCanceled += new EventHandler(this._sendController_SendCanceled);
 				this._sendController.Begin();
 			}
 			catch (Exception exception)
@@ -478,7 +478,7 @@ namespace PritaTo.OutlookAddin
 		/// discards the draft from its folder; a failure to update the original is logged and does
 		/// not stop the cleanup.
 		/// </summary>
-		private void _sendManager_SendComplete(object sender, EventArgs e)
+		private void _sendController_SendComplete(object sender, EventArgs e)
 		{
 			ComposeMessageSettings forItem = ComposeMessageSettings.GetForItem(this.MailItem);
 			if (!string.IsNullOrEmpty(forItem.OriginalEntryID))
@@ -516,10 +516,10 @@ namespace PritaTo.OutlookAddin
 			}
 			// The draft is discarded and SendComplete raised only when it has a parent folder; the
 			// wrapper is disposed either way.
-			MAPIFolder mAPIFolder = this.MailItem.Parent as MAPIFolder;
-			if (mAPIFolder != null)
+			MAPIFolder parentFolder = this.MailItem.Parent as MAPIFolder;
+			if (parentFolder != null)
 			{
-				MapiNet.MapiDiscardMessage((stdole.IUnknown)this.MailItem.MAPIOBJECT, (stdole.IUnknown)mAPIFolder.MAPIOBJECT);
+				MapiNet.MapiDiscardMessage((stdole.IUnknown)this.MailItem.MAPIOBJECT, (stdole.IUnknown)parentFolder.MAPIOBJECT);
 				if (this.SendComplete != null)
 				{
 					this.SendComplete(this);
@@ -528,7 +528,7 @@ namespace PritaTo.OutlookAddin
 			this.Dispose();
 		}
 
-		private void _sendManager_SendCanceled(object sender, EventArgs e)
+		private void _sendController_SendCanceled(object sender, EventArgs e)
 		{
 			if (this._sendController != null)
 			{
@@ -543,7 +543,7 @@ namespace PritaTo.OutlookAddin
 		/// The save is tried up to three times, two seconds apart, on the main thread; if all fail
 		/// the user is told the message was still sent.
 		/// </summary>
-		private void _sendManager_SaveSentNotification(Notification sentNotification, string sentPickupId)
+		private void _sendController_SaveSentNotification(Notification sentNotification, string sentPickupId)
 		{
 			bool success = false;
 			ApplicationWrapper.Current.InvokeOnMainThread(delegate
@@ -582,10 +582,10 @@ namespace PritaTo.OutlookAddin
 		{
 			using (TempFileManager tempFileManager = new TempFileManager())
 			{
-				string text = ComposeMailItemWrapper.SaveSentItemTemplateToMsgFile();
-				tempFileManager.AddFile(text);
+				string msgFilePath = ComposeMailItemWrapper.SaveSentItemTemplateToMsgFile();
+				tempFileManager.AddFile(msgFilePath);
 				Microsoft.Office.Interop.Outlook.NameSpace nameSpace = ApplicationWrapper.Current.Outlook.GetNamespace("MAPI");
-				Microsoft.Office.Interop.Outlook._MailItem mailItem = nameSpace.OpenSharedItem(text);
+				Microsoft.Office.Interop.Outlook._MailItem mailItem = nameSpace.OpenSharedItem(msgFilePath);
 				using (new ComObjectScope(mailItem))
 				{
 					ComposeMailItemWrapper.UpdateSentItem(mailItem, sentNotification, sentPickupId);
@@ -606,15 +606,15 @@ namespace PritaTo.OutlookAddin
 			DateTime now = DateTime.Now;
 			nativeMapiPropertyAccessor.SetProperty(MapiProps.MailItem.PR_CLIENT_SUBMIT_TIME, now);
 			nativeMapiPropertyAccessor.SetProperty(MapiProps.MailItem.PR_MESSAGE_DELIVERY_TIME, now);
-			string text = sentNotification.Subject ?? "";
+			string subject = sentNotification.Subject ?? "";
 			// The server's subject may carry the "Sent: " prefix, which is removed so the filed
 			// copy matches the original subject.
-			if (text.StartsWith("Sent: "))
+			if (subject.StartsWith(SENT_PREFIX))
 			{
-				text = text.Substring("Sent: ".Length);
+				subject = subject.Substring(SENT_PREFIX.Length);
 			}
-			sentItem.Subject = text;
-			nativeMapiPropertyAccessor.SetProperty(MapiProps.MailItem.PR_CONVERSATION_TOPIC_W, ReadMailItemEventWrapper.GetConversationTopic(text));
+			sentItem.Subject = subject;
+			nativeMapiPropertyAccessor.SetProperty(MapiProps.MailItem.PR_CONVERSATION_TOPIC_W, ReadMailItemEventWrapper.GetConversationTopic(subject));
 			if (!string.IsNullOrEmpty(sentNotification.BodyHtml))
 			{
 				sentItem.BodyFormat = OlBodyFormat.olFormatHTML;
@@ -646,10 +646,10 @@ namespace PritaTo.OutlookAddin
 					// throws, which makes the caller retry the whole save.
 					if (!current.FileName.EndsWith(".prot"))
 					{
-						int num = MapiNet.MapiAddAttachment(mapiObject, current.FileName, (!string.IsNullOrEmpty(current.ContentID)) ? current.ContentID : null, (!string.IsNullOrEmpty(current.MimeType)) ? current.MimeType : null, current.Content, current.Content.Length);
-						if (num != 0)
+						int result = MapiNet.MapiAddAttachment(mapiObject, current.FileName, (!string.IsNullOrEmpty(current.ContentID)) ? current.ContentID : null, (!string.IsNullOrEmpty(current.MimeType)) ? current.MimeType : null, current.Content, current.Content.Length);
+						if (result != 0)
 						{
-							throw new InvalidOperationException("MapiAddAttachment failed with code " + num.ToString());
+							throw new InvalidOperationException("MapiAddAttachment failed with code " + result.ToString());
 						}
 					}
 				}
@@ -675,16 +675,16 @@ namespace PritaTo.OutlookAddin
 		/// </summary>
 		private MAPIFolder GetSentFolder(string senderAddress)
 		{
-			MAPIFolder mAPIFolder;
+			MAPIFolder sentFolder;
 			try
 			{
-				mAPIFolder = this.MailItem.SaveSentMessageFolder;
+				sentFolder = this.MailItem.SaveSentMessageFolder;
 			}
 			catch
 			{
-				mAPIFolder = null;
+				sentFolder = null;
 			}
-			if (mAPIFolder == null)
+			if (sentFolder == null)
 			{
 				Microsoft.Office.Interop.Outlook.Account sendUsingAccount = this.MailItem.SendUsingAccount;
 				if (sendUsingAccount != null)
@@ -694,42 +694,42 @@ namespace PritaTo.OutlookAddin
 					{
 						try
 						{
-							mAPIFolder = deliveryStore.GetDefaultFolder(OlDefaultFolders.olFolderSentMail);
+							sentFolder = deliveryStore.GetDefaultFolder(OlDefaultFolders.olFolderSentMail);
 						}
 						catch
 						{
-							mAPIFolder = null;
+							sentFolder = null;
 						}
 					}
-					if (mAPIFolder == null)
+					if (sentFolder == null)
 					{
-						mAPIFolder = sendUsingAccount.Session.GetDefaultFolder(OlDefaultFolders.olFolderSentMail);
+						sentFolder = sendUsingAccount.Session.GetDefaultFolder(OlDefaultFolders.olFolderSentMail);
 					}
 				}
 			}
-			if (mAPIFolder == null && ApplicationWrapper.Current.MajorVersion >= 12)
+			if (sentFolder == null && ApplicationWrapper.Current.MajorVersion >= 12)
 			{
 				foreach (Microsoft.Office.Interop.Outlook.Account account in ApplicationWrapper.Current.Outlook.Session.Accounts.AsEnumerable())
 				{
 					if (string.Equals(account.GetSmtpAddress(), senderAddress, StringComparison.InvariantCultureIgnoreCase))
 					{
-						mAPIFolder = account.Session.GetDefaultFolder(OlDefaultFolders.olFolderSentMail);
-						if (mAPIFolder != null)
+						sentFolder = account.Session.GetDefaultFolder(OlDefaultFolders.olFolderSentMail);
+						if (sentFolder != null)
 						{
 							break;
 						}
 					}
 				}
 			}
-			if (mAPIFolder == null)
+			if (sentFolder == null)
 			{
-				mAPIFolder = ApplicationWrapper.Current.Outlook.Session.GetDefaultFolder(OlDefaultFolders.olFolderSentMail);
+				sentFolder = ApplicationWrapper.Current.Outlook.Session.GetDefaultFolder(OlDefaultFolders.olFolderSentMail);
 			}
-			if (mAPIFolder == null)
+			if (sentFolder == null)
 			{
 				throw new InvalidOperationException("Could not find sent folder.");
 			}
-			return mAPIFolder;
+			return sentFolder;
 		}
 
 		/// <summary>
@@ -740,8 +740,8 @@ namespace PritaTo.OutlookAddin
 		{
 			if (!this.MessagePolicy.AllowFileAttachment || !this.MessagePolicy.AllowInlineAttachment)
 			{
-				bool flag = false;
-				bool flag2 = false;
+				bool hasFileAttachment = false;
+				bool hasInlineAttachment = false;
 				for (int i = 1; i <= this.MailItem.Attachments.Count; i++)
 				{
 					Microsoft.Office.Interop.Outlook.Attachment attachment = this.MailItem.Attachments[i];
@@ -749,20 +749,20 @@ namespace PritaTo.OutlookAddin
 					{
 						if (string.IsNullOrEmpty(attachment.PropertyAccessor.GetProperty(MapiProps.Attachment.PR_ATTACH_CONTENT_ID)))
 						{
-							flag = true;
+							hasFileAttachment = true;
 						}
 						else
 						{
-							flag2 = true;
+							hasInlineAttachment = true;
 						}
 					}
 				}
-				if (!this.MessagePolicy.AllowFileAttachment & flag)
+				if (!this.MessagePolicy.AllowFileAttachment & hasFileAttachment)
 				{
 					MessageBox.Show(ApplicationWrapper.Current.ActiveWin32Window, "The message policy selected does not permit you to send an email with an attachment.", Branding.Current.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 					return true;
 				}
-				if (!this.MessagePolicy.AllowInlineAttachment & flag2)
+				if (!this.MessagePolicy.AllowInlineAttachment & hasInlineAttachment)
 				{
 					MessageBox.Show(ApplicationWrapper.Current.ActiveWin32Window, "The message policy selected does not permit you to send an email with an embedded image.", Branding.Current.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 					return true;
@@ -785,14 +785,14 @@ namespace PritaTo.OutlookAddin
 				}
 				// Running total of attachment sizes; on versions before 12 existing attachments
 				// are not counted and the total starts at zero.
-				long num = 0L;
+				long totalAttachmentSize = 0L;
 				if (ApplicationWrapper.Current.MajorVersion >= 12)
 				{
 					try
 					{
 						foreach (Microsoft.Office.Interop.Outlook.Attachment attachment in this.MailItem.Attachments.AsList())
 						{
-							num += attachment.Size;
+							totalAttachmentSize += attachment.Size;
 						}
 					}
 					catch (Exception exception)
@@ -803,14 +803,14 @@ namespace PritaTo.OutlookAddin
 				string[] fileNames = openFileDialog.FileNames;
 				for (int i = 0; i < fileNames.Length; i++)
 				{
-					string text = fileNames[i];
-					FileInfo fileInfo = new FileInfo(text);
+					string fileName = fileNames[i];
+					FileInfo fileInfo = new FileInfo(fileName);
 					// Once the running total plus this file reaches the large-attachment
 					// threshold, the file becomes a reference attachment and protection is turned
 					// on; reference attachments do not add to the total.
-					if (num + fileInfo.Length >= PritaToSettings.CurrentUser.LargeAttachmentSoftThreshold)
+					if (totalAttachmentSize + fileInfo.Length >= PritaToSettings.CurrentUser.LargeAttachmentSoftThreshold)
 					{
-						ReferenceAttachment.CreateFromFile(text, this.MailItem);
+						ReferenceAttachment.CreateFromFile(fileName, this.MailItem);
 						if (!this.ProtectMessage)
 						{
 							this.ProtectMessage = true;
@@ -818,14 +818,14 @@ namespace PritaTo.OutlookAddin
 					}
 					else
 					{
-						this.MailItem.Attachments.Add(text, Type.Missing, Type.Missing, Type.Missing);
-						num += fileInfo.Length;
+						this.MailItem.Attachments.Add(fileName, Type.Missing, Type.Missing, Type.Missing);
+						totalAttachmentSize += fileInfo.Length;
 					}
 				}
 			}
-			catch (Exception exception2)
+			catch (Exception exception)
 			{
-				ErrorHandling.Handle(exception2, false);
+				ErrorHandling.Handle(exception, false);
 			}
 		}
 

@@ -58,7 +58,7 @@ namespace PritaTo.OutlookAddin
             }
             else
             {
-                Outlook.MAPIFolder folder = (Outlook.MAPIFolder)ApplicationWrapper.Current.Outlook.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderOutbox);
+                Outlook.MAPIFolder folder = ApplicationWrapper.Current.Outlook.Session.GetDefaultFolder(Outlook.OlDefaultFolders.olFolderOutbox);
                 if (folder != null)
                 {
                     string folderEntryID = folder.EntryID;

@@ -303,9 +303,9 @@ namespace PritaTo.OutlookAddin
 
                     // Each row is padded to a multiple of 4 bytes. Example: width 16 gives 0
                     // padding bytes.
-                    int paddingPixels = width / packPerByte % 4;
-                    if (paddingPixels > 0)
-                        paddingPixels = 4 - paddingPixels;
+                    int paddingBytes = width / packPerByte % 4;
+                    if (paddingBytes > 0)
+                        paddingBytes = 4 - paddingBytes;
 
                     // Rows are written from the bottom up, as bitmap data is stored.
                     for (int y = width - 1; y >= 0; y--)
@@ -323,8 +323,8 @@ namespace PritaTo.OutlookAddin
                             writer.Write((byte)index);
                         }
 
-                        if (paddingPixels > 0)
-                            writer.Write(new byte[paddingPixels]);
+                        if (paddingBytes > 0)
+                            writer.Write(new byte[paddingBytes]);
                     }
 
                     writer.Flush();
@@ -345,9 +345,9 @@ namespace PritaTo.OutlookAddin
 
                     // Row bytes are width / 8. Example: width 16 gives 2 bytes, padded with 2 more
                     // to reach 4.
-                    int paddingPixels = width / packPerByte % 4;
-                    if (paddingPixels > 0)
-                        paddingPixels = 4 - paddingPixels;
+                    int paddingBytes = width / packPerByte % 4;
+                    if (paddingBytes > 0)
+                        paddingBytes = 4 - paddingBytes;
 
                     for (int y = width - 1; y >= 0; y--)
                     {
@@ -366,8 +366,8 @@ namespace PritaTo.OutlookAddin
                             writer.Write(b);
                         }
 
-                        if (paddingPixels > 0)
-                            writer.Write(new byte[paddingPixels]);
+                        if (paddingBytes > 0)
+                            writer.Write(new byte[paddingBytes]);
                     }
 
                     writer.Flush();

@@ -315,7 +315,7 @@ namespace PritaTo.OutlookAddin
 	{
 		public static void SaveChanges(this MapiPropertyAccessor propertyAccessor)
 		{
-			((MapiPropertyAccessor)propertyAccessor).SaveChanges();
+			propertyAccessor.SaveChanges();
 		}
 	}
 }

@@ -91,8 +91,8 @@ namespace PritaTo.OutlookAddin
 
     		// The removed conditional comments are kept because the attachment loop below checks
     		// them for cid references.
-    		HtmlAgility.RemovedOutlookSpecificHtmlResult horables = HtmlAgility.RemoveOutlookSpecifcHtml(_body);
-    		_body = horables.Html;
+    		HtmlAgility.RemovedOutlookSpecificHtmlResult removedOutlookHtml = HtmlAgility.RemoveOutlookSpecifcHtml(_body);
+    		_body = removedOutlookHtml.Html;
 
 		    foreach (Microsoft.Office.Interop.Outlook.Attachment olAttach in mailItem.Attachments.AsList())
             {
@@ -175,7 +175,7 @@ namespace PritaTo.OutlookAddin
                 // nowhere at all is still kept.
                 if (!string.IsNullOrEmpty(attach.CID) && !_body.Contains("cid:" + attach.CID))
                 {
-                    if (horables.RemovedConditionalComments.Contains("cid:" + attach.CID))
+                    if (removedOutlookHtml.RemovedConditionalComments.Contains("cid:" + attach.CID))
                         continue;
                 }
 
