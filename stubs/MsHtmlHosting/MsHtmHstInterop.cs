@@ -1,4 +1,4 @@
-// Stand-in for the MSHTML hosting type library (mshtmhst.idl) types that 005's IDocHostUIHandler
+// Stand-in for the MSHTML hosting type library (mshtmhst.idl) types that PritaTo.HtmlAgilityPack's IDocHostUIHandler
 // names: the OLE interfaces it passes through (no member is called, so none is declared) and the
 // DOCHOSTUIFLAG values it sets.
 using System.Runtime.InteropServices;

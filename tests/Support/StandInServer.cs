@@ -102,7 +102,7 @@ namespace PritaTo.Tests.Support
         /// </summary>
         public static ProcessStartInfo WindowsClientStart(params string[] args)
         {
-            var bin = Path.Combine(Root, "004_PritaToWindowsClient/bin/Debug/net48/");
+            var bin = Path.Combine(Root, "PritaTo.Windows.Client/bin/Debug/net48/");
             return new ProcessStartInfo(bin + "PritaTo", Quote(bin + "PritaTo.exe") + " " + string.Join(" ", Array.ConvertAll(args, Quote))) { UseShellExecute = false };
         }
 
