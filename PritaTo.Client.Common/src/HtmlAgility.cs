@@ -181,28 +181,28 @@ namespace PritaTo.Client.Common
             styles = SanitizeCss(styles);
 
 
-            Ganss.Xss.HtmlSanitizer s = new Ganss.Xss.HtmlSanitizer();
+            Ganss.Xss.HtmlSanitizer sanitizer = new Ganss.Xss.HtmlSanitizer();
 
             foreach (string tag in new[] { "form", "input", "button", "select", "textarea", "fieldset", "legend", "label", "optgroup", "option", "datalist", "keygen", "output", "menuitem" })
             {
-                s.AllowedTags.Remove(tag);
+                sanitizer.AllowedTags.Remove(tag);
             }
 
             // Remove interactive widgets, progress bars, maps and areas
             foreach (string tag in new[] { "details", "summary", "progress", "meter", "map", "area" })
             {
-                s.AllowedTags.Remove(tag);
+                sanitizer.AllowedTags.Remove(tag);
             }
 
             // The class attribute is allowed so the saved style rules still match their elements.
-            s.AllowedAttributes.Add("class");
+            sanitizer.AllowedAttributes.Add("class");
             // The cid scheme keeps inline image references that point at message attachments.
-            s.AllowedSchemes.Add("cid");
+            sanitizer.AllowedSchemes.Add("cid");
 
             // Remove attributes that should not be needed
             foreach (string attr in new[] { "action", "method", "enctype", "contenteditable", "accesskey", "draggable", "dropzone" })
             {
-                s.AllowedAttributes.Remove(attr);
+                sanitizer.AllowedAttributes.Remove(attr);
             }
 
             // Remove CSS properties for positioning, animation and interaction
@@ -216,11 +216,11 @@ namespace PritaTo.Client.Common
                 "visibility", "cursor", "resize", "user-select"
             })
             {
-                s.AllowedCssProperties.Remove(cssProperty);
+                sanitizer.AllowedCssProperties.Remove(cssProperty);
             }
 
             // Sanitize known safe HTML to remove unknown/unsafe scripts
-            html = s.Sanitize(html);
+            html = sanitizer.Sanitize(html);
 
 
             // Restore the protected non-breaking spaces as "&nbsp;"
@@ -428,23 +428,23 @@ namespace PritaTo.Client.Common
             var styleNode = doc.DocumentNode.SelectSingleNode("html/head/style");
             if (styleNode == null)
             {
-                var o = doc.DocumentNode.SelectSingleNode("html/head");
-                if (o == null)
+                var headNode = doc.DocumentNode.SelectSingleNode("html/head");
+                if (headNode == null)
                 {
-                    var p = doc.DocumentNode.SelectSingleNode("html/body");
-                    if (p == null)
+                    var bodyNode = doc.DocumentNode.SelectSingleNode("html/body");
+                    if (bodyNode == null)
                     {
                         return "<style> " + css + " </style>" + originalHtml;
                     }
                     else
                     {
-                        p.InnerHtml = "<style> " + css + " </style>" + p.InnerHtml;
+                        bodyNode.InnerHtml = "<style> " + css + " </style>" + bodyNode.InnerHtml;
                     }
                 }
                 else
                 {
                     styleNode = HtmlNode.CreateNode("<style> " + css + " </style>");
-                    o.AppendChild(styleNode);
+                    headNode.AppendChild(styleNode);
                 }
             }
             else

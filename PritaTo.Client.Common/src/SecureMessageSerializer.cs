@@ -84,8 +84,8 @@ public class SecureMessageSerializer : IDisposable
         {
             _message.PackageFormat = PackageFormat.SENDIT;
 
-            var iHeaderElementsSize = strmHelper.ReadInt();
-            if (iHeaderElementsSize != 30)  // version of the format!
+            var iFormatVersion = strmHelper.ReadInt();
+            if (iFormatVersion != 30)  // version of the format!
             {
                 throw ValidationFault.New("MessageData", "Invalid data format version.", ValidationReason.Incompatible);
             }
@@ -436,10 +436,10 @@ public class SecureMessageSerializer : IDisposable
         MemoryStream recipientIds = new MemoryStream();
         foreach (var rec in _message.Recipients)
         {
-            string toType = rec.EmailAddress.ToLower();
+            string lowerEmailAddress = rec.EmailAddress.ToLower();
 
-            var key = Encoding.ASCII.GetBytes(toType);
-            var recipientHash = AdlerHash.Compute(key, 0, key.Length); // these use 32 bit adlers to enable compat with SLS 1.0
+            var emailBytes = Encoding.ASCII.GetBytes(lowerEmailAddress);
+            var recipientHash = AdlerHash.Compute(emailBytes, 0, emailBytes.Length); // these use 32 bit adlers to enable compat with SLS 1.0
             byte[] recipientIDByte = new byte[4];
             recipientIDByte[3] = (byte)((recipientHash) & 0xff);
             recipientIDByte[2] = (byte)((recipientHash >> 8) & 0xff);
@@ -548,13 +548,13 @@ public class SecureMessageSerializer : IDisposable
                             if (attch.EncryptionScheme == EncryptionScheme.AES)
                             {
                                 // Encrypt is always 16 block, need to compute a padding offset
-                                long blockPadding = attch.Size;
-                                long offset = 16 - blockPadding % 16;
-                                if (offset == 16)
-                                    offset = 0;
+                                long unpaddedSize = attch.Size;
+                                long padding = 16 - unpaddedSize % 16;
+                                if (padding == 16)
+                                    padding = 0;
 
                                 // Paddedsize is decrypted stream size
-                                long paddedSize = blockPadding + offset;
+                                long paddedSize = unpaddedSize + padding;
                                 writer.PutLong(paddedSize);
 
                                 long start = outputStream.Position;
@@ -859,9 +859,9 @@ public class SecureMessageSerializer : IDisposable
         {
             throw new ApplicationException("Unknown encryption scheme: " + encryptionScheme.ToString());
         }
-        long paddedBlock = blockLen - (unencryptedSize % blockLen);
-        if (paddedBlock == blockLen) paddedBlock = 0;
-        return unencryptedSize + paddedBlock;
+        long padding = blockLen - (unencryptedSize % blockLen);
+        if (padding == blockLen) padding = 0;
+        return unencryptedSize + padding;
     }
 
 

@@ -27,14 +27,14 @@ namespace PritaTo.Client.Common
         {
             // Only public static properties, inherited ones included; instance members are not
             // visible through this wrapper.
-            var p = _type.GetProperty(binder.Name, BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy);
-            if (p == null)
+            var property = _type.GetProperty(binder.Name, BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy);
+            if (property == null)
             {
                 result = null;
                 return false;
             }
 
-            result = p.GetValue(null, null);
+            result = property.GetValue(null, null);
 
             return true;
         }
@@ -52,14 +52,14 @@ namespace PritaTo.Client.Common
 
             // Returns false when no exact match exists, which the dynamic binder reports as a
             // missing member.
-            var m = _type.GetMethod(binder.Name, BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy, null, types, null);
-            if (m == null)
+            var method = _type.GetMethod(binder.Name, BindingFlags.Static | BindingFlags.Public | BindingFlags.FlattenHierarchy, null, types, null);
+            if (method == null)
             {
                 result = null;
                 return false;
             }
 
-            result = m.Invoke(null, args);
+            result = method.Invoke(null, args);
             return true;
         }
     }

@@ -87,7 +87,7 @@ namespace PritaTo.Client.Common
                 throw new InvalidOperationException("Url must be absolute.");
             }
             // A null postData makes GetBytes throw.
-            var postDataData = Encoding.UTF8.GetBytes(postData);
+            var postBytes = Encoding.UTF8.GetBytes(postData);
 
             // This sets TLS 1.2 process-wide through ServicePointManager, replacing any protocols
             // set elsewhere.
@@ -99,14 +99,14 @@ namespace PritaTo.Client.Common
             {
                 webRequest.UserAgent = _userAgent;
             }
-            webRequest.ContentLength = postDataData.Length;
+            webRequest.ContentLength = postBytes.Length;
             if (!String.IsNullOrEmpty(_requestContentType))
             {
                 webRequest.ContentType = _requestContentType;
             }
             using (var dataStream = webRequest.GetRequestStream())
             {
-                dataStream.Write(postDataData, 0, postDataData.Length);
+                dataStream.Write(postBytes, 0, postBytes.Length);
             }
             HttpWebResponse response;
             try
@@ -135,9 +135,9 @@ namespace PritaTo.Client.Common
                     _httpCode = response.StatusCode;
                     try
                     {
-                        using (var s = response.GetResponseStream())
+                        using (var errorStream = response.GetResponseStream())
                         {
-                            using (StreamReader sr = new StreamReader(s))
+                            using (StreamReader sr = new StreamReader(errorStream))
                             {
                                 string resp = sr.ReadToEnd();
                                 return resp;

@@ -265,10 +265,10 @@ namespace PritaTo.OutlookAddin
                 {
                     // This is the fallback when SaveAsFile throws. If the in-memory read also
                     // returns null, the copy is given a null source stream.
-                    using (var s = InternalGetAttachmentDataStream(olAttach))
-                    using (var os = new FileStream(attachmentPath, FileMode.Create, FileAccess.Write, FileShare.Read))
+                    using (var attachmentStream = InternalGetAttachmentDataStream(olAttach))
+                    using (var fileStream = new FileStream(attachmentPath, FileMode.Create, FileAccess.Write, FileShare.Read))
                     {
-                        StreamHelper.CopyStream(os, s);
+                        StreamHelper.CopyStream(fileStream, attachmentStream);
                     }
                 }
                 return attachmentPath;
@@ -472,9 +472,9 @@ namespace PritaTo.OutlookAddin
                     return address;
                 }
             }
-            catch (Exception e2)
+            catch (Exception e)
             {
-                ErrorHandling.LogOnce(e2);
+                ErrorHandling.LogOnce(e);
             }
 
             // try to get proper exchange entry

@@ -20,10 +20,10 @@ namespace PritaTo.OutlookAddin
         private Dictionary<string, CommandBarControl> _controls = new Dictionary<string, CommandBarControl>();
         private Dictionary<string, Action> _clickHandlers = new Dictionary<string, Action>();
         /// <summary>
-        /// Per-instance despite the static-style name, so each new wrapper deletes old controls
-        /// once for every command bar it touches.
+        /// Per-instance, so each new wrapper deletes old controls once for every command bar it
+        /// touches.
         /// </summary>
-        private List<string> s_commandBarsWithOldControlsDeleted = new List<string>();
+        private List<string> _commandBarsWithOldControlsDeleted = new List<string>();
 
         public OutlookCommandBarWrapper() : base()
         {
@@ -115,10 +115,10 @@ namespace PritaTo.OutlookAddin
             var commandBarName = commandBar.Name;
 
             // Deletes leftover controls only the first time this wrapper sees a given bar name.
-            if (!s_commandBarsWithOldControlsDeleted.Contains(commandBarName))
+            if (!_commandBarsWithOldControlsDeleted.Contains(commandBarName))
             {
                 DeleteOldControls(commandBar);
-                s_commandBarsWithOldControlsDeleted.Add(commandBarName);
+                _commandBarsWithOldControlsDeleted.Add(commandBarName);
             }
         }
 

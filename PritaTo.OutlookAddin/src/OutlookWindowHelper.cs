@@ -11,11 +11,11 @@ namespace PritaTo.OutlookAddin
 	{
 		public static IntPtr GetWindowHandle(object outlookWindow)
 		{
-			var ptr = outlookWindow as PritaTo.Client.Common.Win32.IOleWindow;
-			if (ptr == null) return IntPtr.Zero;
+			var oleWindow = outlookWindow as PritaTo.Client.Common.Win32.IOleWindow;
+			if (oleWindow == null) return IntPtr.Zero;
 
 			IntPtr windowHandle = IntPtr.Zero;
-			ptr.GetWindow(out windowHandle);
+			oleWindow.GetWindow(out windowHandle);
 			return windowHandle;
 		}
 	}

@@ -12,20 +12,20 @@ namespace PritaTo.OutlookAddin
     internal class OverrideMaxMessageSizeAction : IProcessMessageAction
     {
         /// <summary>
-        /// DoScan touches Outlook COM objects, so it is marshalled to the form's thread; when
-        /// invoked it runs asynchronously and Process returns before it finishes.
+        /// OverrideMaxMessageSize touches Outlook COM objects, so it is marshalled to the form's
+        /// thread; when invoked it runs asynchronously and Process returns before it finishes.
         /// </summary>
         public void Process(SetProgressCallback callback, ProcessMessagesForm processForm)
         {
             callback("Overriding max message size...");
 
             if (processForm.InvokeRequired)
-                processForm.BeginInvoke(new EventHandler(DoScan), this, EventArgs.Empty);
+                processForm.BeginInvoke(new EventHandler(OverrideMaxMessageSize), this, EventArgs.Empty);
             else
-                DoScan(this, EventArgs.Empty);
+                OverrideMaxMessageSize(this, EventArgs.Empty);
         }
 
-        private void DoScan(object sender, EventArgs e)
+        private void OverrideMaxMessageSize(object sender, EventArgs e)
         {
             // The Stores collection and ExchangeStoreType are only used from major version 12 on.
             if (ApplicationWrapper.Current.MajorVersion >= 12)

@@ -81,14 +81,14 @@ namespace PritaTo.OutlookAddin {
                     + " [" + StringFormatters.DisplayFileSize(attachmentModel.Size) + "]";
                 // The placeholder is an empty file whose name carries the size, for example
                 // "report.pdf [2 MB].PritaTo_Large_File".
-                var displayName = Path.Combine(tempDirPath, fileName) + ".PritaTo_Large_File";
+                var placeholderPath = Path.Combine(tempDirPath, fileName) + ".PritaTo_Large_File";
 
-                using (var fs = File.Create(displayName)) { }
-                tempFileMgr.AddFile(displayName);
+                using (var fs = File.Create(placeholderPath)) { }
+                tempFileMgr.AddFile(placeholderPath);
 
                 // Outlook copies the file when it is attached, so the temp files can be removed
                 // when the manager is disposed at the end of this block.
-                Outlook.Attachment olAttach = mailItem.Attachments.Add(displayName);
+                Outlook.Attachment olAttach = mailItem.Attachments.Add(placeholderPath);
                 var accessor = new MapiPropertyAccessor(olAttach);
                 accessor.SetProperty(MapiProps.Attachment.ReferenceAttachmentProtected, raAttach);
                 return olAttach;

@@ -119,10 +119,10 @@ namespace PritaTo.OutlookAddin
             LoadWordTemplate(wordApp);
             try
             {
-                var path = GetPicturePaths(picture);
+                var paths = GetPicturePaths(picture);
                 // Runs a macro from the loaded template, passing the picture path and the mask
                 // path in that order.
-                wordApp.Run("UpdateToolBar", commandBarName, buttonName, path.Item1, path.Item2);
+                wordApp.Run("UpdateToolBar", commandBarName, buttonName, paths.Item1, paths.Item2);
             }
             catch (Exception ex)
             {

@@ -84,53 +84,53 @@ namespace PritaTo.Client.Common.OAuth2Client
             if (tokens == null)
                 throw new OAuth2ClientException("Unable to parse the token endpoint response.");
 
-            object o;
+            object value;
             // An error field that is present but empty leaves IsError false, and parsing goes on
             // as for a success.
-            if (tokens.TryGetValue("error", out o) && o != null)
-                this.Error = o.ToString();
+            if (tokens.TryGetValue("error", out value) && value != null)
+                this.Error = value.ToString();
 
             // Error replies return early, so required fields are checked only on success, and an
             // error never throws.
             if (this.IsError)
             {
-                if (tokens.TryGetValue("error_description", out o) && o != null)
-                    this.ErrorDescription = o.ToString();
-                if (tokens.TryGetValue("error_uri", out o) && o != null)
-                    this.ErrorUri = o.ToString();
+                if (tokens.TryGetValue("error_description", out value) && value != null)
+                    this.ErrorDescription = value.ToString();
+                if (tokens.TryGetValue("error_uri", out value) && value != null)
+                    this.ErrorUri = value.ToString();
                 return;
             }
 
             // An access token is required and must not be empty.
-            if (tokens.TryGetValue("access_token", out o) && o != null)
-                this.AccessToken = o.ToString();
+            if (tokens.TryGetValue("access_token", out value) && value != null)
+                this.AccessToken = value.ToString();
             // A missing, null or empty access_token throws.
             if (string.IsNullOrEmpty(this.AccessToken))
                 throw new OAuth2ClientException("access_token was not returned in response.");
 
             // A token type is required and must not be empty.
-            if (tokens.TryGetValue("token_type", out o) && o != null)
-                this.TokenType = o.ToString();
+            if (tokens.TryGetValue("token_type", out value) && value != null)
+                this.TokenType = value.ToString();
             // The token type is stored as sent; its value is not checked.
             if (string.IsNullOrEmpty(this.TokenType))
                 throw new OAuth2ClientException("token_type was not returned in response.");
 
             // The expires_in value is optional but if available will be converted to TimeSpan.
-            if (tokens.TryGetValue("expires_in", out o) && o != null)
+            if (tokens.TryGetValue("expires_in", out value) && value != null)
             {
                 // Convert.ToInt32 accepts a numeric string or a JSON integer; text that is not a
                 // number throws FormatException and values beyond int range throw
                 // OverflowException, neither wrapped as OAuth2ClientException. "3600" gives one
                 // hour.
-                int expiresIn = Convert.ToInt32(o);
+                int expiresIn = Convert.ToInt32(value);
                 // When expires_in is absent ExpiresIn stays TimeSpan.Zero, which cannot be told
                 // apart from an explicit 0.
                 this.ExpiresIn = TimeSpan.FromSeconds(expiresIn);
             }
 
             // The refresh_token is optional but if returned we record it.
-            if (tokens.TryGetValue("refresh_token", out o) && o != null)
-                this.RefreshToken = o.ToString();
+            if (tokens.TryGetValue("refresh_token", out value) && value != null)
+                this.RefreshToken = value.ToString();
         }
 
     }

@@ -114,14 +114,14 @@ namespace PritaTo.Client.Common.Support
                 try
                 {
                     // Look up IPs
-                    var ips = Dns.GetHostEntry(host);
+                    var hostEntry = Dns.GetHostEntry(host);
                     // An empty address list counts as a failure even when no exception is thrown.
-                    if (ips.AddressList.Length == 0)
+                    if (hostEntry.AddressList.Length == 0)
                     {
                         throw new Exception("No IP's returned.");
                     }
 
-                    var ipList = string.Join(", ", ips.AddressList.Select(ip => ip.ToString()));
+                    var ipList = string.Join(", ", hostEntry.AddressList.Select(ip => ip.ToString()));
                     ShowTestProgress(testId, "DNS lookup for " + host + " returned: " + ipList, true);
                 }
                 catch (Exception ex)
@@ -179,10 +179,10 @@ namespace PritaTo.Client.Common.Support
                     
                     // Read the response, we don't expect any response body content so just ignore it.
                     using (var resp = req.GetResponse())
-                    using (var sreader = resp.GetResponseStream())
-                    using (var treader = new StreamReader(sreader))
+                    using (var responseStream = resp.GetResponseStream())
+                    using (var reader = new StreamReader(responseStream))
                     {
-                        treader.ReadToEnd();
+                        reader.ReadToEnd();
                     }
 
                     // We got a response, so the API is up and accepting connections.

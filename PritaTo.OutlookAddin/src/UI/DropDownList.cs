@@ -33,9 +33,9 @@ namespace PritaTo.OutlookAddin.UI
 				return;
 			}
 
-			object obj = Items[index];
+			object item = Items[index];
 			// Null items still get a visible row text.
-			string text = (obj == null) ? "(null)" : obj.ToString();
+			string text = (item == null) ? "(null)" : item.ToString();
 			using (Brush brush = new SolidBrush(e.ForeColor))
 			{
 				e.Graphics.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
