@@ -954,7 +954,7 @@ namespace PritaTo.OutlookAddin
 			}
 			else
 			{
-				WebSiteIntegration.ShowMessageLog(this, _callbacks.GetPickupID());
+				WebSiteIntegration.ShowMessage(this, _callbacks.GetPickupID());
 			}
 		}
 

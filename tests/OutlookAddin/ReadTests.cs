@@ -76,6 +76,8 @@ namespace PritaTo.Tests.OutlookAddin
             {
                 var lines = RunHost(saved,
                     "deliver", "alice@example.org", "Figures", "Content-Class:urn:content-class:custom.PritaTo", "X-PritaTo-PickupID:<" + pickupId + "@127.0.0.1>",
+                    "deliver", "alice@example.org", "Lost", "Content-Class:urn:content-class:custom.PritaTo", "X-PritaTo-PickupID:<nosuch@127.0.0.1>",
+                    "select", "2", "click", "View In Web App",
                     "select", "1", "wait", "3000",
                     "answer", "Open", "click", "chart.bin",
                     "answer", "OK", "click", "Save All Attachments...",
@@ -89,8 +91,9 @@ namespace PritaTo.Tests.OutlookAddin
                 Assert.Equal(small, File.ReadAllBytes(Path.Combine(saved, "figures.txt")));
                 Assert.Equal(large, File.ReadAllBytes(Path.Combine(saved, "chart.bin")));
                 var opened = File.ReadAllLines(Path.Combine(saved, "opened.log"));
-                Assert.EndsWith("chart.bin", opened[0]);
-                Assert.Contains("/web/Print?", opened[1]);
+                Assert.Contains("/web/ViewMessage?", opened[0]);
+                Assert.EndsWith("chart.bin", opened[1]);
+                Assert.Contains("/web/Print?", opened[2]);
                 Assert.Equal(3, reported);
                 Assert.Contains(lines, l => l.StartsWith("click: Reply; inspector 1 \"RE: Figures\" to alice@example.org, 0 attachment(s): ") && l.Contains("Alice Archer &lt;alice@example.org&gt;") && l.Contains("<p>Figures for <b>Q3</b></p>"));
                 Assert.Contains(lines, l => l.StartsWith("click: Microsoft.Outlook.Mail.Compose") && l.Contains("PT_SendProtected[label=Send Secure pressed=True"));
